@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using System.Windows;
+
+namespace AutoUpdate;
+
+public static class Constant
+{
+    public static string Host = "http://download.updates.example/";
+
+    public static string DownloadDirect { get; private set; }
+    public static string UnzipDirect { get; private set; }
+    public static string BackupDirect { get; private set; }
+
+    public static ConfigFile Config { get; private set; }
+
+    public static PackageModel PackageInfo { get; private set; }
+
+    static Constant()
+    {
+        string baseDir=Path.Combine(Environment.CurrentDirectory,"更新");
+        DownloadDirect= Path.Combine(baseDir, "下载");
+        UnzipDirect= Path.Combine(baseDir, "解压");
+        BackupDirect= Path.Combine(baseDir, "备份");
+        if (!Directory.Exists(DownloadDirect)) Directory.CreateDirectory(DownloadDirect);
+        if (!Directory.Exists(UnzipDirect)) Directory.CreateDirectory(UnzipDirect);
+        if (!Directory.Exists(BackupDirect)) Directory.CreateDirectory(BackupDirect);
+        Config = ReadLocalVersion();
+        PackageInfo = ReadLocalPackageVersion();
+    }
+    private static ConfigFile ReadLocalVersion()
+    {
+        //如果不存在配置文件，则更新全部
+        if (!File.Exists("uppackage.json")) return new ConfigFile() { Version="V1.0.0.0" };
+        return JsonSerializer.Deserialize<ConfigFile>(File.ReadAllText("uppackage.json"))!;
+    }
+
+    private static PackageModel ReadLocalPackageVersion()
+    {
+        if (!File.Exists("packageinfo.json")) return new PackageModel();
+        return JsonSerializer.Deserialize<PackageModel>(File.ReadAllText("packageinfo.json"))!;
+    }
+
+    public static long ToLongVersion(string version)
+    {
+        return long.Parse(version.Replace("V","").Replace(".",""));
+    }
+
+    public class ConfigFile
+    {
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Services
+{
+    public class BaseService
+    {
+        public BaseService()
+        {
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using Common.Enums;
+using System;
+using System.Collections.Generic;
+
+namespace Services.Dto.Deposit
+{
+    /// <summary>
+    /// Deposit log entry joined with the guest and dish fields. Content is a list of lines. Group
+    /// ties together the entries of one operation. StartDate and EndDate are non-nullable.
+    /// </summary>
+    public class DepositDishesLogDetailDto
+    {
+        /// <summary>
+        /// 姓名
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// 手机号
+        /// </summary>
+        public string Phone { get; set; }
+
+        /// <summary>
+        /// 日志内容
+        /// </summary>
+        public List<string> Content { get; set; }
+
+        /// <summary>
+        /// 寄存ID
+        /// </summary>
+        public Guid DepositId { get; set; }
+
+        /// <summary>
+        /// 操作类型(1、寄存 2、补充 3、取出)
+        /// </summary>
+        public DepositOperationType OperationType { get; set; }
+
+        /// <summary>
+        /// 操作人
+        /// </summary>
+        public Guid? EmployeeId { get; set; }
+
+        /// <summary>
+        /// 员工名称
+        /// </summary>
+        public string EmployeeName { get; set; }
+
+        /// <summary>
+        /// 操作人账号
+        /// </summary>
+        public string CreateBy { get; set; }
+
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string Remark { get; set; }
+
+        /// <summary>
+        /// 组 相同操作类型的组
+        /// </summary>
+        public Guid Group { get; set; }
+
+        /// <summary>
+        /// 菜品名称
+        /// </summary>
+        public string DishesName { get; set; }
+
+        /// <summary>
+        /// 菜品单位
+        /// </summary>
+        public string DishesUnit { get; set; }
+
+        /// <summary>
+        /// 菜品数量
+        /// </summary>
+        public decimal Count { get; set; }
+
+        /// <summary>
+        /// 操作时间
+        /// </summary>
+        public DateTime CreationTime { get; set; }
+
+        /// <summary>
+        /// 起始时间
+        /// </summary>
+        public DateTime StartDate { get; set; }
+
+        /// <summary>
+        /// 截至时间
+        /// </summary>
+        public DateTime EndDate { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Services.Dto;
+
+public  class TuanGouCancelVerifyDto
+{
+   
+}

@@ -1,0 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+using Common.Enums;
+
+namespace Services.Dto
+{
+    public class WorkingEndDto
+    {
+        public decimal Income { get; set; }
+    }
+}
