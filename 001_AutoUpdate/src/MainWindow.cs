@@ -152,7 +152,7 @@ public partial class MainWindow :Window
             txbUpdate.Text = $"正在计算，第{i+1}个，共{_needUpdatePackages.Count}个";
             progUpdate.Value = i;
             await Task.Delay(30);
-            Directory.Delete(Constant.UnzipDirect);
+            Directory.Delete(Constant.UnzipDirect, true);
             ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"));
         }
         progUpdate.Value = _needUpdatePackages.Count;

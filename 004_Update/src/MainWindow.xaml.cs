@@ -162,7 +162,7 @@ namespace Update
                 progUpdate.Value = i;
                 await Task.Delay(30);
 
-                Directory.Delete(Constant.UnzipDirect);
+                Directory.Delete(Constant.UnzipDirect, true);
                 ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"));
             }
             progUpdate.Value = _needUpdatePackages.Count;
