@@ -1,5 +1,6 @@
 using AutoMapper;
 using Common;
+using Common.ServiceApi;
 using Grpc.Core;
 using Hardcodet.Wpf.TaskbarNotification;
 using LocalService.EventBus.EventProxy;
@@ -9,6 +10,7 @@ using OWINServer;
 using Quartz;
 using Quartz.Impl;
 using Repository;
+using Repositorys;
 using SqlSugar;
 using Services;
 using Services.Interfaces;
@@ -26,6 +28,7 @@ namespace LocalService
     {
         private readonly NLog.Logger _logger = LogManager.GetCurrentClassLogger();
         private OWINTriggerEvent _triggerEvent;
+        private ConnectionConfig _connectionConfig;
         public IServiceProvider ServiceProvider { get; set; }
         Hardcodet.Wpf.TaskbarNotification.TaskbarIcon _taskbar;
         private Guid? TenantId { get; set; }
@@ -53,10 +56,26 @@ namespace LocalService
             services.AddScoped<CustomDictRepository>();
             services.AddScoped<SystemSettingRepository>();
             services.AddScoped<WorkingRecordRepository>();
+            services.AddScoped<AccountRepository>();
+            services.AddScoped<CustomPrintTemplateRepository>();
+            services.AddScoped<DepositRepository>();
+            services.AddScoped<DepositDishesRepository>();
+            services.AddScoped<DishesUnitRepository>();
+            services.AddScoped<MemberRepository>();
+            services.AddScoped<MemberBillRepository>();
+            services.AddScoped<OrderGroupCouponRepository>();
+            services.AddScoped<OrderStashRepository>();
+            services.AddScoped<PaymentMethodRepository>();
+            services.AddScoped<PeripheralRepository>();
+            services.AddScoped<PrintDeviceRepository>();
+            services.AddScoped<PrintTaskRepository>();
+            services.AddScoped<ReserveRepository>();
+            services.AddScoped<SecondScreenSettingRepository>();
 
             services.AddScoped<MainWindow.GrpcImpl>();
             services.AddScoped<MainWindow.DiningTableGrpcImpl>();
 
+            services.AddSingleton(_connectionConfig);
             services.AddSingleton<ISqlSugarClient, SqlSugarClient>();
             services.AddSingleton<IAccountService, AccountService>();
             services.AddSingleton<IOrderService, OrderService>();
@@ -66,8 +85,32 @@ namespace LocalService
             services.AddSingleton<IPrintDevicePurposeTacticsService, PrintDevicePurposeTacticsService>();
             services.AddSingleton<ICustomDictService, CustomDictService>();
             services.AddSingleton<ISystemSettingService, SystemSettingService>();
+            services.AddSingleton<ICustomPrintDepositService, CustomPrintDepositService>();
+            services.AddSingleton<ICustomPrintService, CustomPrintService>();
+            services.AddSingleton<ICustomPrintTemplateService, CustomPrintTemplateService>();
+            services.AddSingleton<ICustomPrintTestTicketService, CustomPrintTestTicketService>();
+            services.AddSingleton<IDepositService, DepositService>();
+            services.AddSingleton<IDishesSaleQuantityService, DishesSaleQuantityService>();
+            services.AddSingleton<IDishesUnitService, DishesUnitService>();
+            services.AddSingleton<IMemberBillService, MemberBillCoreService>();
+            services.AddSingleton<IMemberService, MemberCoreService>();
+            services.AddSingleton<IOrderCallService, OrderCallService>();
+            services.AddSingleton<IOrderManageService, OrderManageService>();
+            services.AddSingleton<IOrderStashService, OrderStashService>();
+            services.AddSingleton<IPaymentMethodService, PaymentMethodService>();
+            services.AddSingleton<IPaymentService, PaymentService>();
+            services.AddSingleton<IPeripheralService, PeripheralService>();
+            services.AddSingleton<IPrintDeviceService, PrintDeviceService>();
+            services.AddSingleton<IPrintTaskService, PrintTaskService>();
+            services.AddSingleton<IReserveService, ReserveService>();
+            services.AddSingleton<ISecondScreenSettingService, SecondScreenSettingService>();
+            services.AddSingleton<ITuanGouService, TuanGouService>();
+            services.AddSingleton<IWorkingRecordService, WorkingRecordService>();
             services.AddSingleton<MQTT>();
             services.AddTransient<MemberServiceApi>();
+            services.AddTransient<ActivationApi>();
+            services.AddTransient<PaymentApi>();
+            services.AddTransient<TuanGouServiceApi>();
             ServiceProvider = services.BuildServiceProvider();
 
             // Mapping configuration must be set before any service maps entities; it is assigned
@@ -76,6 +119,7 @@ namespace LocalService
 
             string uriStr = "http://*:33721";
 
+            OWINStart.ServiceProvider = ServiceProvider;
             _triggerEvent = OWINStart.Start(uriStr);
            
             _triggerEvent.infoEvent += StartSubMessage;
@@ -263,6 +307,7 @@ namespace LocalService
                 IsAutoCloseConnection = true,
                 ConnectionString = Config.ConnectionString,
             };
+            _connectionConfig = connectionConfig;
 
 
             using (SqlSugarClient db = new SqlSugarClient(connectionConfig))

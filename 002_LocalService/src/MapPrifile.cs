@@ -34,13 +34,13 @@ namespace LocalService
             CreateMap<Account, AccountDto>();
             CreateMap<DiningTableArea, Services.Dto.DiningTable.DiningTableAreaDto>();
             CreateMap<Services.Dto.DiningTable.DiningTableAreaDto, DiningTableArea>();
-            // These members are JSON text on the entity and are not filled here, so they are left
-            // at their defaults.
+            // These members are JSON text on the entity under other names (see the DishesSyncDto
+            // map below) and are read back here.
             CreateMap<Entitys.Dishes, Services.Dto.Dishes.DishesDto>()
-                .ForMember(x => x.DishesPractices, opt => opt.Ignore())
-                .ForMember(x => x.Specifications, opt => opt.Ignore())
-                .ForMember(x => x.DishesProcessing, opt => opt.Ignore())
-                .ForMember(x => x.Package, opt => opt.Ignore());
+                .ForMember(x => x.DishesPractices, opt => opt.MapFrom(x => Newtonsoft.Json.JsonConvert.DeserializeObject<List<DishesPracticeDto>>(x.Practice)))
+                .ForMember(x => x.Specifications, opt => opt.MapFrom(x => Newtonsoft.Json.JsonConvert.DeserializeObject<List<DishesSpecificationDto>>(x.Specification)))
+                .ForMember(x => x.DishesProcessing, opt => opt.MapFrom(x => Newtonsoft.Json.JsonConvert.DeserializeObject<List<DishesProcessingDto>>(x.Processing)))
+                .ForMember(x => x.Package, opt => opt.MapFrom(x => Newtonsoft.Json.JsonConvert.DeserializeObject<List<PackageGroupDto>>(x.Package)));
 
             CreateMap<Entitys.DishesClassify, Services.Dto.Dishes.DishesClassifyDto>();
             CreateMap<Services.Dto.Dishes.DishesClassifyDto, Entitys.DishesClassify>();
@@ -121,6 +121,18 @@ namespace LocalService
                 .ForMember(x => x.Dict, opt => opt.MapFrom(c => JsonConvert.DeserializeObject<List<Services.Dto.CustomDict.Dict>>(c.Dict)));
             CreateMap<Services.Dto.CustomDict.CustomDictDto, Entitys.CustomDict>()
                 .ForMember(x => x.Dict, opt => opt.MapFrom(c => JsonConvert.SerializeObject(c.Dict)));
+            CreateMap<Entitys.CustomPrintTemplate, Services.Dto.CustomPrintTemplate.CustomPrintTemplateDto>()
+                .ForMember(x => x.Attributes, opt => opt.MapFrom(c => JsonConvert.DeserializeObject<List<Services.Dto.CustomPrintTemplate.CustomPrintTemplateAttribute>>(c.Attributes)));
+            CreateMap<Services.Dto.CustomPrintTemplate.CustomPrintTemplateDto, Entitys.CustomPrintTemplate>()
+                .ForMember(x => x.Attributes, opt => opt.MapFrom(c => JsonConvert.SerializeObject(c.Attributes)));
+            // The services map these pairs too; AutoMapper 12 makes no map that is not declared.
+            CreateMap<Services.Dto.PaymentMethod.PaymentMethodDto, PaymentMethod>().ReverseMap();
+            CreateMap<Services.Dto.SecondScreenSetting.SecondScreenSettingDto, SecondScreenSetting>().ReverseMap();
+            CreateMap<Services.Dto.DishesUnit.DishesUnitDto, DishesUnit>().ReverseMap();
+            CreateMap<OrderInfo, Services.Dto.OrderCall.OrderCallDto>();
+            CreateMap<Reserve, Services.Dto.Reserve.ReserveDto>();
+            CreateMap<PrintTask, PrintTaskSimpleDto>();
+            CreateMap<OrderGroupCoupon, Services.Dto.OrderGroupCoupon.OrderGroupCouponDto>();
             CreateMap<Services.Dto.SystemSetting.SystemSettingDto, Entitys.SystemSetting>();
             CreateMap<Entitys.SystemSetting, Services.Dto.SystemSetting.SystemSettingDto>();
         }

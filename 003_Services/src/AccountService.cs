@@ -150,9 +150,18 @@ namespace Services
             var tokenCr = token.Split('.');
             account.TenantId = Guid.Parse(tokenCr[2]);
             await _repository.UpdateAsync(account);
-            MemoryCache.Default[YtSession<AccountSession>.CurrentUser.Token] = account;
+            user.TenantId = account.TenantId;
+            MemoryCache.Default[YtSession<AccountSession>.CurrentUser.Token] = user;
             File.WriteAllText(Config.AuthPath, token);
             return true;
+        }
+
+        /// <summary>
+        /// 手机号验证码登录：云端接口与本地账户都没有按手机号验证码登录的途径，故如实拒绝
+        /// </summary>
+        public async Task<AccountDto> SmsLoginAsync(string phone, string smsCode)
+        {
+            throw new CustomException("暂不支持短信验证码登录", -1);
         }
 
         public async Task<AccountDto> LastLoginInfoAsync()

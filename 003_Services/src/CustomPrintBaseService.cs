@@ -6,7 +6,7 @@ using Services.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using static Common.Enums;
+using Common.Enums;
 
 namespace Services
 {

@@ -12,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Common.Enums;
+using Common.Enums;
 
 namespace Services
 {

@@ -69,7 +69,7 @@ namespace Services
                 // A copies number of -1 means this rule prints nothing for this ticket type, so no
                 // ticket is built or queued for it.
                 if (item.CopiesNumber == -1) continue;
-                if (item.PurposeType == PrintDevicePurposeType.BackgroundPrint)
+                if (item.PurposeType == PrintDevicePurposeType.Kitchen)
                 {
                     // Background (kitchen) printers never get order summary tickets; only
                     // front-desk rules handle that type.
@@ -372,21 +372,21 @@ namespace Services
                 case "zh"://桌号
                     // Quick orders have no table, so the table number is blank. Other orders need
                     // dto.Id, because .Value throws when it is null.
-                    if (orderInfo.OrderType == OrderType.Quick) { item.value = ""; break; }
+                    if (orderInfo.OrderType == OrderType.CustomPlaceAnOrder) { item.value = ""; break; }
                     var diningTable = await _diningTableRepository.GetInfoAsync(dto.Id.Value);
                     item.value = diningTable.Name;
                     break;
                 case "lsh"://流水号
-                    if (orderInfo.OrderType == OrderType.TakeAway) { item.value = ""; break; }
+                    if (orderInfo.OrderType == OrderType.Foreground) { item.value = ""; break; }
                     // A custom number, when set, is printed in place of the serial number.
                     item.value = string.IsNullOrWhiteSpace(orderInfo.CustomNo) ? orderInfo.SerialNumber : orderInfo.CustomNo;
                     break;
                 case "rs"://人数
-                    if (orderInfo.OrderType == OrderType.Quick) { item.value = ""; break; }
+                    if (orderInfo.OrderType == OrderType.CustomPlaceAnOrder) { item.value = ""; break; }
                     item.value = orderInfo.ActualNumberDiners.ToString();
                     break;
                 case "lx"://类型
-                    item.value = orderInfo.OrderType == OrderType.TakeAway ? "堂食" : "快餐";
+                    item.value = orderInfo.OrderType == OrderType.Foreground ? "堂食" : "快餐";
                     break;
                 case "jzsj"://结账时间
                     item.value = orderInfo.PaidDate?.ToString("yyyy-MM-dd HH:mm");
@@ -404,7 +404,7 @@ namespace Services
                     item.value = orderInfo.Remark;
                     break;
                 case "ddly":
-                    item.value = orderInfo.Source == OrderSourceType.POSOrder ? "POS" : orderInfo.Source == OrderSourceType.MiniProgram ? "扫码" : "助手点餐";//订单来源
+                    item.value = orderInfo.Source == OrderSourceType.Physics ? "POS" : orderInfo.Source == OrderSourceType.MiniProgram ? "扫码" : "助手点餐";//订单来源
                     break;
 
                 case "yfje"://应付金额
@@ -468,7 +468,7 @@ namespace Services
                     item.value = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
                     break;
                 case "yzh"://原桌号
-                    if (orderInfo.OrderType == OrderType.Quick) { item.value = ""; break; }
+                    if (orderInfo.OrderType == OrderType.CustomPlaceAnOrder) { item.value = ""; break; }
                     // The original table number reads dto.OldId, which must be set for non-quick
                     // orders.
                     var diningTable2 = await _diningTableRepository.GetInfoAsync(dto.OldId.Value);

@@ -242,6 +242,29 @@ namespace Services
         }
 
         /// <summary>
+        /// 取回某个储值单个菜品组的余量
+        /// </summary>
+        public async Task<int> CalculateOneResidueAsync(Guid depositId, Guid group, Guid dishesId)
+        {
+            return (int)(await CalculateResidueAsync(depositId)).Where(x => x.Group == group && x.DishesId == dishesId).Sum(x => x.Count);
+        }
+
+        /// <summary>
+        /// 计算余量：寄存的菜品减去同一菜品已取出的数量，取完的不返回
+        /// </summary>
+        public async Task<List<DepositDishes>> CalculateResidueAsync(Guid id)
+        {
+            var dishes = await _depositDishesRepository.GetListAsync(x => x.DepositId == id);
+            var depositDishes = dishes.Where(x => x.OperationType == DepositOperationType.InProgress).ToList();
+            foreach (var item in depositDishes)
+            {
+                item.Count -= dishes.Where(x => x.DishesId == item.DishesId && x.OperationType == DepositOperationType.Complete).Sum(x => x.Count);
+            }
+
+            return depositDishes.Where(x => x.Count > 0).ToList();
+        }
+
+        /// <summary>
         /// 寄存记录详情列表
         /// </summary>
         /// <param name="request"></param>

@@ -99,30 +99,30 @@ namespace Services
                     // (returned) and 10 (given), BillAmount is 30.
                     item.BillAmount = orderDishesDtos.Where(x => !x.IsReturn && !x.IsGive).Sum(x => x.CalculatedPrice);
                     // 修复台桌状态，先的服务端断单了，app未被通知到
-                    if (item.Status == DiningTableStatus.結帳中 && !item.Orders.Any())
+                    if (item.Status == DiningTableStatus.Settlement && !item.Orders.Any())
                     {
                         // busines 发现这个桌位 存在状态不一致 的问题 所以需要提前修复
-                        item.Status = DiningTableStatus.空閒;
+                        item.Status = DiningTableStatus.TableIdle;
                     }
                 }
 
                 // 修复台桌状态，先的服务端断单了，app未被通知到
-                if (!item.Orders.Any() && item.Status == DiningTableStatus.結帳中)
+                if (!item.Orders.Any() && item.Status == DiningTableStatus.Settlement)
                 {
                     // busines 发现这个桌位 存在状态不一致 的问题 所以需要提前修复
-                    item.Status = DiningTableStatus.空閒;
+                    item.Status = DiningTableStatus.TableIdle;
                 }
 
                 // 修复台桌状态，先的服务端断单了，app未被通知到
-                if (!item.Orders.Any() && item.Status == DiningTableStatus.占用)
+                if (!item.Orders.Any() && item.Status == DiningTableStatus.TableOccupancy)
                 {
                     // busines 发现这个桌位 存在状态不一致 的问题 所以需要提前修复
-                    item.Status = DiningTableStatus.空閒;
+                    item.Status = DiningTableStatus.TableIdle;
                 }
 
                 // This runs after the corrections above, so tables that were just reset to free
                 // also lose their timer text.
-                if (item.Status == DiningTableStatus.空閒)
+                if (item.Status == DiningTableStatus.TableIdle)
                 {
                     item.OpenDate = string.Empty;
                 }
@@ -201,6 +201,52 @@ namespace Services
         }
 
         /// <summary>
+        /// 合并桌台：订单的菜品并入目标餐台的未结订单，原订单作废
+        /// </summary>
+        public async Task<bool> MergeTableAsync(string orderNo, Guid toDiningTableId)
+        {
+            var order = await _orderInfoRepository.GetInfoById(orderNo);
+            var toOrder = await _orderInfoRepository.GetFirstAsync(x => x.DiningTableId == toDiningTableId && x.Status == OrderStatus.Ordering);
+            if (order?.Status != OrderStatus.Ordering || toOrder == null || toOrder.Id == order.Id) throw new CustomException("状态不正确");
+            foreach (var item in order.Dishes)
+            {
+                item.OrderId = toOrder.Id;
+            }
+
+            await _orderDishesRepository.UpdateRangeAsync(order.Dishes);
+            order.Status = OrderStatus.Cancelled;
+            order.CancelDate = DateTime.Now;
+            return await MoveOrderAsync(order, order.DiningTableId.Value, toDiningTableId);
+        }
+
+        /// <summary>
+        /// 添加拼桌：订单移到目标餐台，与台上的订单同桌
+        /// </summary>
+        public async Task<bool> JointTableAsync(string orderNo, Guid toDiningTableId)
+        {
+            var order = await _orderInfoRepository.GetInfoById(orderNo);
+            if (order?.Status != OrderStatus.Ordering || !await _repository.IsAnyAsync(x => x.Id == toDiningTableId)) throw new CustomException("状态不正确");
+            var oldTableId = order.DiningTableId.Value;
+            order.DiningTableId = toDiningTableId;
+            return await MoveOrderAsync(order, oldTableId, toDiningTableId);
+        }
+
+        /// <summary>
+        /// 保存订单；原餐台没有未结订单时置空闲，目标餐台置为已下单
+        /// </summary>
+        private async Task<bool> MoveOrderAsync(OrderInfo order, Guid oldTableId, Guid toDiningTableId)
+        {
+            order.IsSync = false;
+            var result = await _orderInfoRepository.UpdateAsync(order);
+            if (!await _orderInfoRepository.IsAnyAsync(x => x.DiningTableId == oldTableId && x.Status == OrderStatus.Ordering))
+            {
+                await SetTableStatusAsync(oldTableId, DiningTableStatus.TableIdle);
+            }
+
+            return result && await SetTableStatusAsync(toDiningTableId, DiningTableStatus.TableFrozen);
+        }
+
+        /// <summary>
         /// 获取台桌详细信息
         /// </summary>
         /// <param name="diningTableId"></param>
@@ -250,7 +296,7 @@ namespace Services
             else
             {
                 // New tables always start free, whatever status the incoming data carries.
-                newDiningTable.Status = DiningTableStatus.空閒;
+                newDiningTable.Status = DiningTableStatus.TableIdle;
                 newDiningTable.CreationTime = DateTime.Now;
                 return await _repository.InsertAsync(newDiningTable);
             }
@@ -282,7 +328,7 @@ namespace Services
             else
             {
                 // A newly inserted table always starts free.
-                newDiningTable.Status = DiningTableStatus.空閒;
+                newDiningTable.Status = DiningTableStatus.TableIdle;
                 newDiningTable.CreationTime = DateTime.Now;
                 return await _repository.InsertAsync(newDiningTable);
             }

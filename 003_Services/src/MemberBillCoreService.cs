@@ -96,7 +96,7 @@ namespace Services
         /// <returns>true/false</returns>
         public async Task<bool> ResetPasswordAsync(MemberResetPasswordDto dto)
         {
-            return await _memberServiceApi.SendAsync<bool, MemberResetPasswordDto>("Recharge", dto);
+            return await _memberServiceApi.SendAsync<bool, MemberResetPasswordDto>("ResetPassword", dto);
         }
 
         /// <summary>

@@ -187,12 +187,12 @@ namespace Services
         /// <summary>
         /// 会员账单退款
         /// </summary>
-        /// <param name="memberId"></param>
+        /// <param name="dto"></param>
         /// <returns></returns>
         /// <exception cref="Exception"></exception>
-        public async Task<bool>RefundAsync(Guid memberId)
+        public async Task<bool>RefundAsync(MemberRefundDto dto)
         {
-            var member = await _repository.GetFirstAsync(x => x.Id == memberId);
+            var member = await _repository.GetFirstAsync(x => x.Id == dto.MemberId);
             if (member == null)
             {
                 throw new Exception("会员错误");
@@ -210,6 +210,24 @@ namespace Services
             };
 
             return await _memberBillRepository.InsertAsync(bill);
+        }
+
+        /// <summary>
+        /// 订单支付余额退款：记一笔负的消费，余额加回
+        /// </summary>
+        public async Task<bool> OrderRefundAsync(MemberOrderRefundDto dto)
+        {
+            return await CreateAsync(new CreateMemberBillDto { MemberId = dto.MemberId, MemberBillType = 1, Amount = -dto.Amount, Remark = dto.OrderNo }) != null;
+        }
+
+        /// <summary>
+        /// 会员充值撤销：按账单号找到充值账单后撤销
+        /// </summary>
+        public async Task<bool> OrderRevocationAsync(MemberRevocationRechargeDto dto)
+        {
+            var bill = await _memberBillRepository.GetFirstAsync(x => x.BillNo == dto.BillNo);
+            if (bill?.MemberBillType != 2) throw new Exception("充值账单不存在");
+            return await RevocationAsync(bill.Id);
         }
         /// <summary>
         /// 根据多个会员id获取余额

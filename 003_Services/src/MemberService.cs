@@ -61,5 +61,29 @@ namespace Services
             }
             return dtolist;
         }
+
+        /// <summary>
+        /// 重置会员密码
+        /// </summary>
+        public async Task<bool> ResetPasswordAsync(MemberResetPasswordDto dto)
+        {
+            return await _memberBillService.ResetPasswordAsync(dto);
+        }
+
+        /// <summary>
+        /// 充值规则列表：本地不存充值规则，返回空列表
+        /// </summary>
+        public async Task<List<MemberRechargeRuleDto>> RechargeRuleAsync()
+        {
+            return new List<MemberRechargeRuleDto>();
+        }
+
+        /// <summary>
+        /// 会员类型：本地不存会员类型，返回空列表
+        /// </summary>
+        public async Task<List<MemberTypeDto>> MemberTypeAsync()
+        {
+            return new List<MemberTypeDto>();
+        }
     }
 }

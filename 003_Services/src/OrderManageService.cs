@@ -62,7 +62,7 @@ namespace Services
                 var result = await _repository.AsQueryable()
                 .Includes(x => x.DiningTable)  // 确保加载 DiningTable
                 .Where(x => x.TenantId == YtSession.TenantId)
-                .Where(x => x.OrderType == OrderTypeEnum.Prepayment || (x.OrderType == OrderTypeEnum.Stock && x.IsPurchase == true) && x.Status != OrderStatus.Cancel && x.Status != OrderStatus.Pending)
+                .Where(x => x.OrderType == OrderType.Foreground || (x.OrderType == OrderType.CustomPlaceAnOrder && x.IsPurchase == true) && x.Status != OrderStatus.Cancelled && x.Status != OrderStatus.Ordering)
                 .WhereIF(dto != null && dto.Status > 0, x => x.Status == dto.Status)
                 .WhereIF(dto.KeywordType == OrderKeywordType.OrderNo && !string.IsNullOrWhiteSpace(dto?.Keyword), x => x.OrderNo.Contains(dto.Keyword) || x.DiningTable.Name.Contains(dto.Keyword))
                 .WhereIF(dto.KeywordType == OrderKeywordType.Remark && !string.IsNullOrWhiteSpace(dto?.Keyword), x => x.OrderNo.Contains(dto.Keyword))
@@ -224,7 +224,7 @@ namespace Services
             }
 
             // Invoicing is allowed only on settled orders.
-            if (order.Status != Common.Enums.OrderStatus.Settled)
+            if (order.Status != Common.Enums.OrderStatus.Paid)
             {
                 throw new CustomException("还未结算,请先结算后再操作！");
             }
@@ -273,11 +273,11 @@ namespace Services
             {
                 // Refund has already succeeded at this point, so the order is moved back to
                 // Pending and marked as re-settled. This lets it be paid again.
-                order.Status = Common.Enums.OrderStatus.Pending;
+                order.Status = Common.Enums.OrderStatus.Ordering;
                 order.IsResettle = true;
                 await _repository.UpdateAsync(order);
 
-                await _diningTableService.SetTableStatusAsync(order.DiningTableId.Value, Common.Enums.DiningTableStatus.Banquet);
+                await _diningTableService.SetTableStatusAsync(order.DiningTableId.Value, Common.Enums.DiningTableStatus.TableFrozen);
                 return true;
             }
             return false;
@@ -295,7 +295,7 @@ namespace Services
                 throw new CustomException("订单不存在！");
             }
 
-            if (order.Status != Common.Enums.OrderStatus.Settled)
+            if (order.Status != Common.Enums.OrderStatus.Paid)
             {
                 throw new CustomException("还未结算,无需操作！");
             }
@@ -340,7 +340,7 @@ namespace Services
 
             // Aggregated payments go back through the payment API. Other pay methods skip it; for
             // cash, only the order record changes.
-            if (order.PayMethod == (int)PaymentMethodType.JuHe)
+            if (order.PayMethod == (int)PayMethodType.Polymerization)
             {
                 // An aggregated payment can only be refunded on the day it was paid, judged by
                 // local date. An order with no PaidDate passes this check.
@@ -371,7 +371,7 @@ namespace Services
                 }
             }
 
-            if (order.PayMethod == (int)PaymentMethodType.MemberPay) //会员退款
+            if (order.PayMethod == (int)PayMethodType.Member) //会员退款
             {
                 // Member payments always refund the member paid amount, replacing any custom
                 // amount. That value is also what RefundAmount stores.
@@ -389,7 +389,7 @@ namespace Services
             // RefundAmount is still recorded below.
             if (isResettle)
             {
-                order.Status = OrderStatus.Pending;
+                order.Status = OrderStatus.Ordering;
                 order.IsResettle = isResettle;
                 order.PaidAmount = 0;
                 order.JuhePaidAmount = 0;

@@ -318,7 +318,7 @@ namespace Services
         public async Task<bool> CancelOrderAsync(string orderNo,string remark = "")
         {
             var order = await _repository.GetInfoById(orderNo);
-            if (order.Status is not OrderStatus.Ordering and OrderStatus.Cancelled) throw new CustomException("状态不正确");
+            if (order.Status is not OrderStatus.Ordering) throw new CustomException("状态不正确");
             if (order.Dishes.Any(x => !x.IsReturn)) throw new CustomException("已下单无法撤台!");
 
             order.Status = OrderStatus.Cancelled;
@@ -1058,7 +1058,7 @@ namespace Services
             });
             foreach (var item in purposeTacticsList)
             {
-                if(item.PurposeType == PrintDevicePurposeType.UserSinglePrinting)
+                if(item.PurposeType == PrintDevicePurposeType.Kitchen)
                 {
                     await SendBackPrintTaskAsync(modelData, diningTable, order, item, dishesInfoList);
                 }
@@ -1124,7 +1124,7 @@ namespace Services
             });
             foreach (var item in purposeTacticsList)
             {
-                if (item.PurposeType == PrintDevicePurposeType.UserSinglePrinting)
+                if (item.PurposeType == PrintDevicePurposeType.Kitchen)
                 {
                     await SendBackPrintTaskAsync(modelData, diningTable, order, item, dishesInfoList);
                 }

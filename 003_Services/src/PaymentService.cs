@@ -121,7 +121,7 @@ namespace Services
             // If GetInfoById returns null for an unknown order, the Status read fails. Any status
             // other than PAID is reported as still waiting on the customer, and the caller can
             // repeat the call.
-            if (order.Status != OrderStatus.PAID)
+            if (order.Status != OrderStatus.Paid)
             {
                 throw new CustomException("客户正在输入密码或验证身份中，您可重复此操作来获取最新支付状态!");
             }

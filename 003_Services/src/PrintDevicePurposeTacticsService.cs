@@ -26,7 +26,7 @@ namespace Services
 
         public async Task<bool> SettingAsync(PrintDevicePurposeTacticsDto input)
         {
-            input.PurposeType = input.PurposeType == PrintDevicePurposeType.TableOrder ? input.PurposeType : PrintDevicePurposeType.DishOrder;
+            input.PurposeType = input.PurposeType == PrintDevicePurposeType.TableOrder ? input.PurposeType : PrintDevicePurposeType.Kitchen;
             var data = await _repository.GetSingleAsync(x => x.DeviceId == input.DeviceId && x.PurposeType == input.PurposeType && x.TenantId == YtSession<System.Guid>.TenantId);
             data.LastModificationTime = DateTime.Now;
             data.IsMerge = input.IsMerge;

@@ -66,7 +66,7 @@ namespace Services {
             List<PrintDevicePurposeTactics> purposeTacticsList = new List<PrintDevicePurposeTactics>() {
                 new PrintDevicePurposeTactics() {
                     DeviceId = insertEntity.Id,
-                    PurposeType = PrintDevicePurposeType.Empty,
+                    PurposeType = PrintDevicePurposeType.TableOrder,
                     Tickets = tickets,
                     TicketConfig = MapTicketConfigListString(tickets)
                 }

@@ -137,7 +137,7 @@ namespace Services
                 .WhereIF(status == 0, x => x.CreatorId == userId)  // 获取当前用户的交班记录
                 .WhereIF(startDate.HasValue, x => x.StartDate >= startDate)
                 .WhereIF(endDate.HasValue, x => x.EndDate <= endDate)
-                .Where(x=>x.EndDate!=null)
+                .WhereIF(status != 1, x=>x.EndDate!=null)
                 .OrderByDescending(x => x.StartDate)
                 .ToPageListAsync(pageIndex, 10);
             var result = MapperUtil.GetMapper().Map<List<WorkingRecord>, List<WorkingTransferRecordDto>>(data);
@@ -173,7 +173,7 @@ namespace Services
             model.BusinessDate = DateTime.Now.ToString("yyyy-MM-dd");
             //获取时间段内已结算订单的订单数据
             var orderList = await _orderRepository.AsQueryable().Includes(x => x.Dishes)
-                .Where(x => x.Status == OrderStatus.Settlement)
+                .Where(x => x.Status == OrderStatus.Paid)
                 .Where(x => x.TenantId == YtSession<Guid>.TenantId)
                 .Where(x => x.PaidDate >= startDate && x.PaidDate <= endDate)
                 .Where(x => x.CreatorId == YtSession<AccountSession>.CurrentUser.Id || x.CashierEmployeeId == YtSession<AccountSession>.CurrentUser.Id)
@@ -419,7 +419,7 @@ namespace Services
         /// <returns></returns>
         private SensitivityOperationDto BuildSensitivityOperation(IEnumerable<OrderInfo> todayOrderList)
         {
-            var cancelList = todayOrderList.Where(x => x.Status == OrderStatus.Cancel);
+            var cancelList = todayOrderList.Where(x => x.Status == OrderStatus.Cancelled);
             var model = new SensitivityOperationDto
             {
                 CancelOrderCount = cancelList.Count(),//退单数量
@@ -444,7 +444,7 @@ namespace Services
         {
             var model = new SettlementOrderDto()
             {
-                OrderCount = todayOrderList.Count<OrderInfo>(x => x.Status == OrderStatus.Settlement),
+                OrderCount = todayOrderList.Count<OrderInfo>(x => x.Status == OrderStatus.Paid),
             };
 
             return model;
@@ -455,7 +455,7 @@ namespace Services
         /// <returns></returns>
         private NotSettlementOrderDto BuildNotSettlementOrder(IEnumerable<OrderInfo> todayOrderList)
         {
-            var notSettlementList = todayOrderList.Where(x => x.Status == OrderStatus.UnSettlement);
+            var notSettlementList = todayOrderList.Where(x => x.Status == OrderStatus.Ordering);
             var model = new NotSettlementOrderDto
             {
                 OrderCount = notSettlementList.Count(),
@@ -581,7 +581,7 @@ namespace Services
             // There is no end date, so this counts everything settled from the start of the shift
             // until now.
             return await _orderRepository.CountAsync(x => x.PaidDate >= startDate
-            && x.Status == OrderStatus.Settlement
+            && x.Status == OrderStatus.Paid
             && x.TenantId == YtSession<Guid>.TenantId
             && (x.CreatorId == YtSession<Guid>.Id || x.CashierEmployeeId == YtSession<Guid>.Id));
         }
@@ -599,7 +599,7 @@ namespace Services
         /// 交班记录数据同步
         /// </summary>
         /// <returns></returns>
-        private async Task WorkingRecordSync()
+        public async Task WorkingRecordSync()
         {
             try
             {

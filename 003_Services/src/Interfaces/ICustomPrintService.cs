@@ -1,6 +1,5 @@
 using Common.Enums;
 using Db;
-using Services.Dto.Bills;
 using Services.Dto.CustomPrint;
 using Services.Dto.Dishes;
 using Services.Dto.Orders;
