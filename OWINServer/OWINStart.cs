@@ -40,8 +40,9 @@ namespace OWINServer
 
         private static async Task InvokeAsync(HttpContext context, string service, string method, OWINTriggerEvent trigger)
         {
-            var type = typeof(IAccountService).Assembly.GetTypes().FirstOrDefault(t => t.IsInterface
-                && (t.Name.Equals(service, StringComparison.OrdinalIgnoreCase) || t.Name.Equals("I" + service, StringComparison.OrdinalIgnoreCase)));
+            // service 为接口名，可省去开头的 I 和结尾的 Service：IAccountService、AccountService、Account
+            var names = new[] { service, "I" + service, "I" + service + "Service" };
+            var type = typeof(IAccountService).Assembly.GetTypes().FirstOrDefault(t => t.IsInterface && names.Contains(t.Name, StringComparer.OrdinalIgnoreCase));
             var target = type == null ? null : ServiceProvider.GetService(type);
             var text = await new StreamReader(context.Request.Body).ReadToEndAsync();
             var body = string.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);

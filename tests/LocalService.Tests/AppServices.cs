@@ -109,6 +109,19 @@ namespace LocalService.Tests
             });
             return provider;
         }
+
+        /// <summary>
+        /// The services signed in as the seeded cashier "1001" of tenant "10001" at the cloud stand-in,
+        /// with the caller's token set as the web endpoint sets it (synchronous, so the token stays set for the caller).
+        /// </summary>
+        public static ServiceProvider SignedIn()
+        {
+            StandIns.EnsureStarted();
+            var provider = Build();
+            var account = provider.GetService<IAccountService>().LoginAsync("10001", "1001", "123456").GetAwaiter().GetResult();
+            YtSession<string>.Token = account.Token;
+            return provider;
+        }
     }
 }
 
