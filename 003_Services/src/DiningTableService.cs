@@ -353,6 +353,7 @@ namespace Services
                     deleteIds.Add(item.Id);
                 }
             }
+            await _repository.DeleteByIdsAsync(deleteIds.Select(x => (object)x).ToArray());
             return true;
         }
 
@@ -375,6 +376,7 @@ namespace Services
                     deleteIds.Add(item.Id);
                 }
             }
+            await _diningTableAreaRepository.DeleteByIdsAsync(deleteIds.Select(x => (object)x).ToArray());
             return true;
         }
 

@@ -351,6 +351,7 @@ namespace Services
                 }
             }
 
+            await SyncDeleteDishesAsync(syncClearList);
             return true;
         }
 
@@ -373,6 +374,7 @@ namespace Services
                 }
             }
 
+            await SyncDeleteDishesClassifyAsync(syncClearList);
             return true;
         }
     }

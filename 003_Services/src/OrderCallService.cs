@@ -46,6 +46,7 @@ namespace Services
                 .Where(x => x.TenantId == YtSession.TenantId)
                 .Where(x => (int)x.OrderType == 2)
                 .Where(x => (int)x.Status == (int)OrderStatus.Paid)
+                .Where(x => x.CallStatus == status)
                 .Where(x => !string.IsNullOrWhiteSpace(x.SerialNumber))
                 .Where(x => x.PaidDate.Value.AddMinutes(timeoutTime)>DateTime.Now)
                 .OrderBy(x => x.SerialNumber)

@@ -488,7 +488,7 @@ namespace Services
             var dishes = order.Dishes.FirstOrDefault(x => x.DishesId == dto.DishesId);
             if (dishes == null) throw new CustomException("状态不正确");
             dishes.IsPackage = false;
-            return true;
+            return await _orderDishesRepository.UpdateAsync(dishes);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace SqlSugar
 
         public ISugarQueryable<T> Where(Expression<Func<T, bool>> expression)
         {
-            _wheres.Add(expression.Compile());
+            _wheres.Add(((Expression<Func<T, bool>>)new NullSafeStrings().Visit(expression)).Compile());
             return this;
         }
 
@@ -82,6 +82,21 @@ namespace SqlSugar
             }
 
             return (ordered ?? result).ToList();
+        }
+
+        /// <summary>
+        /// 空字符串列上的方法（如 Contains）为 false 而不抛异常，如同 SQL 的 NULL LIKE 不成立，
+        /// 使 "a.Contains(x) || string.IsNullOrWhiteSpace(a)" 对空值成立
+        /// </summary>
+        private sealed class NullSafeStrings : ExpressionVisitor
+        {
+            protected override Expression VisitMethodCall(MethodCallExpression node)
+            {
+                var call = (MethodCallExpression)base.VisitMethodCall(node);
+                return call.Object?.Type == typeof(string) && call.Type == typeof(bool)
+                    ? Expression.AndAlso(Expression.NotEqual(call.Object, Expression.Constant(null, typeof(string))), call)
+                    : call;
+            }
         }
 
         private static bool Matches(Func<T, bool> where, T row)

@@ -78,6 +78,10 @@ namespace LocalService.Tests
 
             Assert.Equal("A1", (await provider.GetService<DiningTableRepository>().GetFirstAsync(x => x.Id == tableId)).Name);
             Assert.Equal(28m, (await provider.GetService<DishesRepository>().GetFirstAsync(x => x.Id == dishId)).StartPrice);
+
+            // A clear push keeps only the listed dishes.
+            await ProxyLazy.Value.SetEvent(EventsDefinition.DishesClear, "[]");
+            Assert.Empty(await provider.GetService<DishesRepository>().GetListAsync());
         }
 
         [Fact]
