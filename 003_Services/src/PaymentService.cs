@@ -119,7 +119,7 @@ namespace Services
             var order = await _orderRepository.GetInfoById(orderNo);
             
             // If GetInfoById returns null for an unknown order, the Status read fails. Any status
-            // other than PAID is reported as still waiting on the customer, and the caller can
+            // other than Paid is reported as still waiting on the customer, and the caller can
             // repeat the call.
             if (order.Status != OrderStatus.Paid)
             {

@@ -61,7 +61,7 @@ namespace Services {
 
 
 
-            // Every new device gets two routing rules: a general one with PurposeType Empty and a
+            // Every new device gets two routing rules: a general one with PurposeType TableOrder and a
             // Kitchen one.
             List<PrintDevicePurposeTactics> purposeTacticsList = new List<PrintDevicePurposeTactics>() {
                 new PrintDevicePurposeTactics() {

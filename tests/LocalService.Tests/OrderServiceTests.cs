@@ -93,17 +93,17 @@ namespace LocalService.Tests
             Assert.Equal(DiningTableStatus.TableFrozen, await tables.GetDiningTableStatus(a1));
 
             Assert.True(await orders.SetDishesDiscountAsync(new DishesDiscountParamDto { OrderNo = no, DishesId = chicken.Id, DiscountType = 1, DiscountValue = 80, DiscountAfterValue = 30.4m }));
-            var discounted = Assert.Single((await Rows()).Where(x => x.DiscountType == 1));
+            var discounted = Assert.Single(await Rows(), x => x.DiscountType == 1);
             Assert.Equal((chicken.Id, 80m, 30.4m), (discounted.DishesId, discounted.DiscountValue, discounted.DishesPrice));
             Assert.True(await orders.CancelDishesDiscountAsync(new OrderBaseDto { OrderNo = no, DishesId = chicken.Id }));
             var undone = (await Rows()).Single(x => x.Id == discounted.Id);
             Assert.Equal((0, 0m, 38m), (undone.DiscountType, undone.DiscountValue, undone.DishesPrice));
 
             Assert.True(await orders.ReturnDishesAsync(new ReturnDishesDto { OrderNo = no, OrderDishesId = discounted.Id, Count = 1 }));
-            var returned = Assert.Single((await Rows()).Where(x => x.IsReturn));
+            var returned = Assert.Single(await Rows(), x => x.IsReturn);
             Assert.Equal((discounted.Id, 38m, 0m), (returned.Id, returned.RefundAmount, returned.DishesPrice));
             Assert.True(await orders.SetIsGiveAsync(new SetDishesIsGiveDto { OrderNo = no, OrderDishesGroup = cucumber.Id.ToString(), Count = 1 }));
-            Assert.Equal(cucumber.Id, Assert.Single((await Rows()).Where(x => x.IsGive)).DishesId);
+            Assert.Equal(cucumber.Id, Assert.Single(await Rows(), x => x.IsGive).DishesId);
             Assert.True(await orders.CancelPackageAsync(new OrderBaseDto { OrderNo = no, DishesId = cucumber.Id }));
             Assert.DoesNotContain(await Rows(), x => x.IsPackage);
             Assert.True(await orders.SetCrossDishesStatusAsync(no, true));
