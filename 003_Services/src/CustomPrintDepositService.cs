@@ -63,6 +63,8 @@ namespace Services
             {
                 // Each printer rule gets its own job. The loop is awaited one step at a time, so a
                 // failure stops the rules that come after it.
+                item.SetCopiesNumber(dto.TicketType);
+                if (item.CopiesNumber == -1) continue;
                 await SendForegroundPrintTaskAsync(orderDishes, dto, item);
             }
             return true;

@@ -82,7 +82,9 @@ namespace LocalService.Tests
 
             // 寄存单与取出单各一张到前台，并记为打印任务
             var jobs = await PrintedAsync(printer.Name, 2);
-            var ticket = jobs.Single(x => x.message.TicketType == (int)TicketType.Deposit).message;
+            var job = jobs.Single(x => x.message.TicketType == (int)TicketType.Deposit);
+            var ticket = job.message;
+            Assert.Equal(1, job.copies);
             Assert.Equal(new[] { deposit.DepositNo, "张三", "管理员" }, ticket.Attributes.Select(x => x.value));
             Assert.Equal(new[] { ("红酒", 5m), ("白酒", 2m) }, ticket.Dishes.Select(x => (x.cpm, x.sl)));
             Assert.Equal(("红酒", 2m), jobs.Single(x => x.message.TicketType == (int)TicketType.DepositTakeOut).message.Dishes.Select(x => (x.cpm, x.sl)).Single());
