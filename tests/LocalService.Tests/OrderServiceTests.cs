@@ -329,6 +329,12 @@ namespace LocalService.Tests
             Assert.Equal((paid, "A1", 62m, 60m), (listed.OrderNo, listed.DiningTableName, listed.BillAmount, listed.PaidAmount));
             Assert.Equal(new[] { ("拍黄瓜", 2), ("宫保鸡丁", 1) }, listed.Dishes.Select(x => (x.DishesName, x.Count)));
             Assert.Equal(open, Assert.Single(await manage.GetListAsync(new OrderRequestDto { KeywordType = OrderKeywordType.DiningTable, Keyword = "A2" })).OrderNo);
+            var row = await provider.GetService<OrderInfoRepository>().GetInfoById(paid);
+            row.Remark = "生日";
+            row.CreationTime = DateTime.Now.AddDays(-1);
+            await provider.GetService<OrderInfoRepository>().UpdateAsync(row);
+            Assert.Equal(paid, Assert.Single(await manage.GetListAsync(new OrderRequestDto { KeywordType = OrderKeywordType.Remark, Keyword = "生日" })).OrderNo);
+            Assert.Equal(paid, Assert.Single(await manage.GetListAsync(new OrderRequestDto { DateType = OrderDateType.SettleTime, StartDate = DateTime.Now.AddHours(-1), EndDate = DateTime.Now.AddHours(1) })).OrderNo);
 
             var stats = await manage.OrderDataStatisticsAsync(new OrderRequestDto { Status = OrderStatus.Paid });
             Assert.Equal((1, 60m, 62m), (stats.TotalOrderCount, stats.TotalPaidAmount, stats.TotalNeedPaidAmount));
