@@ -85,6 +85,32 @@ namespace LocalService.Tests
         }
 
         [Fact]
+        public async Task SignInPullsMasterDataThatArrivesOverMqttIntoTheDatabase()
+        {
+            StandIns.EnsureStarted();
+            var provider = AppServices.Build();
+            App.Current.ServiceProvider = provider;
+            var tenantId = Guid.Parse("7a3c1e52-0000-4000-8000-000000000001");
+            // As App starts MQTT and hands each message to the event bus (App.ShowMyInformation).
+            var mqtt = new MQTT();
+            EventHandler<TestEventArgs> showMyInformation = async (sender, e) => await ProxyLazy.Value.SetEvent<string>((EventsDefinition)e.Type, e.Message);
+            mqtt.Subscribe += showMyInformation;
+            await mqtt.ClientStart("demo_user", "<MQTT_PASSWORD>", tenantId);
+
+            await provider.GetService<Services.Interfaces.IAccountService>().LoginAsync("10001", "1001", "123456");
+
+            var dishes = provider.GetService<DishesRepository>();
+            for (var i = 0; i < 50 && (await dishes.GetListAsync()).Count < 4; i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Equal(4, (await dishes.GetListAsync()).Count);
+            Assert.Equal(4, (await provider.GetService<DiningTableRepository>().GetListAsync()).Count);
+            Assert.Equal(3, (await provider.GetService<DishesClassifyRepository>().GetListAsync()).Count);
+            mqtt.Subscribe -= showMyInformation;
+        }
+
+        [Fact]
         public async Task ScheduledJobsSendUnsyncedRecordsAndMarkThem()
         {
             var provider = AppServices.Build();
