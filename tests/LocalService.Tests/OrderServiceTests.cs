@@ -183,7 +183,7 @@ namespace LocalService.Tests
             Assert.NotNull(order.PaidDate);
             Assert.True(await orders.CheckPaymentStatusAsync(no));
             Assert.Equal(DiningTableStatus.TableIdle, await provider.GetService<IDiningTableService>().GetDiningTableStatus(a1));
-            Assert.Single(await PosLogAsync("payment", x => x == "-1,36.66", 1));
+            Assert.Single(await StandIns.PosLogAsync("payment", x => x == "-1,36.66", 1));
 
             Assert.True(await orders.PrintSettlementTicketAsync(new OrderBaseDto { OrderNo = no }));
             var tickets = await TicketsAsync(printer, 2);
@@ -446,12 +446,12 @@ namespace LocalService.Tests
             // 叫号按设置的次数到前台
             Assert.True(await calls.SetStatusAsync(paid[0], 1));
             Assert.Equal(1, (await orders.GetInfoAsync(paid[0])).CallStatus);
-            Assert.Equal(2, (await PosLogAsync("call", x => x == $"{serial}", 2)).Count);
+            Assert.Equal(2, (await StandIns.PosLogAsync("call", x => x == $"{serial}", 2)).Count);
             Assert.Equal(paid[1], Assert.Single(await calls.GetListAsync(0)).OrderNo);
             Assert.Equal(paid[0], Assert.Single(await calls.GetListAsync(1)).OrderNo);
 
             Assert.True(await calls.SearchCallAsync($"{serial + 1}"));
-            Assert.Equal(2, (await PosLogAsync("call", x => x == $"{serial + 1}", 2)).Count);
+            Assert.Equal(2, (await StandIns.PosLogAsync("call", x => x == $"{serial + 1}", 2)).Count);
             Assert.Equal("没有找到对应的流水号", (await Assert.ThrowsAsync<CustomException>(() => calls.SearchCallAsync($"{serial + 1}"))).Message);
         }
 
@@ -543,24 +543,9 @@ namespace LocalService.Tests
             return name;
         }
 
-        /// <summary>
-        /// Bodies of POS client log lines of this kind that match, waiting up to 5 s for count of them.
-        /// </summary>
-        private static async Task<List<string>> PosLogAsync(string kind, Func<string, bool> match, int count)
-        {
-            var bodies = new List<string>();
-            for (var i = 0; i < 50 && bodies.Count < count; i++)
-            {
-                await Task.Delay(100);
-                bodies = (File.Exists(StandIns.PosClientLog) ? File.ReadAllLines(StandIns.PosClientLog) : new string[0])
-                    .Where(x => x.StartsWith(kind + "\t")).Select(x => x.Substring(kind.Length + 1)).Where(match).ToList();
-            }
-            return bodies;
-        }
-
         private static async Task<List<CustomPrintTemplateDto>> TicketsAsync(string printer, int count)
         {
-            return (await PosLogAsync("print", x => x.Contains(printer), count)).Select(x => JsonConvert.DeserializeObject<ClientPrintModel<CustomPrintTemplateDto>>(x).message).ToList();
+            return (await StandIns.PosLogAsync("print", x => x.Contains(printer), count)).Select(x => JsonConvert.DeserializeObject<ClientPrintModel<CustomPrintTemplateDto>>(x).message).ToList();
         }
 
         private static string Value(CustomPrintTemplateDto ticket, string name)

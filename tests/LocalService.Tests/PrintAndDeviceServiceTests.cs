@@ -380,16 +380,7 @@ namespace LocalService.Tests
         /// </summary>
         private static async Task<List<ClientPrintModel<CustomPrintTemplateDto>>> PrintedAsync(string deviceName, int count)
         {
-            var jobs = new List<ClientPrintModel<CustomPrintTemplateDto>>();
-            for (var i = 0; i < 50 && jobs.Count < count; i++)
-            {
-                await Task.Delay(100);
-                jobs = (File.Exists(StandIns.PosClientLog) ? File.ReadAllLines(StandIns.PosClientLog) : new string[0])
-                    .Where(x => x.StartsWith("print\t") && x.Contains(deviceName))
-                    .Select(x => JsonConvert.DeserializeObject<ClientPrintModel<CustomPrintTemplateDto>>(x.Substring(6)))
-                    .ToList();
-            }
-            return jobs;
+            return (await StandIns.PosLogAsync("print", x => x.Contains(deviceName), count)).Select(JsonConvert.DeserializeObject<ClientPrintModel<CustomPrintTemplateDto>>).ToList();
         }
     }
 }

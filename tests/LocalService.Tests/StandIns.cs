@@ -1,6 +1,9 @@
 using Common;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -30,6 +33,21 @@ namespace LocalService.Tests
                 CloudServer.Program.StartAsync(Config.CloudBaseAddress, Config.MqttPort).GetAwaiter().GetResult();
                 _started = true;
             }
+        }
+
+        /// <summary>
+        /// Bodies of POS client log lines of this kind that match, waiting up to 5 s for count of them.
+        /// </summary>
+        public static async Task<List<string>> PosLogAsync(string kind, Func<string, bool> match, int count)
+        {
+            var bodies = new List<string>();
+            for (var i = 0; i < 50 && bodies.Count < count; i++)
+            {
+                await Task.Delay(100);
+                bodies = (File.Exists(PosClientLog) ? File.ReadAllLines(PosClientLog) : new string[0])
+                    .Where(x => x.StartsWith(kind + "\t")).Select(x => x.Substring(kind.Length + 1)).Where(match).ToList();
+            }
+            return bodies;
         }
     }
 }
