@@ -69,7 +69,22 @@ namespace SqlSugar
 
         public Task<bool> UpdateAsync(T updateObj) => UpdateRangeAsync(new List<T> { updateObj });
 
-        public Task<bool> UpdateRangeAsync(List<T> updateObjs) => Write(updateObjs, Client.Update);
+        public Task<bool> UpdateRangeAsync(List<T> updateObjs) => Write(updateObjs, (c, x) => Client.Update(c, x));
+
+        /// <summary>
+        /// 只更新符合条件的行中 columns（x => new T { 列 = 值 }）给出的列，值可由该行算出；读与写在同一事务中
+        /// </summary>
+        public Task<bool> UpdateAsync(Expression<Func<T, T>> columns, Expression<Func<T, bool>> whereExpression)
+        {
+            var set = ((MemberInitExpression)columns.Body).Bindings.Select(b => EntityInfo.Get(typeof(T)).Columns[b.Member.Name]).ToList();
+            var values = columns.Compile();
+            return Task.FromResult(Client.Run(c => AsQueryable().Where(whereExpression).Load(c).Sum(x =>
+            {
+                var updated = values(x);
+                set.ForEach(p => p.SetValue(x, p.GetValue(updated)));
+                return Client.Update(c, x, set);
+            })) > 0);
+        }
 
         /// <summary>
         /// 主键已存在则更新，否则插入

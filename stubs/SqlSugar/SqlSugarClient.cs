@@ -180,12 +180,12 @@ namespace SqlSugar
         }
 
         /// <summary>
-        /// 按主键更新全部列
+        /// 按主键更新全部列，或只更新给出的列
         /// </summary>
-        internal int Update(SqliteConnection connection, object row)
+        internal int Update(SqliteConnection connection, object row, IEnumerable<PropertyInfo> only = null)
         {
             var info = EntityInfo.Get(row.GetType());
-            var columns = info.Columns.Values.Where(c => c != info.Key).ToList();
+            var columns = (only ?? info.Columns.Values).Where(c => c != info.Key).ToList();
             var sql = $"UPDATE \"{info.Table}\" SET {string.Join(", ", columns.Select((c, i) => $"\"{c.Name}\" = @p{i + 1}"))}{info.KeyWhere}";
             return Execute(connection, sql, columns.Select(c => c.GetValue(row)).Prepend(info.Key.GetValue(row)).ToArray());
         }

@@ -2,6 +2,7 @@ using Common;
 using Common.AliAmqp;
 using Entitys;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using NLog;
 using Quartz;
 using Repository;
@@ -31,8 +32,9 @@ namespace LocalService.Job
                 var data = await repository.GetListAsync(x => !x.IsSync);
                 if (data.Any() && AliAmqpHelper.Publish(new SyncModel<List<DiningTable>>() { Type = 2, Data = data }, routingKey: "msg.diningTableData.prod"))
                 {
-                    data.ForEach(x => x.IsSync = true);
-                    await repository.UpdateRangeAsync(data);
+                    // 发布期间被改过的餐台不算已同步，下次再发；只写 IsSync 一列
+                    var sent = data.ToDictionary(x => x.Id, x => JsonConvert.SerializeObject(x));
+                    await repository.UpdateAsync(x => new DiningTable { IsSync = sent[x.Id] == JsonConvert.SerializeObject(x) }, x => sent.ContainsKey(x.Id));
                 }
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@ using Common;
 using Common.AliAmqp;
 using Entitys;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using NLog;
 using Quartz;
 using Repository;
@@ -32,11 +33,12 @@ namespace LocalService.Job
                     .Where(x => !x.IsSync || x.Dishes.Any(d => !d.IsSync)).ToListAsync();
                 if (data.Any() && AliAmqpHelper.Publish(new SyncModel<List<OrderInfo>>() { Type = 1, Data = data }, routingKey: "msg.orderData.prod"))
                 {
-                    var dishes = data.SelectMany(x => x.Dishes).ToList();
-                    data.ForEach(x => x.IsSync = true);
-                    dishes.ForEach(x => x.IsSync = true);
-                    await repository.UpdateRangeAsync(data);
-                    await App.Current.ServiceProvider.GetService<OrderDishesRepository>().UpdateRangeAsync(dishes);
+                    // 发布期间被改过的订单和菜品不算已同步，下次再发；只写 IsSync 一列
+                    var dishes = data.SelectMany(x => x.Dishes).ToDictionary(x => x.Id, x => JsonConvert.SerializeObject(x));
+                    data.ForEach(x => x.Dishes = null);
+                    var orders = data.ToDictionary(x => x.Id, x => JsonConvert.SerializeObject(x));
+                    await repository.UpdateAsync(x => new OrderInfo { IsSync = orders[x.Id] == JsonConvert.SerializeObject(x) }, x => orders.ContainsKey(x.Id));
+                    await App.Current.ServiceProvider.GetService<OrderDishesRepository>().UpdateAsync(x => new OrderDishes { IsSync = dishes[x.Id] == JsonConvert.SerializeObject(x) }, x => dishes.ContainsKey(x.Id));
                 }
             }
             catch (Exception ex)
