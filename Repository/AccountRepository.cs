@@ -21,7 +21,7 @@ namespace Repository
         }
 
         /// <summary>
-        /// 首次在线登录后保存本地账号（密码存 MD5，租户取当前会话）
+        /// 首次在线登录后保存本地账号（密码存 MD5，验证码登录无密码；租户取当前会话）
         /// </summary>
         public Task<bool> CreateAccountInfoAsync(Guid id, string tenant, string userName, string password, string tenantName, string realName, string logo)
         {
@@ -30,7 +30,7 @@ namespace Repository
                 Id = id,
                 Tenant = tenant,
                 UserName = userName,
-                Password = Utils.Get_MD5(password),
+                Password = password == null ? null : Utils.Get_MD5(password),
                 TenantName = tenantName,
                 RealName = realName,
                 Logo = logo,

@@ -40,6 +40,15 @@ namespace Services
             var svc = new ActivationApi();
             var loginResult = await svc.LoginV2Async(tenant, userName, password);
             if (loginResult.Code == -2) throw new CustomException(loginResult.Message, -1);
+            return await SignInAsync(svc, loginResult, tenant, userName, password, c => c.LoginV2Async(tenant, userName, password));
+        }
+
+        /// <summary>
+        /// 云端登录之后：本地账户（无则创建）、令牌与会话、拉取同步数据。
+        /// password 为 null 时是验证码登录：云端已校验，不比对也不改本地密码
+        /// </summary>
+        private async Task<AccountDto> SignInAsync(ActivationApi svc, LoginResponseModel loginResult, string tenant, string userName, string password, Func<CloudApiBase, Task> cloudLogin)
+        {
             var entity = await _repository.GetAccountInfoAsync(tenant, userName);
             var accountInfo = await svc.GetTenantInfoAsync<AccountDto>();
             if (accountInfo != null)
@@ -50,7 +59,7 @@ namespace Services
             if (loginResult.Code == 0)
             {
                 var userSvc = new UserApi();
-                await userSvc.LoginV2Async(tenant, userName, password);
+                await cloudLogin(userSvc);
                 var property = await userSvc.GetMyPropertyAsync();
                 tenantName = property.tenantName;
                 realName = userName == "1001" ? "管理员" : property.name;
@@ -66,7 +75,8 @@ namespace Services
 
             entity = await _repository.GetAccountInfoAsync(tenant, userName);
             if (entity == null) throw new CustomException("账号或密码错误", -1);
-            if (!(entity.Password == Utils.Get_MD5(password) || (loginResult.Code == 0 && entity.Password == password)))
+            // 云端已登录时，验证码登录与验证码登录所建（尚无密码）的本地账户不比对密码
+            if (!((loginResult.Code == 0 && (password == null || entity.Password == null || entity.Password == password)) || entity.Password == Utils.Get_MD5(password)))
             {
                 throw new CustomException("账号或密码错误", -1);
             }
@@ -92,9 +102,9 @@ namespace Services
             YtSession<Guid>.Id = dto.Id;
             YtSession<bool>.WorkingStatus = dto.IsWorking;
             YtSession<string>.TenantName = tenantName;
-            await PullSyncDateAsync(tenant, userName, password);
+            await PullSyncDateAsync(cloudLogin);
             entity.LastModificationTime = DateTime.Now;
-            if (entity.Password != Utils.Get_MD5(password))
+            if (password != null && entity.Password != Utils.Get_MD5(password))
             {
                 entity.Password = Utils.Get_MD5(password);
             }
@@ -128,10 +138,10 @@ namespace Services
         /// 拉取同步数据
         /// </summary>
         /// <returns></returns>
-        private static async Task PullSyncDateAsync(string tenant, string userName, string password)
+        private static async Task PullSyncDateAsync(Func<CloudApiBase, Task> cloudLogin)
         {
             var syncService = new SyncServiceApi();
-            await syncService.LoginAsync(tenant, userName, password);
+            await cloudLogin(syncService);
             await syncService.PullAsync(0);
         }
 
@@ -157,11 +167,15 @@ namespace Services
         }
 
         /// <summary>
-        /// 手机号验证码登录：云端接口与本地账户都没有按手机号验证码登录的途径，故如实拒绝
+        /// 手机号验证码登录：云端校验验证码，商户号与账号取自云端
         /// </summary>
         public async Task<AccountDto> SmsLoginAsync(string phone, string smsCode)
         {
-            throw new CustomException("暂不支持短信验证码登录", -1);
+            var svc = new ActivationApi();
+            var loginResult = await svc.SmsLoginAsync(phone, smsCode);
+            if (loginResult.Code != 0) throw new CustomException(loginResult.Message, -1);
+            var accountInfo = await svc.GetTenantInfoAsync<AccountDto>();
+            return await SignInAsync(svc, loginResult, accountInfo.Tenant, accountInfo.UserName, null, c => c.LoginAsync(svc));
         }
 
         public async Task<AccountDto> LastLoginInfoAsync()

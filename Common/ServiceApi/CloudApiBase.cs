@@ -27,19 +27,26 @@ namespace Common
         /// <summary>
         /// 登录（v2）：Code 0 成功，-2 账号或密码错误，-1 云端不可用（不抛异常）
         /// </summary>
-        public async Task<LoginResponseModel> LoginV2Async(string tenant, string userName, string password)
+        public Task<LoginResponseModel> LoginV2Async(string tenant, string userName, string password)
         {
-            try
-            {
-                var result = await RequestAsync<LoginResponseModel>(HttpMethod.Post, "account/login", new { Tenant = tenant, UserName = userName, Password = password });
-                _token = result.Code == 0 ? result.Token : null;
-                return result;
-            }
-            catch (Exception ex)
-            {
-                _token = null;
-                return new LoginResponseModel { Code = -1, Message = ex.Message };
-            }
+            return SignInAsync("account/login", new { Tenant = tenant, UserName = userName, Password = password });
+        }
+
+        /// <summary>
+        /// 手机号验证码登录：Code 0 成功，-2 手机号或验证码错误，-1 云端不可用（不抛异常）
+        /// </summary>
+        public Task<LoginResponseModel> SmsLoginAsync(string phone, string code)
+        {
+            return SignInAsync("account/smslogin", new { Phone = phone, Code = code });
+        }
+
+        /// <summary>
+        /// 沿用另一客户端的登录（验证码只能用一次）
+        /// </summary>
+        public Task LoginAsync(CloudApiBase signedIn)
+        {
+            _token = signedIn._token;
+            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -48,6 +55,21 @@ namespace Common
         public Task<LoginResponseModel> LoginAsync(string tenant, string userName, string password)
         {
             return LoginV2Async(tenant, userName, password);
+        }
+
+        private async Task<LoginResponseModel> SignInAsync(string path, object data)
+        {
+            try
+            {
+                var result = await RequestAsync<LoginResponseModel>(HttpMethod.Post, path, data);
+                _token = result.Code == 0 ? result.Token : null;
+                return result;
+            }
+            catch (Exception ex)
+            {
+                _token = null;
+                return new LoginResponseModel { Code = -1, Message = ex.Message };
+            }
         }
 
         /// <summary>

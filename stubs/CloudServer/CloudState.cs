@@ -20,6 +20,7 @@ namespace CloudServer
         private readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         private readonly List<Bill> _bills = new List<Bill>();
         private readonly List<Payment> _payments = new List<Payment>();
+        private readonly Dictionary<string, string> _smsCodes = new Dictionary<string, string>();
         private int _sequence;
 
         public Tenant Tenant { get; set; }
@@ -51,6 +52,14 @@ namespace CloudServer
                 if (route == "account/login")
                 {
                     return Login(A<string>(args, "Tenant"), A<string>(args, "UserName"), A<string>(args, "Password"));
+                }
+                if (route == "account/smscode")
+                {
+                    return SmsCode(A<string>(args, "Phone"));
+                }
+                if (route == "account/smslogin")
+                {
+                    return SmsLogin(A<string>(args, "Phone"), A<string>(args, "Code"));
                 }
                 _sessions.TryGetValue(token ?? "", out var account);
                 if (account == null && !(tenantId == Tenant.Id && route.Split('/')[0] is "member" or "tuangou" or "payment"))
@@ -124,9 +133,32 @@ namespace CloudServer
         private object Login(string tenant, string userName, string password)
         {
             var account = tenant == Tenant.Code ? Accounts.FirstOrDefault(a => a.UserName == userName) : null;
-            if (account == null || account.Password != password)
+            return SignIn(account != null && account.Password == password ? account : null, "商户号、账号或密码错误");
+        }
+
+        /// <summary>
+        /// Makes a random 6-digit code for the account with this phone; the answer stands for the text message.
+        /// </summary>
+        private string SmsCode(string phone)
+        {
+            var account = Accounts.FirstOrDefault(a => a.Phone != null && a.Phone == phone) ?? throw Fail("手机号未注册", 404);
+            return _smsCodes[account.Phone] = Random.Shared.Next(1000000).ToString("D6");
+        }
+
+        /// <summary>
+        /// Signs in with the code last sent to this phone; a code is good once.
+        /// </summary>
+        private object SmsLogin(string phone, string code)
+        {
+            var valid = phone != null && code != null && _smsCodes.TryGetValue(phone, out var sent) && sent == code && _smsCodes.Remove(phone);
+            return SignIn(valid ? Accounts.First(a => a.Phone == phone) : null, "手机号或验证码错误");
+        }
+
+        private object SignIn(Account account, string refusal)
+        {
+            if (account == null)
             {
-                return new { Code = -2, Message = "商户号、账号或密码错误" };
+                return new { Code = -2, Message = refusal };
             }
             var token = Guid.NewGuid().ToString("N");
             _sessions[token] = account;
@@ -416,6 +448,7 @@ namespace CloudServer
         public Guid Id { get; set; }
         public string UserName { get; set; }
         public string Password { get; set; }
+        public string Phone { get; set; }
         public string RealName { get; set; }
         public string[] Roles { get; set; }
         public JToken Configuration { get; set; }

@@ -2,6 +2,7 @@ using Common;
 using Common.Enums;
 using Entitys;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Repository;
 using Services.Dto;
@@ -14,8 +15,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Runtime.Caching;
+using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -85,12 +88,26 @@ namespace LocalService.Tests
             Assert.Null(YtSession<AccountSession>.CurrentUser);
         }
 
-        // S1 SMS sign-in: neither the cloud nor the local account offers it, so it is refused
+        // S1 SMS sign-in: the cloud texts a code (answered over HTTP by its stand-in) that signs in once
         [Fact]
-        public async Task SmsSignInIsRefused()
+        public async Task SmsSignInTakesTheTextedCodeOnce()
         {
+            StandIns.EnsureStarted();
             var account = AppServices.Build().GetService<IAccountService>();
-            Assert.Equal(-1, (await Assert.ThrowsAsync<CustomException>(() => account.SmsLoginAsync("13800000001", "1234"))).Code);
+            using var http = new HttpClient();
+            Task<HttpResponseMessage> AskCodeAsync(string phone) => http.PostAsync($"{Config.CloudBaseAddress}api/account/smscode",
+                new StringContent(JsonConvert.SerializeObject(new { Phone = phone }), Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.NotFound, (await AskCodeAsync("13800000009")).StatusCode);
+            var code = JsonConvert.DeserializeObject<string>(await (await AskCodeAsync("13900000002")).Content.ReadAsStringAsync());
+
+            var dto = await account.SmsLoginAsync("13900000002", code);
+            Assert.Equal(("10001", "1002", TenantId, "示例餐厅"), (dto.Tenant, dto.UserName, dto.TenantId, dto.TenantName));
+            Assert.Equal(dto.Id, ((AccountSession)MemoryCache.Default[dto.Token]).Id);
+            Assert.Equal(-1, (await Assert.ThrowsAsync<CustomException>(() => account.SmsLoginAsync("13900000002", code))).Code);
+            var next = JsonConvert.DeserializeObject<string>(await (await AskCodeAsync("13900000002")).Content.ReadAsStringAsync());
+            Assert.Equal(-1, (await Assert.ThrowsAsync<CustomException>(() => account.SmsLoginAsync("13900000002", next == "000000" ? "000001" : "000000"))).Code);
+            // the account row the SMS sign-in made takes the password sign-in too
+            Assert.Equal(dto.Id, (await account.LoginAsync("10001", "1002", "654321")).Id);
         }
 
         // S2 tenant info, user configuration, role menus, user property, report IP / device code
