@@ -1,7 +1,9 @@
 // Stand-in for the cloud's MQTT broker: an MQTTnet server on 127.0.0.1 through which the cloud
 // stand-in pushes messages to LocalService (topic lsp{tenantId}). Any user name and password are accepted.
+// What the cloud pushes to a topic nobody subscribes is kept and delivered when a client subscribes to it.
 using MQTTnet;
 using MQTTnet.Server;
+using System.Collections.Generic;
 using System.Net;
 using System.Threading.Tasks;
 
@@ -10,6 +12,7 @@ using System.Threading.Tasks;
 /// </summary>
 public static class MqttBroker
 {
+    private static readonly Dictionary<string, List<MqttApplicationMessage>> _pending = new Dictionary<string, List<MqttApplicationMessage>>();
     private static MqttServer _server;
 
     /// <summary>Starts the broker on 127.0.0.1:port.</summary>
@@ -22,6 +25,27 @@ public static class MqttBroker
             .WithDefaultEndpointPort(port)
             .Build();
         _server = new MqttServerFactory().CreateMqttServer(options);
+        _server.ApplicationMessageNotConsumedAsync += e =>
+        {
+            lock (_pending)
+            {
+                var topic = e.ApplicationMessage.Topic;
+                (_pending.TryGetValue(topic, out var kept) ? kept : _pending[topic] = new List<MqttApplicationMessage>()).Add(e.ApplicationMessage);
+            }
+            return Task.CompletedTask;
+        };
+        _server.ClientSubscribedTopicAsync += async e =>
+        {
+            List<MqttApplicationMessage> kept;
+            lock (_pending)
+            {
+                _pending.Remove(e.TopicFilter.Topic, out kept);
+            }
+            foreach (var message in kept ?? new List<MqttApplicationMessage>())
+            {
+                await _server.InjectApplicationMessage(new InjectedMqttApplicationMessage(message) { SenderClientId = "cloud" });
+            }
+        };
         await _server.StartAsync();
     }
 

@@ -90,14 +90,15 @@ namespace LocalService.Tests
             StandIns.EnsureStarted();
             var provider = AppServices.Build();
             App.Current.ServiceProvider = provider;
-            var tenantId = Guid.Parse("7a3c1e52-0000-4000-8000-000000000001");
             // As App starts MQTT and hands each message to the event bus (App.ShowMyInformation).
             var mqtt = new MQTT();
             EventHandler<TestEventArgs> showMyInformation = async (sender, e) => await ProxyLazy.Value.SetEvent<string>((EventsDefinition)e.Type, e.Message);
             mqtt.Subscribe += showMyInformation;
-            await mqtt.ClientStart("demo_user", "<MQTT_PASSWORD>", tenantId);
+            // No auth file, so no tenant at start: App subscribes only after the sign-in (StartSubMessage).
+            await mqtt.ClientStart("demo_user", "<MQTT_PASSWORD>", null);
 
             await provider.GetService<Services.Interfaces.IAccountService>().LoginAsync("10001", "1001", "123456");
+            await mqtt.ClientSubscribeTopic($"lsp{YtSession<Guid>.TenantId}");
 
             var dishes = provider.GetService<DishesRepository>();
             for (var i = 0; i < 50 && (await dishes.GetListAsync()).Count < 4; i++)
