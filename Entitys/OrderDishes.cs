@@ -34,6 +34,8 @@ namespace Entitys
         public bool IsReturn { get; set; }
         public decimal RefundAmount { get; set; }
         public bool IsGive { get; set; }
+        /// <summary>是否串菜</summary>
+        public bool IsCrossDishes { get; set; }
         public bool IsPackage { get; set; }
         public bool IsMemberPrice { get; set; }
         public bool IsTemporaryDishes { get; set; }

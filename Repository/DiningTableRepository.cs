@@ -29,7 +29,7 @@ namespace Repository
         {
             var list = await AsQueryable()
                 .Includes(x => x.Orders)
-                .WhereIF(!string.IsNullOrWhiteSpace(keyword), x => x.MnemonicCode.ToString() == keyword || x.Name.Contains(keyword))
+                .WhereIF(!string.IsNullOrWhiteSpace(keyword), x => x.MnemonicCode.ToString().Contains(keyword) || x.Name.Contains(keyword))
                 .WhereIF(status != default, x => x.Status == status)
                 .WhereIF(diningTableAreaId != null, x => x.DiningTableAreaId == diningTableAreaId)
                 .WhereIF(diningTableId != null, x => x.Id == diningTableId)

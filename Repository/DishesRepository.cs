@@ -26,7 +26,7 @@ namespace Repository
         public Task<List<Dishes>> GetListAsync(string keyword, Guid? classifyId)
         {
             return AsQueryable()
-                .WhereIF(!string.IsNullOrWhiteSpace(keyword), x => x.MnemonicCode.ToString() == keyword || x.Name.Contains(keyword) || x.MemoryPyCode.Contains(keyword))
+                .WhereIF(!string.IsNullOrWhiteSpace(keyword), x => x.MnemonicCode.ToString().Contains(keyword) || x.Name.Contains(keyword) || x.MemoryPyCode.Contains(keyword))
                 .WhereIF(classifyId != null, x => x.DishesClassifyId == classifyId)
                 .ToListAsync();
         }

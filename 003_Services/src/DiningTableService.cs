@@ -206,11 +206,12 @@ namespace Services
         public async Task<bool> MergeTableAsync(string orderNo, Guid toDiningTableId)
         {
             var order = await _orderInfoRepository.GetInfoById(orderNo);
-            var toOrder = await _orderInfoRepository.GetFirstAsync(x => x.DiningTableId == toDiningTableId && x.Status == OrderStatus.Ordering);
+            var toOrder = await _orderInfoRepository.GetFirstAsync(x => x.DiningTableId == toDiningTableId && x.Status == OrderStatus.Ordering && x.OrderNo != orderNo);
             if (order?.Status != OrderStatus.Ordering || toOrder == null || toOrder.Id == order.Id) throw new CustomException("状态不正确");
             foreach (var item in order.Dishes)
             {
                 item.OrderId = toOrder.Id;
+                item.IsSync = false;
             }
 
             await _orderDishesRepository.UpdateRangeAsync(order.Dishes);
@@ -285,6 +286,7 @@ namespace Services
             {
                 diningTable.NumberDine = newDiningTable.NumberDine;
                 diningTable.DiningTableAreaId = newDiningTable.DiningTableAreaId;
+                diningTable.DiningTableAreaName = newDiningTable.DiningTableAreaName;
                 diningTable.DiningTableType = newDiningTable.DiningTableType;
                 diningTable.MnemonicCode = newDiningTable.MnemonicCode;
                 diningTable.Name = newDiningTable.Name;

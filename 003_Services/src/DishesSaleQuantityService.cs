@@ -25,10 +25,10 @@ namespace Services
             _repository.AsSugarClient().Close();
             var result = await _repository.GetListAsync(x => x.IsSaleQuantityControl == true);
             var dto = MapperUtil.GetMapper().Map<List<Dishes>, List<DishesSaleQuantityDto>>(result);
-            // One order query starts at the earliest setting date among the limited dishes, and
-            // the loop below narrows it per dish, so only one round trip is made.
+            // One order query (returned dishes left out) starts at the earliest setting date among the
+            // limited dishes, and the loop below narrows it per dish, so only one round trip is made.
             var minSettingDate =  result.Min(x => x.SaleQuantityControlSettingDate);
-            var orderDishes = await _orderDishesRepository.AsQueryable().Where(x=>x.CreationTime>= minSettingDate).Where(x => result.Select(r => r.Id).Contains(x.DishesId)).ToListAsync();
+            var orderDishes = await _orderDishesRepository.AsQueryable().Where(x=>x.CreationTime>= minSettingDate && !x.IsReturn).Where(x => result.Select(r => r.Id).Contains(x.DishesId)).ToListAsync();
             foreach (var item in dto)
             {
                 // Only orders placed on or after this dish's own setting date count. For example,
@@ -44,7 +44,7 @@ namespace Services
             var result = _repository.GetList(x => x.IsSaleQuantityControl == true);
             var dto = MapperUtil.GetMapper().Map<List<Dishes>, List<DishesSaleQuantityDto>>(result);
             var minSettingDate = result.Min(x => x.SaleQuantityControlSettingDate);
-            var orderDishes = _orderDishesRepository.GetList(x => x.CreationTime >= minSettingDate && result.Select(r => r.Id).Contains(x.DishesId));
+            var orderDishes = _orderDishesRepository.GetList(x => x.CreationTime >= minSettingDate && !x.IsReturn && result.Select(r => r.Id).Contains(x.DishesId));
             foreach (var item in dto)
             {
                 // A dish with no setting date counts no orders, so its remaining count equals its

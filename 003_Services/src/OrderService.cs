@@ -347,7 +347,7 @@ namespace Services
             {
                 throw new CustomException("请先撤销核验后再操作");
             }
-            var list = dishes.Take(dto.Count).ToList();
+            var list = dishes.Where(x => !x.IsReturn).Take(dto.Count).ToList();
             foreach (var item in list)
             {
                 item.IsReturn = true;
@@ -379,7 +379,13 @@ namespace Services
         {
             var order = await _repository.GetFirstAsync(x => x.OrderNo == orderNo);
             if (order.Status != OrderStatus.Ordering) throw new CustomException("状态不正确");
-
+            var list = order.Dishes.Where(x => !x.IsReturn).ToList();
+            foreach (var item in list)
+            {
+                item.IsCrossDishes = isCrossDishes;
+                item.IsSync = false;
+            }
+            await _orderDishesRepository.UpdateRangeAsync(list);
             return true;
         }
 

@@ -24,10 +24,10 @@ namespace Services
 
         public async Task<List<PeripheralDto>> GetListAsync(PeripheralType? type)
         {
-            // Only the current tenant's rows are returned. When type is PeripheralType.Empty the
+            // Only the current tenant's rows are returned. When type is null or PeripheralType.Empty the
             // type filter is dropped and every peripheral of the tenant is listed.
             List<Peripheral> entity = await _repository.AsQueryable().Where(x =>  x.TenantId == YtSession<Guid>.TenantId)
-                .WhereIF(type != PeripheralType.Empty, x => x.PeripheralType == type).ToListAsync();
+                .WhereIF(type != null && type != PeripheralType.Empty, x => x.PeripheralType == type).ToListAsync();
             var dto = MapperUtil.GetMapper().Map<List<Peripheral>, List<PeripheralDto>>(entity);
             return dto;
         }

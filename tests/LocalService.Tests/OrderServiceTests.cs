@@ -84,11 +84,11 @@ namespace LocalService.Tests
             var printer = await PrinterAsync(provider, TicketType.Withdraw, TicketType.Urge, TicketType.Transfer);
             var orders = provider.GetService<IOrderService>();
             var tables = provider.GetService<IDiningTableService>();
-            var lines = Lines(chicken, 2).Concat(Lines(cucumber, 1)).ToList();
-            lines[2].IsPackage = true;
+            var lines = Lines(chicken, 3).Concat(Lines(cucumber, 1)).ToList();
+            lines[3].IsPackage = true;
             var no = await OpenAsync(provider, a1, lines);
             Task<List<OrderDishes>> Rows() => orders.GetOrderDishesOriginalAsync(no);
-            Assert.Equal(new[] { 12m, 38m, 38m }, (await Rows()).Select(x => x.DishesPrice).OrderBy(x => x));
+            Assert.Equal(new[] { 12m, 38m, 38m, 38m }, (await Rows()).Select(x => x.DishesPrice).OrderBy(x => x));
             Assert.True((await orders.GetInfoAsync(no)).IsPurchase);
             Assert.Equal(DiningTableStatus.TableFrozen, await tables.GetDiningTableStatus(a1));
 
@@ -102,11 +102,15 @@ namespace LocalService.Tests
             Assert.True(await orders.ReturnDishesAsync(new ReturnDishesDto { OrderNo = no, OrderDishesId = discounted.Id, Count = 1 }));
             var returned = Assert.Single(await Rows(), x => x.IsReturn);
             Assert.Equal((discounted.Id, 38m, 0m), (returned.Id, returned.RefundAmount, returned.DishesPrice));
+            // one more from the group takes a row not yet returned
+            Assert.True(await orders.ReturnDishesAsync(new ReturnDishesDto { OrderNo = no, OrderDishesGroup = chicken.Id.ToString(), Count = 1 }));
+            Assert.Equal(new[] { 38m, 38m }, (await Rows()).Where(x => x.IsReturn).Select(x => x.RefundAmount));
             Assert.True(await orders.SetIsGiveAsync(new SetDishesIsGiveDto { OrderNo = no, OrderDishesGroup = cucumber.Id.ToString(), Count = 1 }));
             Assert.Equal(cucumber.Id, Assert.Single(await Rows(), x => x.IsGive).DishesId);
             Assert.True(await orders.CancelPackageAsync(new OrderBaseDto { OrderNo = no, DishesId = cucumber.Id }));
             Assert.DoesNotContain(await Rows(), x => x.IsPackage);
             Assert.True(await orders.SetCrossDishesStatusAsync(no, true));
+            Assert.All(await orders.GetOrderDishesAsync(no), x => Assert.Equal(!x.IsReturn, x.IsCrossDishes));
             // 只剩一份宫保鸡丁计价
             Assert.Equal(38m, (await orders.GetOrderInfoAsync(no)).BillAmount);
             Assert.Equal(38m, (await orders.GetSettleAccountInfoAsync()).UnsettledAmount);
@@ -117,9 +121,9 @@ namespace LocalService.Tests
             Assert.Equal(a2, (await orders.GetInfoAsync(no)).DiningTableId);
             Assert.Equal((DiningTableStatus.TableIdle, DiningTableStatus.TableFrozen), (await tables.GetDiningTableStatus(a1), await tables.GetDiningTableStatus(a2)));
 
-            // 退菜单、催菜单到后厨，转台单前台后厨各一张
-            var tickets = await TicketsAsync(printer, 4);
-            Assert.Equal(new[] { 6, 6, 11, 12 }, tickets.Select(x => x.TicketType).OrderBy(x => x));
+            // 两张退菜单、催菜单到后厨，转台单前台后厨各一张
+            var tickets = await TicketsAsync(printer, 5);
+            Assert.Equal(new[] { 6, 6, 11, 11, 12 }, tickets.Select(x => x.TicketType).OrderBy(x => x));
             Assert.All(tickets, x => Assert.Equal(no, Value(x, "ddh")));
             Assert.Equal("宫保鸡丁", tickets.Single(x => x.TicketType == 12).Dishes.Single().cpm);
             Assert.All(tickets.Where(x => x.TicketType == 6), x => Assert.Equal("A2", Value(x, "zh")));

@@ -305,6 +305,7 @@ namespace LocalService.Tests
             var peripherals = provider.GetService<IPeripheralService>();
             Assert.True(await peripherals.AddAsync(new PeripheralDto { Name = "钱箱", PeripheralType = PeripheralType.CashBoxDriver, Port = "COM1" }));
             var box = Assert.Single(await peripherals.GetListAsync(PeripheralType.Empty));
+            Assert.Equal(box.Id, Assert.Single(await peripherals.GetListAsync(null)).Id);
             Assert.True(box.Status);
             box.Port = "LTP7";
             box.ModelNumber = "X1";

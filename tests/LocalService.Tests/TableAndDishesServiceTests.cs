@@ -58,6 +58,9 @@ namespace LocalService.Tests
             Assert.Equal(new[] { "快餐1" }, (await svc.GetListAsync(null, default, null, fast)).Select(x => x.Name));
             // the plain list hides fast-food tables
             Assert.Equal(new[] { "A1", "B2" }, (await svc.GetListAsync()).Select(x => x.Name).OrderBy(x => x));
+            // the keyword matches the mnemonic code as text containing it
+            await svc.SyncTableAsync(new DiningTableSyncDto { Id = Guid.NewGuid(), Name = "C1", MnemonicCode = 23 });
+            Assert.Equal(new[] { "C1" }, (await svc.GetListAsync("3", default, null, null)).Select(x => x.Name));
         }
 
         // S4 list: bill of the newest order, timer text, diners, status repair; S31 TableTimePresentationRules
@@ -100,9 +103,9 @@ namespace LocalService.Tests
             }
             await svc.SetTableStatusAsync(t1, DiningTableStatus.TableFrozen);
             // an update keeps the table's status
-            Assert.True(await svc.SyncTableAsync(new DiningTableSyncDto { Id = t1, Name = "A1", NumberDine = 6, DiningTableAreaId = a2 }));
+            Assert.True(await svc.SyncTableAsync(new DiningTableSyncDto { Id = t1, Name = "A1", NumberDine = 6, DiningTableAreaId = a2, DiningTableAreaName = "包间" }));
             var row = await tables.GetFirstAsync(x => x.Id == t1);
-            Assert.Equal(("A1", 6, a2, DiningTableStatus.TableFrozen), (row.Name, row.NumberDine, row.DiningTableAreaId, row.Status));
+            Assert.Equal(("A1", 6, a2, "包间", DiningTableStatus.TableFrozen), (row.Name, row.NumberDine, row.DiningTableAreaId, row.DiningTableAreaName, row.Status));
             Assert.Equal(DiningTableStatus.TableIdle, (await tables.GetFirstAsync(x => x.Id == t2)).Status);
 
             Assert.True(await svc.SyncDeleteTableAsync(new DiningTableDto { Id = t2 }));
@@ -156,6 +159,15 @@ namespace LocalService.Tests
             // a cancelled order, or a table that does not exist
             await Assert.ThrowsAsync<CustomException>(() => svc.JointTableAsync("A", t3));
             await Assert.ThrowsAsync<CustomException>(() => svc.JointTableAsync("B", Guid.NewGuid()));
+
+            // after the joint, B merges into the other open order on its own table, and the moved dishes go to the cloud again
+            var rows = (await orders.GetInfoById("B")).Dishes;
+            rows.ForEach(x => x.IsSync = true);
+            await provider.GetService<OrderDishesRepository>().UpdateRangeAsync(rows);
+            Assert.True(await svc.MergeTableAsync("B", t2));
+            var joint = await orders.GetInfoById("C");
+            Assert.Equal(new[] { 5m, 10m, 20m, 30m }, joint.Dishes.Select(x => x.DishesPrice).OrderBy(x => x));
+            Assert.All(joint.Dishes, x => Assert.False(x.IsSync));
         }
 
         // S7 dish list (keyword, classify, member price, sold-out counts, set meals), classifies, all statuses
@@ -171,6 +183,7 @@ namespace LocalService.Tests
             await svc.SyncDishesAsync(Dish(cucumber, "拍黄瓜", cold, 1, new DishesSpecificationDto { Id = Guid.NewGuid(), BasicPrice = 10, MemberPrice = 8 }));
             var package = Dish(set, "单人套餐", hot, 2, new DishesSpecificationDto { Id = Guid.NewGuid(), BasicPrice = 50, MemberPrice = 45 });
             package.IsPackage = true;
+            package.MnemonicCode = 12;
             package.Package = new List<PackageGroupDto> { new PackageGroupDto { Name = "主菜", DishesList = new List<PackageDishesDto> { new PackageDishesDto { DishesId = fish, DishesSpecificationId = large, Count = 2 } } } };
             await svc.SyncDishesAsync(package);
 
@@ -190,6 +203,7 @@ namespace LocalService.Tests
             Assert.Equal(set, list[2].PackageId);
 
             Assert.Equal(new[] { "拍黄瓜" }, (await svc.GetListAsync("黄瓜", null, null)).Select(x => x.Name));
+            Assert.Equal(new[] { "单人套餐" }, (await svc.GetListAsync("1", null, null)).Select(x => x.Name));
             Assert.Equal(new[] { "鱼香肉丝", "单人套餐" }, (await svc.GetListAsync(null, hot, null)).Select(x => x.Name));
             // member price: the lowest member price starts, sizes sorted by member price
             var member = (await svc.GetListAsync("鱼香", null, Guid.NewGuid())).Single();
@@ -245,7 +259,8 @@ namespace LocalService.Tests
             Assert.True(await svc.SetCountAsync(new SettingDishesSaleQuantityDto { DishesId = fish, Count = 5 }));
             Assert.True(await svc.SetCountAsync(new SettingDishesSaleQuantityDto { DishesId = rice, Count = 9 }));
             Assert.False(await svc.SetCountAsync(new SettingDishesSaleQuantityDto { DishesId = Guid.NewGuid(), Count = 1 }));
-            await rows.InsertRangeAsync(new List<OrderDishes> { Row(order, 30m, dishesId: fish), Row(order, 30m, dishesId: fish) });
+            // a returned dish is not counted
+            await rows.InsertRangeAsync(new List<OrderDishes> { Row(order, 30m, dishesId: fish), Row(order, 30m, dishesId: fish), Row(order, 30m, dishesId: fish, isReturn: true) });
             var list = await svc.GetListAsync();
             Assert.Equal(new[] { ("鱼香肉丝", 5, 3), ("米饭", 9, 9) }, list.OrderBy(x => x.Count).Select(x => (x.Name, x.Count, x.ResidueCount)));
             Assert.Equal(list.Select(x => (x.Id, x.ResidueCount)).OrderBy(x => x.Id), svc.GetList().Select(x => (x.Id, x.ResidueCount)).OrderBy(x => x.Id));

@@ -151,6 +151,11 @@ namespace Services.Dto.Orders
         public System.Boolean IsGive { get; set; }
 
         /// <summary>
+        /// 是否串菜
+        /// </summary>
+        public bool IsCrossDishes { get; set; }
+
+        /// <summary>
         /// 是否会员价
         /// </summary>
         public bool IsMemberPrice { get; set; }
