@@ -207,7 +207,7 @@ namespace Services
         {
             var order = await _orderInfoRepository.GetInfoById(orderNo);
             var toOrder = await _orderInfoRepository.GetFirstAsync(x => x.DiningTableId == toDiningTableId && x.Status == OrderStatus.Ordering && x.OrderNo != orderNo);
-            if (order?.Status != OrderStatus.Ordering || toOrder == null || toOrder.Id == order.Id) throw new CustomException("状态不正确");
+            if (order?.Status != OrderStatus.Ordering || toOrder == null) throw new CustomException("状态不正确");
             foreach (var item in order.Dishes)
             {
                 item.OrderId = toOrder.Id;
