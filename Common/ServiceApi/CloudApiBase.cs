@@ -2,6 +2,7 @@ using Common.ServiceApi.ResponseModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -21,6 +22,9 @@ namespace Common
 
         private string _token;
 
+        /// <summary>验证码登录所得令牌，按商户号与账号（验证码登录的会话没有密码）</summary>
+        private static readonly ConcurrentDictionary<(string, string), string> _smsTokens = new ConcurrentDictionary<(string, string), string>();
+
         /// <summary>是否已登录云端</summary>
         protected bool IsLoggedIn => _token != null;
 
@@ -35,9 +39,15 @@ namespace Common
         /// <summary>
         /// 手机号验证码登录：Code 0 成功，-2 手机号或验证码错误，-1 云端不可用（不抛异常）
         /// </summary>
-        public Task<LoginResponseModel> SmsLoginAsync(string phone, string code)
+        public async Task<LoginResponseModel> SmsLoginAsync(string phone, string code)
         {
-            return SignInAsync("account/smslogin", new { Phone = phone, Code = code });
+            var result = await SignInAsync("account/smslogin", new { Phone = phone, Code = code });
+            if (result.Code == 0)
+            {
+                var account = await RequestAsync<AccountSession>(HttpMethod.Get, "account/info", null);
+                _smsTokens[(account.Tenant, account.UserName)] = _token;
+            }
+            return result;
         }
 
         /// <summary>
@@ -50,10 +60,16 @@ namespace Common
         }
 
         /// <summary>
-        /// 登录
+        /// 登录；无密码时是当前会话账号的验证码登录，沿用其令牌
         /// </summary>
         public Task<LoginResponseModel> LoginAsync(string tenant, string userName, string password)
         {
+            var user = YtSession<AccountSession>.CurrentUser;
+            if (password == null && user?.Tenant == tenant && user?.UserName == userName && _smsTokens.TryGetValue((tenant, userName), out var token))
+            {
+                _token = token;
+                return Task.FromResult(new LoginResponseModel { Code = 0, Token = token });
+            }
             return LoginV2Async(tenant, userName, password);
         }
 

@@ -103,6 +103,11 @@ namespace LocalService.Tests
             var dto = await account.SmsLoginAsync("13900000002", code);
             Assert.Equal(("10001", "1002", TenantId, "示例餐厅"), (dto.Tenant, dto.UserName, dto.TenantId, dto.TenantName));
             Assert.Equal(dto.Id, ((AccountSession)MemoryCache.Default[dto.Token]).Id);
+            // the SMS session has no password: its cloud calls take the SMS sign-in, which no other caller gets
+            YtSession<string>.Token = dto.Token;
+            Assert.Equal(new[] { "order" }, JArray.Parse(await account.GetUserRoleMenusAsync()).Select(m => (string)m["Code"]));
+            YtSession<string>.Token = null;
+            await Assert.ThrowsAsync<CustomException>(() => account.UpdateIpAddressAsync(TenantId, "10001", "1002", null, "127.0.0.1"));
             Assert.Equal(-1, (await Assert.ThrowsAsync<CustomException>(() => account.SmsLoginAsync("13900000002", code))).Code);
             var next = JsonConvert.DeserializeObject<string>(await (await AskCodeAsync("13900000002")).Content.ReadAsStringAsync());
             Assert.Equal(-1, (await Assert.ThrowsAsync<CustomException>(() => account.SmsLoginAsync("13900000002", next == "000000" ? "000001" : "000000"))).Code);
