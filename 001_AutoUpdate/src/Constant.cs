@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using System.Windows;
 
@@ -7,7 +8,7 @@ namespace AutoUpdate;
 
 public static class Constant
 {
-    public static string Host = "http://download.updates.example/";
+    public static string Host = "https://download.updates.example/";
 
     public static string DownloadDirect { get; private set; }
     public static string UnzipDirect { get; private set; }
@@ -44,7 +45,7 @@ public static class Constant
 
     public static long ToLongVersion(string version)
     {
-        return long.Parse(version.Replace("V","").Replace(".",""));
+        return version.Replace("V","").Split('.').Aggregate(0L, (result, part) => result * 10000 + long.Parse(part));
     }
 
     public class ConfigFile

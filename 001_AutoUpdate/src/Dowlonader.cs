@@ -81,7 +81,7 @@ public static class Dowlonader
         if (!result.IsSuccessStatusCode) throw new HttpRequestException("下载更新失败");
         using (var stream =await result.Content.ReadAsStreamAsync())
         {
-            using (FileStream fileStream = new FileStream(packageName, FileMode.OpenOrCreate, FileAccess.Write))
+            using (FileStream fileStream = new FileStream(packageName, FileMode.Create, FileAccess.Write))
             {
                     stream.CopyTo(fileStream);
             }

@@ -93,7 +93,7 @@ public partial class MainWindow :Window
             }
             list.Add(files[i]);
         }
-        list.Sort();
+        list.Sort((a, b) => Constant.ToLongVersion(Path.GetFileNameWithoutExtension(a)).CompareTo(Constant.ToLongVersion(Path.GetFileNameWithoutExtension(b))));
         return list;
     }
     #region 更新
@@ -145,15 +145,15 @@ public partial class MainWindow :Window
     /// <returns></returns>
     private async Task UnzipAllPackages()
     {
-        _needUpdatePackages.Sort();
+        _needUpdatePackages.Sort((a, b) => Constant.ToLongVersion(Path.GetFileNameWithoutExtension(a)).CompareTo(Constant.ToLongVersion(Path.GetFileNameWithoutExtension(b))));
         progUpdate.Maximum = _needUpdatePackages.Count;
         for (int i = 0; i < _needUpdatePackages.Count; i++)
         {
             txbUpdate.Text = $"正在计算，第{i+1}个，共{_needUpdatePackages.Count}个";
             progUpdate.Value = i;
             await Task.Delay(30);
-            Directory.Delete(Constant.UnzipDirect, true);
-            ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"));
+            if (i == 0 && Directory.Exists(Constant.UnzipDirect)) Directory.Delete(Constant.UnzipDirect, true);
+            ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"), true);
         }
         progUpdate.Value = _needUpdatePackages.Count;
         var updateVersion = Path.GetFileNameWithoutExtension(_needUpdatePackages.Last());
@@ -195,6 +195,7 @@ public partial class MainWindow :Window
                 catch (Exception)
                 {
                     MessageBox.Show(newPath.Substring(Environment.CurrentDirectory.Length) + "文件备份失败，建议手动更新", "错误");
+                    return false;
                 }
                 await Task.Delay(30);
             }

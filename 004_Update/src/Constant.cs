@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 namespace Update
@@ -7,7 +8,7 @@ namespace Update
 #pragma warning restore format
     public static class Constant
     {
-        public static string Host = "http://download.example/";
+        public static string Host = "https://download.example/";
 
         public static string DownloadDirect { get; private set; }
 
@@ -55,7 +56,7 @@ namespace Update
 
         public static long ToLongVersion(string version)
         {
-            return long.Parse(version.Replace("V", "").Replace(".", ""));
+            return version.Replace("V", "").Split('.').Aggregate(0L, (result, part) => result * 10000 + long.Parse(part));
         }
 
         public class ConfigFile

@@ -75,7 +75,7 @@ namespace Update
                 throw new HttpRequestException("下载更新失败", null);
             }
             using Stream fs = await response.Content.ReadAsStreamAsync();
-            using var outputStream = new FileStream(packageName, FileMode.OpenOrCreate, FileAccess.Write);
+            using var outputStream = new FileStream(packageName, FileMode.Create, FileAccess.Write);
             fs.CopyTo(outputStream);
         }
 

@@ -91,7 +91,7 @@ namespace Update
                     File.Delete(files[i]);
                 }
             }
-            packages.Sort();
+            packages.Sort((a, b) => Constant.ToLongVersion(Path.GetFileNameWithoutExtension(a)).CompareTo(Constant.ToLongVersion(Path.GetFileNameWithoutExtension(b))));
             return packages;
         }
 
@@ -152,7 +152,7 @@ namespace Update
 
         private async Task UnzipAllPackages()
         {
-            _needUpdatePackages.Sort();
+            _needUpdatePackages.Sort((a, b) => Constant.ToLongVersion(Path.GetFileNameWithoutExtension(a)).CompareTo(Constant.ToLongVersion(Path.GetFileNameWithoutExtension(b))));
             progUpdate.Maximum = _needUpdatePackages.Count;
             //解压
             for (int i = 0; i < _needUpdatePackages.Count; i++)
@@ -162,8 +162,11 @@ namespace Update
                 progUpdate.Value = i;
                 await Task.Delay(30);
 
-                Directory.Delete(Constant.UnzipDirect, true);
-                ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"));
+                if (i == 0 && Directory.Exists(Constant.UnzipDirect))
+                {
+                    Directory.Delete(Constant.UnzipDirect, true);
+                }
+                ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"), true);
             }
             progUpdate.Value = _needUpdatePackages.Count;
 
@@ -212,6 +215,7 @@ namespace Update
                     catch (Exception e)
                     {
                         _ = MessageBox.Show(dstFile.Substring(Environment.CurrentDirectory.Length) + "文件备份失败，建议手动更新", "错误");
+                        return false;
                     }
                     await Task.Delay(30);
                 }
