@@ -22,6 +22,8 @@ namespace Common
             CloudBaseAddress = (string)json[nameof(CloudBaseAddress)] ?? CloudBaseAddress;
             MqttHost = (string)json[nameof(MqttHost)] ?? MqttHost;
             MqttPort = (int?)json[nameof(MqttPort)] ?? MqttPort;
+            MqttUser = (string)json[nameof(MqttUser)] ?? MqttUser;
+            MqttPassword = (string)json[nameof(MqttPassword)] ?? MqttPassword;
             AmqpHost = (string)json[nameof(AmqpHost)] ?? AmqpHost;
             AmqpPort = (int?)json[nameof(AmqpPort)] ?? AmqpPort;
             AmqpUser = (string)json[nameof(AmqpUser)] ?? AmqpUser;
@@ -43,6 +45,11 @@ namespace Common
         public static string MqttHost { get; set; } = "127.0.0.1";
 
         public static int MqttPort { get; set; } = 1883;
+
+        /// <summary>MQTT 账号与密码，只在 Config.json 中</summary>
+        public static string MqttUser { get; set; }
+
+        public static string MqttPassword { get; set; }
 
         /// <summary>AMQP 服务器</summary>
         public static string AmqpHost { get; set; } = "127.0.0.1";

@@ -128,10 +128,9 @@ namespace LocalService
             // Current is usable inside the constructor because Application.Current is set when the
             // App base constructor runs, and ServiceProvider was assigned just above.
             MQTT mqtt = Current.ServiceProvider.GetService(typeof(MQTT)) as MQTT;
-            // The handler is also attached again in StartSubMessage, so each infoEvent adds
-            // another subscription and a message may be dispatched more than once.
+            // StartSubMessage attaches the handler again only after removing it, so each message is dispatched once.
             mqtt.Subscribe += ShowMyInformation;//绑定订阅MQTT
-            mqtt.ClientStart("demo_user", "<MQTT_PASSWORD>", TenantId);
+            mqtt.ClientStart(Config.MqttUser, Config.MqttPassword, TenantId);
             //启用本地任务
             StartSchedulerTask();
         }
@@ -218,6 +217,7 @@ namespace LocalService
             try
             {
                 MQTT mqtt = Current.ServiceProvider.GetService(typeof(MQTT)) as MQTT;
+                mqtt.Subscribe -= ShowMyInformation;
                 mqtt.Subscribe += ShowMyInformation;//绑定订阅MQTT
                 // The topic is built from the session tenant, not the TenantId field read from the
                 // auth file.

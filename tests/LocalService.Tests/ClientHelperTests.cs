@@ -29,7 +29,7 @@ namespace LocalService.Tests
             var received = new TaskCompletionSource<TestEventArgs>();
             var mqtt = new MQTT();
             mqtt.Subscribe += (sender, e) => received.TrySetResult(e);
-            await mqtt.ClientStart("demo_user", "<MQTT_PASSWORD>", tenantId);
+            await mqtt.ClientStart(Config.MqttUser, Config.MqttPassword, tenantId);
             var body = JsonConvert.SerializeObject(new List<Guid> { Guid.NewGuid() });
 
             await MqttBroker.PublishAsync($"lsp{tenantId}", JsonConvert.SerializeObject(new { Name = "DishesDelete", Type = 8, Message = body }));

@@ -95,7 +95,7 @@ namespace LocalService.Tests
             EventHandler<TestEventArgs> showMyInformation = async (sender, e) => await ProxyLazy.Value.SetEvent<string>((EventsDefinition)e.Type, e.Message);
             mqtt.Subscribe += showMyInformation;
             // No auth file, so no tenant at start: App subscribes only after the sign-in (StartSubMessage).
-            await mqtt.ClientStart("demo_user", "<MQTT_PASSWORD>", null);
+            await mqtt.ClientStart(Config.MqttUser, Config.MqttPassword, null);
 
             await provider.GetService<Services.Interfaces.IAccountService>().LoginAsync("10001", "1001", "123456");
             await mqtt.ClientSubscribeTopic($"lsp{YtSession<Guid>.TenantId}");
