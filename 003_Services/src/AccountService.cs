@@ -69,7 +69,7 @@ namespace Services
 
             if (loginResult.Code == 0 && entity == null)
             {
-                await _repository.CreateAccountInfoAsync(accountInfo.Id, tenant, userName, password, tenantName,
+                await _repository.CreateAccountInfoAsync(accountInfo?.Id ?? Guid.NewGuid(), tenant, userName, password, tenantName,
                     realName, logo);
             }
 

@@ -58,7 +58,7 @@ namespace Services
         public async Task<bool> SendAsync<T>(CustomPrintSendDto dto, List<T> list)
         {
             //菜品信息
-            List<OrderDishes> orderDishes = list as List<OrderDishes>;
+            List<OrderDishes> orderDishes = list as List<OrderDishes> ?? new List<OrderDishes>();
             //当前业务场景用作餐桌状态判断
             Guid? diningTableId = dto.Id != null && dto.Id == Common.YtSession<Guid>.TenantId ? default : dto.Id;
             //获取匹配打印机
@@ -108,10 +108,12 @@ namespace Services
         /// <returns></returns>
         public async Task SendTemporaryDishesPrintAsync(List<OrderDishes> modelData, CustomPrintSendDto dto, PrintDevicePurposeTacticsDto purpose)
         {
-            // modelData must hold at least one dish, since First() throws on an empty list.
+            // An empty dish list has no temporary dishes to print.
+            if (!modelData.Any()) return;
             var orderId = modelData.First().OrderId;
             OrderInfo order = await _orderRepository.GetFirstAsync(x => x.Id == orderId);
-            foreach (var dishes in modelData)
+            // One ticket per dish and printer, however many rows the dish has.
+            foreach (var dishes in modelData.DistinctBy(x => (x.DishesId, x.PrintDeviceId)))
             {
                 if (dishes.PrintDeviceId != null)
                 {

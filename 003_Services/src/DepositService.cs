@@ -58,7 +58,7 @@ namespace Services
             var model = MapperUtil.GetMapper().Map<DepositSubmitDto, Deposit>(dto);
             // The number is the current time to the second, so two deposits submitted within the
             // same second get the same number.
-            model.DepositNo = DateTime.Now.ToString("yyyyMMddhhmmss");
+            model.DepositNo = DateTime.Now.ToString("yyyyMMddHHmmss");
             model.Status = DepositStatus.InProgress;
             model.StartDate = DateTime.Now;
             // The end date is the start time plus the requested days; a deposit made at 18:30 on

@@ -312,6 +312,7 @@ namespace Services
             }
             entity.Count = dto.Count;
             entity.IsSaleQuantityControl = true;
+            entity.SaleQuantityControlSettingDate = DateTime.Now;
             return await _repository.UpdateAsync(entity);
         }
 

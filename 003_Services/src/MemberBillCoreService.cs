@@ -36,7 +36,7 @@ namespace Services
             if (requestDto.PageIndex == 1)
                 requestDto.PageIndex = 0;
 
-            requestDto.SkipCount = requestDto.PageIndex * 10;
+            requestDto.SkipCount = Math.Max(requestDto.PageIndex - 1, 0) * requestDto.PageSize;
             return await _memberServiceApi.GetAsync<List<MemberBillDto>, MemberBillRequestDto>("Bills", requestDto);
         }
 
@@ -164,7 +164,10 @@ namespace Services
             foreach (var item in memberIds)
             {
                 var rechargeInAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.RechargeIn).Where(x => x.MemberId == item).Sum(x => x.Amount);
-                result[item] = rechargeInAmount;
+                var rechargeOutAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountGift).Where(x => x.MemberId == item).Sum(x => x.Amount);
+                var amountSpreadAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountSpread).Where(x => x.MemberId == item).Sum(x => x.Amount);
+                var agentAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AgentAmount).Where(x => x.MemberId == item).Sum(x => x.Amount);
+                result[item] = rechargeInAmount + rechargeOutAmount - amountSpreadAmount - agentAmount;
             }
 
             return result;

@@ -247,7 +247,10 @@ namespace Services
             {
                 var rechargeAmount = bills.Where(x => x.MemberBillType == 2).Where(x => x.MemberId == item).Sum(x => x.Amount);//充值
                 var consumerAmount = bills.Where(x => x.MemberBillType == 1).Where(x =>x.MemberId==item).Sum(x => x.Amount); //消费
-                resDic[item] = rechargeAmount;
+                var transferInAmount = bills.Where(x => x.MemberBillType == 4).Where(x => x.MemberId == item).Sum(x => x.Amount);//转入金额
+                var transferOutAmount = bills.Where(x => x.MemberBillType == 3).Where(x => x.MemberId == item).Sum(x => x.Amount);//转出金额
+                var refundAmount = bills.Where(x => x.MemberBillType == 6).Where(x => x.MemberId == item).Sum(x => x.Amount);//退款金额
+                resDic[item] = (rechargeAmount + transferInAmount) - (consumerAmount + transferOutAmount + refundAmount);
             }
 
             return resDic;

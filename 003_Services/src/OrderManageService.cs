@@ -62,7 +62,7 @@ namespace Services
                 var result = await _repository.AsQueryable()
                 .Includes(x => x.DiningTable)  // 确保加载 DiningTable
                 .Where(x => x.TenantId == YtSession.TenantId)
-                .Where(x => x.OrderType == OrderType.Foreground || (x.OrderType == OrderType.CustomPlaceAnOrder && x.IsPurchase == true) && x.Status != OrderStatus.Cancelled && x.Status != OrderStatus.Ordering)
+                .Where(x => (x.OrderType == OrderType.Foreground || (x.OrderType == OrderType.CustomPlaceAnOrder && x.IsPurchase == true)) && x.Status != OrderStatus.Cancelled && x.Status != OrderStatus.Ordering)
                 .WhereIF(dto != null && dto.Status > 0, x => x.Status == dto.Status)
                 .WhereIF(dto.KeywordType == OrderKeywordType.OrderNo && !string.IsNullOrWhiteSpace(dto?.Keyword), x => x.OrderNo.Contains(dto.Keyword) || x.DiningTable.Name.Contains(dto.Keyword))
                 .WhereIF(dto.KeywordType == OrderKeywordType.Remark && !string.IsNullOrWhiteSpace(dto?.Keyword), x => x.Remark.Contains(dto.Keyword))
@@ -118,9 +118,8 @@ namespace Services
             }
             catch (Exception ex)
             {
-                // Any failure returns an empty list, so callers cannot tell an error apart from
-                // having no orders.
-                return new List<OrderManageInfoDto>();
+                // A failure is passed on, so callers can tell an error apart from having no orders.
+                throw;
             }
         }
 
@@ -218,7 +217,7 @@ namespace Services
         {
             var order = await _repository.GetInfoById(dto.OrderNo);
             // A found order from another tenant is reported as not existing.
-            if (order != null && order.TenantId != YtSession.TenantId)
+            if (order == null || order.TenantId != YtSession.TenantId)
             {
                 throw new CustomException("订单不存在！");
             }
@@ -250,7 +249,7 @@ namespace Services
         public async Task<bool> ReturnAccountAsync(ResettleDto dto)
         {
             var order = await _repository.GetInfoById(dto.OrderNo);
-            if (order != null && order.TenantId != YtSession.TenantId)
+            if (order == null || order.TenantId != YtSession.TenantId)
             {
                 throw new CustomException("订单不存在！");
             }
@@ -266,11 +265,12 @@ namespace Services
             }
 
             // Coupons were cancelled just above, and RefundOrderAsync runs the same coupon check
-            // again. It is called with isResettle false, so it first writes Returned with the paid
-            // amounts kept; the lines after this call then overwrite the status.
-            var isCancel = await RefundOrderAsync(new RefundOrderDto() { OrderNo = dto.OrderNo, RefundReason = "操作反结账" }, false);
+            // again. It is called with isResettle true, so it writes Ordering with the paid
+            // amounts cleared and the refund recorded; the order is read again after it.
+            var isCancel = await RefundOrderAsync(new RefundOrderDto() { OrderNo = dto.OrderNo, RefundReason = "操作反结账" }, true);
             if (isCancel)
             {
+                order = await _repository.GetInfoById(dto.OrderNo);
                 // Refund has already succeeded at this point, so the order is moved back to
                 // Pending and marked as re-settled. This lets it be paid again.
                 order.Status = Common.Enums.OrderStatus.Ordering;
@@ -290,7 +290,7 @@ namespace Services
         public async Task<bool> RefundOrderAsync(RefundOrderDto dto, bool isResettle = false)
         {
             var order = await _repository.GetInfoById(dto.OrderNo);
-            if (order != null && order.TenantId != YtSession.TenantId)
+            if (order == null || order.TenantId != YtSession.TenantId)
             {
                 throw new CustomException("订单不存在！");
             }

@@ -620,7 +620,7 @@ namespace Services
             dto.IsClearTable = true;
             var order = await _repository.GetInfoById(dto.OrderNo);
             if (order.Status != OrderStatus.Ordering) throw new CustomException("您已完成了结算！");
-            await NormalSettlementAsync(order, dto);
+            if (!await NormalSettlementAsync(order, dto)) return false;
             order.IsSync = false;
             if (order.OrderType == OrderType.CustomPlaceAnOrder)
             {
@@ -1038,7 +1038,8 @@ namespace Services
                     }
                     catch(Exception)
                     {
-                    //忽略异常
+                    //忽略异常，未写入的菜品不返回
+                    continue;
                     }
                     list.Add(item);
                 } 
@@ -1091,7 +1092,7 @@ namespace Services
                 TableId = diningTable.Id
             });
 
-            foreach (var dishes in modelData)
+            foreach (var dishes in modelData.DistinctBy(x => (x.DishesId, x.PrintDeviceId)))
             {
                 if (dishes.PrintDeviceId.HasValue)
                 {

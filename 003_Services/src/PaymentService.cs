@@ -72,6 +72,7 @@ namespace Services
                         // as "12.50" depends on the decimal separator in use.
                         Result.TransactionNo = unifiedorderRes.data.rsy_online_barcodepay_response.order_code;
                         Result.Amount = decimal.Parse(unifiedorderRes.data.rsy_online_barcodepay_response.total_amount);
+                        await PaymentReportChannelHelper.WriteAsync($"{dto.PayMethod},{Result.Amount}");
                         return Result;
                     }
                 }
@@ -97,8 +98,8 @@ namespace Services
             {
                 Result.TransactionNo = unifiedorderRes.data.rsy_online_barcodepay_response.order_code;
                 Result.Amount = decimal.Parse(unifiedorderRes.data.rsy_online_barcodepay_response.total_amount);
-                // Only the immediate TRADE_SUCCESS branch writes to the payment report channel. A
-                // payment that succeeds during polling returns before any report is written.
+                // A payment that succeeds at once, or during polling above, is written to the
+                // payment report channel.
                 string text =$"{dto.PayMethod},{Result.Amount}";
                 await PaymentReportChannelHelper.WriteAsync(text);
                 return Result;

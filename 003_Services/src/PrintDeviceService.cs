@@ -88,9 +88,9 @@ namespace Services {
             {
                 entity2.IsClassSplit = false;
                 entity2.IsSplit = true;
-                // Only Tickets is replaced here; TicketConfig was already built from the kitchen
-                // list "6,9,10,11,12".
+                // TicketConfig follows the replaced Tickets.
                 entity2.Tickets = "3,9";
+                entity2.TicketConfig = MapTicketConfigListString(entity2.Tickets);
             }
             purposeTacticsList.Add(entity2);
 

@@ -80,10 +80,11 @@ namespace Services
 
         temp.id = entity.Id;
         var content=JsonConvert.SerializeObject(temp);
-        // The job is written to the print channel before the new row is inserted.
-        await PrintChannelHelper<CustomPrintTemplateDto>.WriteAsync(content);
+        // The new row is inserted before the job is written to the print channel, so a status
+        // report for it finds the row.
         entity.Content = content;
         await _repository.InsertAsync(entity);
+        await PrintChannelHelper<CustomPrintTemplateDto>.WriteAsync(content);
         return true;
     }
 }

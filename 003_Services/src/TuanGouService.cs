@@ -94,7 +94,7 @@ namespace Services
                 //写入订单详情
                 var orderDishesList = await GetOrderDishesList(dto.OrderNo);
                 var dishesList = orderDishesList.Where(x => x.DishesPrice == dto.DishesPrice).ToList();
-                for (int i = 0; i < dto.Codes.Length; i++)
+                for (int i = 0; i < dto.Codes.Length && i < result.Count && i < dishesList.Count; i++)
                 {
                     await _orderService.SetOrderDishesGroupCoupons(dishesList[i].Id,result[i].VerifyId,ExternalPlatformType.小程序);
                 }

@@ -136,7 +136,7 @@ namespace Services
                 .WhereIF(status == 1, x => x.EndDate == null) // 获取未交班记录
                 .WhereIF(status == 0, x => x.CreatorId == userId)  // 获取当前用户的交班记录
                 .WhereIF(startDate.HasValue, x => x.StartDate >= startDate)
-                .WhereIF(endDate.HasValue, x => x.EndDate <= endDate)
+                .WhereIF(endDate.HasValue && status != 1, x => x.EndDate <= endDate)
                 .WhereIF(status != 1, x=>x.EndDate!=null)
                 .OrderByDescending(x => x.StartDate)
                 .ToPageListAsync(pageIndex, 10);
@@ -178,8 +178,14 @@ namespace Services
                 .Where(x => x.PaidDate >= startDate && x.PaidDate <= endDate)
                 .Where(x => x.CreatorId == YtSession<AccountSession>.CurrentUser.Id || x.CashierEmployeeId == YtSession<AccountSession>.CurrentUser.Id)
                 .ToListAsync();
+            //时间段内开单的全部订单，用于退单与未结算统计
+            var shiftOrderList = await _orderRepository.AsQueryable().Includes(x => x.Dishes)
+                .Where(x => x.TenantId == YtSession<Guid>.TenantId)
+                .Where(x => x.CreationTime >= startDate && x.CreationTime <= endDate)
+                .Where(x => x.CreatorId == YtSession<AccountSession>.CurrentUser.Id || x.CashierEmployeeId == YtSession<AccountSession>.CurrentUser.Id)
+                .ToListAsync();
 
-            var dailyList = await BuilderDailyList(orderList);
+            var dailyList = await BuilderDailyList(orderList, shiftOrderList);
             //查询会员订单期间统计数据
             var getDataParams = new
             {
@@ -236,12 +242,11 @@ namespace Services
                     //现金支付加上期间统计的现金营业额
                     item.CashIncome += item.MemberStatement.CashPayIncome;
                     item.Income += item.MemberStatement.CashPayIncome + item.MemberStatement.CashPolyIncome;
-                    // Member-card payments count toward Income only through the member pay row's
-                    // BusinessIncome, which already includes MemberPaidAmount; Income itself was
-                    // summed from PaidAmount only.
+                    // Income was summed from PaidAmount only, so member-card payments add their
+                    // MemberPaidAmount here.
                     if (item.IncomeStatement.FirstOrDefault(x => x.PayMethod == "会员支付") is not null)
                     {
-                        item.Income += item.IncomeStatement.FirstOrDefault(x => x.PayMethod == "会员支付")!.BusinessIncome;
+                        item.Income += orderList.Where(x => x.PayMethod == (int)PayMethodType.Member).Sum(x => x.MemberPaidAmount);
                     }
                 }
             }
@@ -265,7 +270,7 @@ namespace Services
                 BusinessIncomeAmount = orderList.Sum(x => x.PaidAmount), //实收金额
                 NotBusinessIncomeAmount = orderList.Sum(x => x.MemberPaidAmount),//会员卡消费金额
                 GiveAmount = orderList.Sum(x => x.Dishes.Where(d => d.IsGive).Sum(c => c.DishesPrice)),//赠送菜品消费金额
-                DineInAmount = orderList.Sum(x => x.PaidAmount), //堂食消费金额
+                DineInAmount = orderList.Where(o => o.OrderType != OrderType.PackUp).Sum(x => x.PaidAmount), //堂食消费金额
                 TakeOutAmount = orderList.Where(o => o.OrderType == OrderType.PackUp).Sum(x =>
                      x.Dishes.Where(d => d.IsReturn == false).Where(d => d.IsGive == false).Sum(c => c.DishesPrice)),//打包消费
                 DiscountAmount = orderList.Sum(x =>
@@ -335,7 +340,7 @@ namespace Services
         /// 构建每日报表
         /// </summary>
         /// <returns></returns>
-        private async Task<List<WorkingDailyStatementDto>> BuilderDailyList(List<OrderInfo> orderList)
+        private async Task<List<WorkingDailyStatementDto>> BuilderDailyList(List<OrderInfo> orderList, List<OrderInfo> shiftOrderList)
         {
             var dailyList = new List<WorkingDailyStatementDto>();
             var model = new WorkingDailyStatementDto();
@@ -362,9 +367,9 @@ namespace Services
             //结算单量统计
             model.SettlementOrder = BuildStatementModel(orderList);
             //未结算订单统计
-            model.NotSettlementOrder = BuildNotSettlementOrder(orderList);
+            model.NotSettlementOrder = BuildNotSettlementOrder(shiftOrderList);
             //敏感操作统计
-            model.SensitivityOperation = BuildSensitivityOperation(orderList);
+            model.SensitivityOperation = BuildSensitivityOperation(shiftOrderList);
             //会员统计
             model.MemberStatement = BuildMemberStatement(orderList.Min(x => x.CreationTime), DateTime.Now);
             //充值统计

@@ -317,6 +317,37 @@ namespace LocalService.Tests
             Assert.False(await orders.CancelOrderDishesGroupCoupons("V100"));
         }
 
+        // S12 rule: an amount discount (type 0) sells the dish at its value; a value of 0 is no discount
+        [Fact]
+        public void AmountDiscountSellsAtItsValue()
+        {
+            var dish = new OrderDishesDto { OriginalPrice = 38, DiscountType = 0, DiscountValue = 30 };
+            Assert.Equal(30m, dish.CalculatePrice());
+            dish.DiscountValue = 0;
+            Assert.Equal(38m, dish.CalculatePrice());
+        }
+
+        // S11 a temporary dish ordered at the front desk prints one ticket on its own printer
+        [Fact]
+        public async Task Open_TemporaryDishPrintsOnceOnItsPrinter()
+        {
+            var provider = AppServices.SignedIn();
+            var (a1, _, _, _) = await MasterDataAsync(provider);
+            var devices = provider.GetService<IPrintDeviceService>();
+            var name = "P" + Guid.NewGuid().ToString("N");
+            await devices.AddAsync(new PrintDeviceDto { Name = name, DisplayName = name, DeviceType = PrintDeviceType.Receipt, Width = 80, Height = 100, Version = 0 });
+            var printer = (await devices.GetListAsync()).Single(x => x.Name == name);
+            foreach (var rule in printer.PurposeTactics)
+            {
+                await provider.GetService<IPrintDevicePurposeTacticsService>().SetStatusAsync(new PrintDevicePurposeStatusSettingDto { Id = rule.Id.Value, Status = true });
+            }
+            var soup = Guid.Parse("11111111-0000-4000-8000-" + Guid.NewGuid().ToString("N").Substring(0, 12));
+            var lines = Enumerable.Range(0, 2).Select(_ => new OrderDishesDto { DishesId = soup, DishesName = "时价汤", DishesPrice = 20, OriginalPrice = 20, OrderDishesGroup = soup.ToString(), PrintDeviceId = printer.Id }).ToList();
+            await OpenAsync(provider, a1, lines);
+
+            Assert.Single(await StandIns.PosLogAsync("print", x => x.Contains(name), 2));
+        }
+
         // S15 list with filters, statistics, detail, invoice status
         [Fact]
         public async Task Manage_ListStatisticsDetailAndInvoice()
@@ -332,7 +363,9 @@ namespace LocalService.Tests
             var listed = Assert.Single(await manage.GetListAsync(new OrderRequestDto { Status = OrderStatus.Paid }));
             Assert.Equal((paid, "A1", 62m, 60m), (listed.OrderNo, listed.DiningTableName, listed.BillAmount, listed.PaidAmount));
             Assert.Equal(new[] { ("拍黄瓜", 2), ("宫保鸡丁", 1) }, listed.Dishes.Select(x => (x.DishesName, x.Count)));
-            Assert.Equal(open, Assert.Single(await manage.GetListAsync(new OrderRequestDto { KeywordType = OrderKeywordType.DiningTable, Keyword = "A2" })).OrderNo);
+            Assert.Equal(paid, Assert.Single(await manage.GetListAsync(new OrderRequestDto { KeywordType = OrderKeywordType.DiningTable, Keyword = "A1" })).OrderNo);
+            // 未结账的订单不在订单管理列表中
+            Assert.Empty(await manage.GetListAsync(new OrderRequestDto { KeywordType = OrderKeywordType.DiningTable, Keyword = "A2" }));
             var row = await provider.GetService<OrderInfoRepository>().GetInfoById(paid);
             row.Remark = "生日";
             row.CreationTime = DateTime.Now.AddDays(-1);
@@ -386,6 +419,7 @@ namespace LocalService.Tests
             Assert.True(await manage.ReturnAccountAsync(new ResettleDto { OrderNo = cash }));
             var reopened = await orders.GetInfoAsync(cash);
             Assert.Equal((OrderStatus.Ordering, true), (reopened.Status, reopened.IsResettle));
+            Assert.Equal((0m, 0m, 38m, false), (reopened.PaidAmount, reopened.CashPaidAmount, reopened.RefundAmount, reopened.IsSync));
             Assert.Equal(DiningTableStatus.TableFrozen, await provider.GetService<IDiningTableService>().GetDiningTableStatus(a2));
             Assert.True(await orders.SettlementAsync(new OrderSettlementDto { OrderNo = cash, PayMethod = 2, PaidAmount = 38 }));
         }

@@ -131,6 +131,11 @@ namespace LocalService.Tests
             Assert.Equal(PrintDeviceStatus.Enable, device.Status);
             Assert.Equal(new[] { "1,2,3,4,5,6,7,8,13", "6,9,10,11,12" }, device.PurposeTactics.OrderBy(x => x.PurposeType).Select(x => x.Tickets));
             Assert.True(device.PurposeTactics.Single(x => x.PurposeType == PrintDevicePurposeType.Kitchen).IsMerge);
+            // 标签打印机的后厨用途只配 3、9 两种小票
+            Assert.True(await devices.AddAsync(new PrintDeviceDto { Name = "标签", DeviceType = PrintDeviceType.LabelPrinting, Width = 40, Height = 30, Version = 1 }));
+            var label = (await devices.GetListAsync()).Single(x => x.Name == "标签").PurposeTactics.Single(x => x.PurposeType == PrintDevicePurposeType.Kitchen);
+            Assert.Equal(new[] { 3, 9 }, JsonConvert.DeserializeObject<List<PrintDevicePurposeTacticsConfigDto>>(label.TicketConfig).Select(x => x.TicketType));
+            await devices.DeleteAsync(label.DeviceId);
 
             var name = device.Name;
             device.Name = "改名";
@@ -174,6 +179,12 @@ namespace LocalService.Tests
             var usable = Assert.Single(await tactics.GetUsablePurposeTacticsListV1Async(settlement));
             usable.SetCopiesNumber(TicketType.SettlementTicket);
             Assert.Equal((extender.Name, 2), (usable.DeviceName, usable.CopiesNumber));
+            foreach (var config in new[] { "[]", "null" })
+            {
+                usable.TicketConfig = config;
+                usable.SetCopiesNumber(TicketType.SettlementTicket);
+                Assert.Equal(1, usable.CopiesNumber);
+            }
             Assert.Empty(await tactics.GetUsablePurposeTacticsListV1Async(new PrintDevicePurposeTacticsMatchingDto { TicketType = TicketType.SettlementTicket, TableId = room }));
             Assert.Empty(await tactics.GetUsablePurposeTacticsListV1Async(new PrintDevicePurposeTacticsMatchingDto { TicketType = TicketType.DishesDetailTicket, TableId = hall }));
 
@@ -269,6 +280,11 @@ namespace LocalService.Tests
             var tasks = await provider.GetService<PrintTaskRepository>().GetListAsync(x => x.OrderNo == order.OrderNo);
             Assert.Equal(new[] { 1, 9 }, tasks.Select(x => x.TicketType).OrderBy(x => x));
             Assert.All(tasks, x => Assert.Equal("宫保鸡丁,鱼香肉丝", x.Details));
+
+            // 没有菜品（如未点菜就转台）或其他类型的列表：不出单，也不报错
+            var transfer = new CustomPrintSendDto { TicketType = TicketType.Transfer, OrderNo = order.OrderNo, Id = order.DiningTableId };
+            Assert.True(await print.SendAsync(transfer, new List<OrderDishes>()));
+            Assert.True(await print.SendAsync(transfer, new List<string>()));
         }
 
         [Fact]
@@ -296,6 +312,22 @@ namespace LocalService.Tests
             var jobs = await PrintedAsync(printer.Name, 2);
             Assert.Equal(new[] { "热菜:宫保鸡丁", "凉菜:拍黄瓜" }.OrderBy(x => x), jobs.Select(x => x.message.Attributes.Single(a => a.name == "dyflmc").value + ":" + Assert.Single(x.message.Dishes).cpm).OrderBy(x => x));
             Assert.All(jobs, x => Assert.Equal("厨打分单", x.message.Attributes.Single(a => a.name == "pjmc").value));
+        }
+
+        [Fact]
+        public async Task CustomPrint_TemporaryDishPrintsOnceOnItsPrinter()
+        {
+            var provider = AppServices.SignedIn();
+            var printer = await AddPrinterAsync(provider, true);
+            await SaveTemplateAsync(provider, TicketType.DishesDetailTicket, "ddh");
+            var soup = Guid.NewGuid();
+            var (order, dishes) = await OrderAsync(provider, (soup, "时价汤", 20m), (soup, "时价汤", 20m));
+            dishes.ForEach(x => (x.IsTemporaryDishes, x.PrintDeviceId) = (true, printer.Id));
+            await provider.GetService<OrderDishesRepository>().UpdateRangeAsync(dishes);
+
+            await provider.GetService<ICustomPrintService>().SendAsync(new CustomPrintSendDto { TicketType = TicketType.DishesDetailTicket, OrderNo = order.OrderNo, Id = order.DiningTableId }, dishes);
+            var task = Assert.Single(await provider.GetService<PrintTaskRepository>().GetListAsync(x => x.OrderNo == order.OrderNo && x.Details == "时价汤"));
+            Assert.Equal(("时价汤", 2m), JsonConvert.DeserializeObject<ClientPrintModel<CustomPrintTemplateDto>>(task.Content).message.Dishes.Select(x => (x.cpm, x.sl)).Single());
         }
 
         [Fact]

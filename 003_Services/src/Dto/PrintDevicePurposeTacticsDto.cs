@@ -124,7 +124,9 @@ namespace Services.Dto
             if (!string.IsNullOrWhiteSpace(TicketConfig))
             {
                 var data = JsonConvert.DeserializeObject<List<PrintDevicePurposeTacticsConfigDto>>(TicketConfig);
-                if (data.Any())
+                // 空列表或 null 同样默认打印一份
+                CopiesNumber = 1;
+                if (data?.Any() == true)
                 {
                     CopiesNumber = data.FirstOrDefault(x => x.TicketType == (int)ticketType)?.CopiesNumber ?? 1;
                 }

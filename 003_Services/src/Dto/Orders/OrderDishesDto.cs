@@ -230,10 +230,10 @@ namespace Services.Dto.Orders
             price += DishesPracticesPrice + this.DishesProcessing.Sum(x => decimal.Parse(x.Price));
 
             // 商品级折扣
-            price = this.DiscountType == 1 ? price * (this.DiscountValue / 100M) : price - this.DiscountValue;
+            price = this.DiscountType == 1 ? price * (this.DiscountValue / 100M) : this.DiscountValue > 0 ? this.DiscountValue : price;
 
-            // Type 1 is a percentage: 80 means 80%, so 50 becomes 40. Any other type subtracts
-            // DiscountValue, so 50 with 5 gives 45. Nothing here stops a negative result.
+            // Type 1 is a percentage: 80 means 80%, so 50 becomes 40. Type 0 with a DiscountValue
+            // sells at that value, so 50 with 45 gives 45; a DiscountValue of 0 is no discount.
             // decimal.Parse throws if any processing Price is not numeric.
             return price;
         }
