@@ -5,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Repository;
+using Services;
 using Services.Dto;
 using Services.Dto.MemberBills;
 using Services.Dto.Members;
@@ -167,6 +168,8 @@ namespace LocalService.Tests
             Assert.True(await UntilAsync(() => Task.FromResult(CloudServer.Program.MarkPaid(order.OrderNo))));
             var result = await paying;
             Assert.Equal(38m, result.Amount);
+            // paid while polled: reported to the POS client
+            Assert.Single(await StandIns.PosLogAsync("payment", x => x.EndsWith($",{result.Amount}"), 1));
             Assert.Equal(1, (await payment.GetPaymentDetailAsync(result.TransactionNo, order.OrderNo)).data.rsy_online_order_detail_response.pay_state);
             // a paid payment cannot be closed
             Assert.Equal("fail", (await payment.CancelOrderAsync(result.TransactionNo, order.OrderNo)).data.rsy_online_trade_close_response.status);
@@ -241,6 +244,7 @@ namespace LocalService.Tests
             var list = await bills.GetListAsync(new MemberBillRequestDto { MemberId = member.Id });
             Assert.Equal(new[] { 1, 2, 1, 2 }, list.Select(b => b.MemberBillType));
             Assert.Equal(new[] { 35m, 50m, 30m, 100m }, list.Select(b => b.Amount));
+            Assert.Equal(new[] { 100m }, (await bills.GetListAsync(new MemberBillRequestDto { MemberId = member.Id, PageIndex = 2, PageSize = 3 })).Select(b => b.Amount));
         }
 
         // S22 member bills: transfer, revocation, refund, order refund, revoke recharge
@@ -275,7 +279,11 @@ namespace LocalService.Tests
             var rows = new[] { (a, 2, 100m), (a, 4, 30m), (a, 1, 20m), (a, 3, 5m), (a, 5, 999m), (b, 2, 50m) };
             await provider.GetService<MemberBillRepository>().InsertRangeAsync(rows.Select(x => new MemberBill { MemberId = x.Item1, MemberBillType = x.Item2, Amount = x.Item3 }).ToList());
             Assert.Equal(105m, await bills.GetMemberBalanceAsync(a));
-            Assert.Equal(new Dictionary<Guid, decimal> { [b] = 50m, [c] = 0m }, await bills.GetMemberBalanceAsync(new List<Guid> { b, c }));
+            Assert.Equal(new Dictionary<Guid, decimal> { [a] = 105m, [b] = 50m, [c] = 0m }, await bills.GetMemberBalanceAsync(new List<Guid> { a, b, c }));
+            // the local bill service sums a member's bills the same way, one member or many
+            var local = ActivatorUtilities.CreateInstance<MemberBillService>(provider);
+            Assert.Equal(105m, await local.GetMemberBalanceAsync(a));
+            Assert.Equal(105m, (await local.GetMemberBalanceAsync(new List<Guid> { a }))[a]);
         }
 
         // S23 group-buy: platforms, prepare, verify, cancel
@@ -297,6 +305,11 @@ namespace LocalService.Tests
             Assert.True(await tuanGou.CancelVerifyAsync(new TuanGouCancelVerifyRequestDto { VerifyId = verifyId }));
             Assert.Empty(await provider.GetService<OrderGroupCouponRepository>().GetListAsync());
             Assert.Empty((await DishAsync(provider, order, "宫保鸡丁")).GroupCouponVerifyId);
+            // more coupons than dishes at that price: each dish takes one, the rest stay on the order
+            var verified = await tuanGou.VerifyAsync(new TuanGouVerifyRequestDto { OrderNo = order.OrderNo, DishesName = "宫保鸡丁", DishesPrice = 38, CouponPayPrice = 29.9m, Codes = new[] { "100000000001", "100000000002" } });
+            Assert.Equal(2, (await provider.GetService<OrderGroupCouponRepository>().GetListAsync()).Count);
+            Assert.Equal(verified[0].VerifyId, (await DishAsync(provider, order, "宫保鸡丁")).GroupCouponVerifyId);
+            await tuanGou.BatchCancelVerifyAsync(new TuanGouCancelVerifyRequestDto { OrderNo = order.OrderNo });
         }
 
         // S23 group-buy: batch cancel
@@ -334,6 +347,14 @@ namespace LocalService.Tests
             Assert.Equal(43m, daily.IncomeStatement.Single(x => x.PayMethod == "现金支付").BusinessIncome);
             Assert.Equal(43m, statement.ConsumptionStatistics.BusinessIncomeAmount);
             Assert.Equal(new[] { "可乐", "宫保鸡丁" }, statement.SalesSummary.Select(s => s.DishesName).OrderBy(n => n));
+            // the card part of a member payment counts once; cancelled and open orders of the shift are reported
+            var byMember = await OrderAsync(provider, OrderStatus.Paid, ("鱼香肉丝", 20m));
+            (byMember.PayMethod, byMember.MemberPaidAmount) = ((int)PayMethodType.Member, 18m);
+            await provider.GetService<OrderInfoRepository>().UpdateAsync(byMember);
+            await OrderAsync(provider, OrderStatus.Cancelled, ("拍黄瓜", 12m));
+            await OrderAsync(provider, OrderStatus.Ordering, ("米饭", 2m));
+            daily = Assert.Single((await working.Statement(null)).DailyStatement);
+            Assert.Equal((81m, 1, 12m, 1, 2m), (daily.Income, daily.SensitivityOperation.CancelOrderCount, daily.SensitivityOperation.CancelOrderAmount, daily.NotSettlementOrder.OrderCount, daily.NotSettlementOrder.OrderAmount));
             Assert.True((await provider.GetService<IAccountService>().LoginAsync("10001", "1001", "123456")).IsWorking);
         }
 
@@ -372,6 +393,8 @@ namespace LocalService.Tests
             Assert.All(await records.GetListAsync(), r => Assert.True(r.IsSync));
             var history = await working.TransferRecordAsync(0, null, null, 1);
             Assert.Equal(new[] { ("午班", 20m), ("晚班", 10m) }, history.Select(h => (h.WorkingShift, h.Income)));
+            await working.WorkingAsync(new WorkingStartDto { WorkingShift = 1 });
+            Assert.Null(Assert.Single(await working.TransferRecordAsync(1, DateTime.Today, DateTime.Now.AddMinutes(1), 1)).EndDate);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using Entitys;
 using Microsoft.Extensions.DependencyInjection;
 using Repository;
 using Repositorys;
+using Services;
 using Services.Dto.CustomDict;
 using Services.Dto.DiningTable;
 using Services.Dto.Dishes;
@@ -264,6 +265,9 @@ namespace LocalService.Tests
             var list = await svc.GetListAsync();
             Assert.Equal(new[] { ("鱼香肉丝", 5, 3), ("米饭", 9, 9) }, list.OrderBy(x => x.Count).Select(x => (x.Name, x.Count, x.ResidueCount)));
             Assert.Equal(list.Select(x => (x.Id, x.ResidueCount)).OrderBy(x => x.Id), svc.GetList().Select(x => (x.Id, x.ResidueCount)).OrderBy(x => x.Id));
+            // set again through the dish service: earlier orders no longer count
+            Assert.True(await ((DishesService)provider.GetService<IDishesService>()).SetCountAsync(new SettingDishesSaleQuantityDto { DishesId = fish, Count = 4 }));
+            Assert.Equal(4, (await svc.GetListAsync()).Single(x => x.Id == fish).ResidueCount);
 
             Assert.True(await svc.CancelInventorySettingAsync(rice));
             var row = await dishes.GetFirstAsync(x => x.Id == rice);
