@@ -128,7 +128,8 @@ namespace LocalService
             // Current is usable inside the constructor because Application.Current is set when the
             // App base constructor runs, and ServiceProvider was assigned just above.
             MQTT mqtt = Current.ServiceProvider.GetService(typeof(MQTT)) as MQTT;
-            // StartSubMessage attaches the handler again only after removing it, so each message is dispatched once.
+            // StartSubMessage removes the handler before attaching it again, so each message is
+            // dispatched once.
             mqtt.Subscribe += ShowMyInformation;//绑定订阅MQTT
             mqtt.ClientStart(Config.MqttUser, Config.MqttPassword, TenantId);
             //启用本地任务
