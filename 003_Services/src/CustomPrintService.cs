@@ -211,7 +211,8 @@ namespace Services
                 if (purpose.IsClassSplit)
                 {
                     // One ticket per category. Grouping is over catalogue dishes, so a category
-                    // whose dishes were all filtered out still sends a ticket with no dish lines.
+                    // whose dishes were all filtered out builds a ticket with no dish lines, which
+                    // SendPrintQueueTaskV1Async does not queue.
                     var dict = dishesInfoList.GroupBy(x => x.DishesClassifyId).ToDictionary(group => group.Key, group => group.ToList());
                     foreach (var item in dict)
                     {
