@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using System.Windows;
 
 namespace AutoUpdate;
 
@@ -10,9 +9,9 @@ public static class Constant
 {
     public static string Host = "https://download.updates.example/";
 
-    public static string DownloadDirect { get; private set; }
-    public static string UnzipDirect { get; private set; }
-    public static string BackupDirect { get; private set; }
+    public static string DownloadDirectory { get; private set; }
+    public static string UnzipDirectory { get; private set; }
+    public static string BackupDirectory { get; private set; }
 
     public static ConfigFile Config { get; private set; }
 
@@ -21,12 +20,12 @@ public static class Constant
     static Constant()
     {
         string baseDir=Path.Combine(Environment.CurrentDirectory,"更新");
-        DownloadDirect= Path.Combine(baseDir, "下载");
-        UnzipDirect= Path.Combine(baseDir, "解压");
-        BackupDirect= Path.Combine(baseDir, "备份");
-        if (!Directory.Exists(DownloadDirect)) Directory.CreateDirectory(DownloadDirect);
-        if (!Directory.Exists(UnzipDirect)) Directory.CreateDirectory(UnzipDirect);
-        if (!Directory.Exists(BackupDirect)) Directory.CreateDirectory(BackupDirect);
+        DownloadDirectory= Path.Combine(baseDir, "下载");
+        UnzipDirectory= Path.Combine(baseDir, "解压");
+        BackupDirectory= Path.Combine(baseDir, "备份");
+        if (!Directory.Exists(DownloadDirectory)) Directory.CreateDirectory(DownloadDirectory);
+        if (!Directory.Exists(UnzipDirectory)) Directory.CreateDirectory(UnzipDirectory);
+        if (!Directory.Exists(BackupDirectory)) Directory.CreateDirectory(BackupDirectory);
         Config = ReadLocalVersion();
         PackageInfo = ReadLocalPackageVersion();
     }

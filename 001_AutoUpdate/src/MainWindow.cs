@@ -17,7 +17,7 @@ namespace AutoUpdate;
 /// </summary>
 public partial class MainWindow :Window
 {
-    private string _updateingVersion = "";
+    private string _updatingVersion = "";
     private readonly List<string> _coveredFiles = new List<string>();
     private List<string> _needUpdatePackages;
     public MainWindow()
@@ -25,10 +25,10 @@ public partial class MainWindow :Window
         var packageInFileDir = Path.Combine(Environment.CurrentDirectory, "更新", "解压");
         if (Directory.Exists(packageInFileDir))
         {
-            var fileUpdateSelf = Directory.GetFiles(packageInFileDir, "Update*", SearchOption.TopDirectoryOnly);
-            for (int i = 0; i < fileUpdateSelf.Length; i++)
+            var selfUpdateFiles = Directory.GetFiles(packageInFileDir, "Update*", SearchOption.TopDirectoryOnly);
+            for (int i = 0; i < selfUpdateFiles.Length; i++)
             {
-                File.Copy(fileUpdateSelf[i],Path.Combine(Environment.CurrentDirectory,Path.GetFileName(fileUpdateSelf[i])),true);
+                File.Copy(selfUpdateFiles[i],Path.Combine(Environment.CurrentDirectory,Path.GetFileName(selfUpdateFiles[i])),true);
             }
             if (Directory.Exists(packageInFileDir))
             {
@@ -66,7 +66,7 @@ public partial class MainWindow :Window
         {
             Hide();
             //如果没有更新包了，则可以获取线上更新包
-            Dowlonader.FindPackagseAndDownload(version);
+            Downloader.FindPackagesAndDownload(version);
         }
     }
 
@@ -82,11 +82,11 @@ public partial class MainWindow :Window
 
     private List<string> FindLocalPackages(long version)
     {
-        var files = Directory.GetFiles(Constant.DownloadDirect, "*.zip", SearchOption.TopDirectoryOnly);
+        var files = Directory.GetFiles(Constant.DownloadDirectory, "*.zip", SearchOption.TopDirectoryOnly);
         List<string> list = new List<string>();
         for (int i = 0; i < files.Length; i++)
         {
-            if (Convert.ToInt64(Constant.ToLongVersion(Path.GetFileNameWithoutExtension(files[i]))) <= version)
+            if (Constant.ToLongVersion(Path.GetFileNameWithoutExtension(files[i])) <= version)
             {
                 File.Delete(files[i]);
                 continue;
@@ -102,20 +102,20 @@ public partial class MainWindow :Window
     {
         //下载更新包完毕，解压所有更新包
         await UnzipAllPackages();
-        var updateFiles = Directory.GetFiles(Constant.UnzipDirect, "*", SearchOption.AllDirectories);
+        var updateFiles = Directory.GetFiles(Constant.UnzipDirectory, "*", SearchOption.AllDirectories);
         if (updateFiles.Length == 0)
         {
             return;
         }
 
-        if (Directory.Exists(Constant.BackupDirect))
-            Directory.Delete(Constant.BackupDirect,true);
-        Directory.CreateDirectory(Constant.BackupDirect);
+        if (Directory.Exists(Constant.BackupDirectory))
+            Directory.Delete(Constant.BackupDirectory,true);
+        Directory.CreateDirectory(Constant.BackupDirectory);
         //先备份旧文件
         if (!await BackupFiles(updateFiles))
         {
-            if (Directory.Exists(Constant.BackupDirect))
-                Directory.Delete(Constant.BackupDirect,true);
+            if (Directory.Exists(Constant.BackupDirectory))
+                Directory.Delete(Constant.BackupDirectory,true);
             return;
         }
         //更新旧文件（此处开始出错则会回退更新）
@@ -126,18 +126,18 @@ public partial class MainWindow :Window
         }
 
         //写入版本文件
-        Constant.Config.Version = _updateingVersion;
+        Constant.Config.Version = _updatingVersion;
         File.WriteAllText("uppackage.json",JsonSerializer.Serialize(Constant.Config,new JsonSerializerOptions() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
 
         File.Delete("packageinfo.json");
         await Task.Delay(200);
 
         //删除下载文件
-        if (Directory.Exists(Constant.DownloadDirect))
-            Directory.Delete(Constant.DownloadDirect, true);
+        if (Directory.Exists(Constant.DownloadDirectory))
+            Directory.Delete(Constant.DownloadDirectory, true);
         //删除备份文件
-        if (Directory.Exists(Constant.BackupDirect))
-            Directory.Delete(Constant.BackupDirect, true);
+        if (Directory.Exists(Constant.BackupDirectory))
+            Directory.Delete(Constant.BackupDirectory, true);
     }
     /// <summary>
     /// 解压所有更新包
@@ -152,14 +152,14 @@ public partial class MainWindow :Window
             txbUpdate.Text = $"正在计算，第{i+1}个，共{_needUpdatePackages.Count}个";
             progUpdate.Value = i;
             await Task.Delay(30);
-            if (i == 0 && Directory.Exists(Constant.UnzipDirect)) Directory.Delete(Constant.UnzipDirect, true);
-            ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"), true);
+            if (i == 0 && Directory.Exists(Constant.UnzipDirectory)) Directory.Delete(Constant.UnzipDirectory, true);
+            ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirectory, Encoding.GetEncoding("GB2312"), true);
         }
         progUpdate.Value = _needUpdatePackages.Count;
         var updateVersion = Path.GetFileNameWithoutExtension(_needUpdatePackages.Last());
         if (!string.IsNullOrWhiteSpace(updateVersion))
         {
-            _updateingVersion = updateVersion;
+            _updatingVersion = updateVersion;
         }
         else
         {
@@ -180,10 +180,10 @@ public partial class MainWindow :Window
         {
             txbUpdate.Text = $"正在备份旧文件，第{i+1}个，共{files.Length}个";
             progUpdate.Value = i;
-            var relativePath = files[i].Substring(Constant.UnzipDirect.Length);
+            var relativePath = files[i].Substring(Constant.UnzipDirectory.Length);
             if (relativePath[0] == '\\') relativePath = relativePath.Substring(1);
             var oldPath = Path.Combine(Environment.CurrentDirectory, relativePath);
-            var newPath = Path.Combine(Constant.BackupDirect, relativePath);
+            var newPath = Path.Combine(Constant.BackupDirectory, relativePath);
             var folderPath = Path.GetDirectoryName(newPath);
             if(!Directory.Exists(folderPath)) Directory.CreateDirectory(folderPath!);
             if (File.Exists(oldPath))
@@ -220,7 +220,7 @@ public partial class MainWindow :Window
             {
                 continue;
             }
-            var relativePath = files[i].Substring(Constant.UnzipDirect.Length);
+            var relativePath = files[i].Substring(Constant.UnzipDirectory.Length);
             if (relativePath[0] == '\\') relativePath = relativePath.Substring(1);
             var oldPath = Path.Combine(Environment.CurrentDirectory, relativePath);
             var folderPath = Path.GetDirectoryName(oldPath);
@@ -248,7 +248,7 @@ public partial class MainWindow :Window
     /// <returns></returns>
     private async Task RollbackFiles()
     {
-        txbUpdate.Text = $"更新失败，即将回滚更新";
+        txbUpdate.Text = "更新失败，即将回滚更新";
         await Task.Delay(500);
         for (int i = _coveredFiles.Count - 1; i >= 0; i--)
         {
@@ -256,10 +256,10 @@ public partial class MainWindow :Window
             progUpdate.Value = i;
             var relativePath = _coveredFiles[i].Substring(Environment.CurrentDirectory.Length);
             if (relativePath[0] == '\\') relativePath = relativePath.Substring(1);
-            var bakup = Path.Combine(Constant.BackupDirect, relativePath);
+            var backup = Path.Combine(Constant.BackupDirectory, relativePath);
             try
             {
-                File.Copy(bakup, _coveredFiles[i], true);
+                File.Copy(backup, _coveredFiles[i], true);
             }
             catch (Exception)
             {

@@ -1,10 +1,5 @@
 using Xunit;
 
-// 001_AutoUpdate's Constant.cs names System.Windows (a WPF namespace) without using it.
-namespace System.Windows
-{
-}
-
 namespace LocalService.Tests
 {
     /// <summary>

@@ -10,30 +10,30 @@ using System.Windows;
 
 namespace AutoUpdate;
 
-public static class Dowlonader
+public static class Downloader
 {
     private static HttpClient _client;
 
-    static Dowlonader()
+    static Downloader()
     {
         _client = new HttpClient();
         _client.Timeout= TimeSpan.FromMinutes(30);
     }
 
-    public static async void FindPackagseAndDownload(long version)
+    public static async void FindPackagesAndDownload(long version)
     {
         try
         {
-            var packages = await GetNewPackages(version);
-            if (Constant.ToLongVersion(packages.Version) > version)
+            var package = await GetNewPackage(version);
+            if (Constant.ToLongVersion(package.Version) > version)
             {
-                await DownloadPackage(packages);
+                await DownloadPackage(package);
             }
             else
             {
                 if (Environment.GetCommandLineArgs().Length > 1)
                 {
-                    MessageBox.Show("当前版本" + packages.Version + "已是最新版本，无需升级！", "提示");
+                    MessageBox.Show("当前版本" + package.Version + "已是最新版本，无需升级！", "提示");
                 }
             }
         }
@@ -56,28 +56,28 @@ public static class Dowlonader
         return packages;
     }
     /// <summary>
-    /// 在线获取更新包数量
+    /// 在线获取最新更新包信息
     /// </summary>
     /// <returns></returns>
-    private static async Task<PackageModel> GetNewPackages(long version)
+    private static async Task<PackageModel> GetNewPackage(long version)
     {
         string url = Constant.Host + "release/package.json";
         var result = await _client.GetAsync(url);
         if (!result.IsSuccessStatusCode) throw new HttpRequestException("查找更新失败");
-        var packages = JsonConvert.DeserializeObject<PackageModel>(await result.Content.ReadAsStringAsync());
-        if (packages == null) throw new Exception("更新包信息获取失败");
-        return packages;
+        var package = JsonConvert.DeserializeObject<PackageModel>(await result.Content.ReadAsStringAsync());
+        if (package == null) throw new Exception("更新包信息获取失败");
+        return package;
     }
     /// <summary>
     /// 下载某个更新包
     /// </summary>
-    /// <param name="packages">要下载的更新包列表</param>
+    /// <param name="package">要下载的更新包</param>
     /// <returns></returns>
-    private static async Task DownloadPackage(PackageModel packages)
+    private static async Task DownloadPackage(PackageModel package)
     {
-        string packageName = Path.Combine(Constant.DownloadDirect, packages.Version + ".zip");
+        string packageName = Path.Combine(Constant.DownloadDirectory, package.Version + ".zip");
 
-        var result = await _client.GetAsync(packages.Url);
+        var result = await _client.GetAsync(package.Url);
         if (!result.IsSuccessStatusCode) throw new HttpRequestException("下载更新失败");
         using (var stream =await result.Content.ReadAsStreamAsync())
         {
@@ -86,6 +86,6 @@ public static class Dowlonader
                     stream.CopyTo(fileStream);
             }
         }
-        File.WriteAllText("packageinfo.json", System.Text.Json.JsonSerializer.Serialize(packages,new JsonSerializerOptions() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
+        File.WriteAllText("packageinfo.json", System.Text.Json.JsonSerializer.Serialize(package,new JsonSerializerOptions() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
     }
 }
