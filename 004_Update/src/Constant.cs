@@ -5,36 +5,35 @@ using System.Text.Json;
 
 namespace Update
 {
-#pragma warning restore format
     public static class Constant
     {
         public static string Host = "https://download.example/";
 
-        public static string DownloadDirect { get; private set; }
+        public static string DownloadDirectory { get; private set; }
 
-        public static string UnzipDirect { get; private set; }
+        public static string UnzipDirectory { get; private set; }
 
-        public static string BackupDirect { get; private set; }
+        public static string BackupDirectory { get; private set; }
 
         public static ConfigFile Config { get; private set; }
         static Constant()
         {
             var path = Path.Combine(Environment.CurrentDirectory,"更新");
-            DownloadDirect = Path.Combine(path, "下载");
-            UnzipDirect = Path.Combine(path, "解压");
-            BackupDirect = Path.Combine(path, "备份");
+            DownloadDirectory = Path.Combine(path, "下载");
+            UnzipDirectory = Path.Combine(path, "解压");
+            BackupDirectory = Path.Combine(path, "备份");
 
-            if (!Directory.Exists(DownloadDirect))
+            if (!Directory.Exists(DownloadDirectory))
             {
-                Directory.CreateDirectory(DownloadDirect);
+                Directory.CreateDirectory(DownloadDirectory);
             }
-            if (!Directory.Exists(UnzipDirect))
+            if (!Directory.Exists(UnzipDirectory))
             {
-                Directory.CreateDirectory(UnzipDirect);
+                Directory.CreateDirectory(UnzipDirectory);
             }
-            if (!Directory.Exists(BackupDirect))
+            if (!Directory.Exists(BackupDirectory))
             {
-                Directory.CreateDirectory(BackupDirect);
+                Directory.CreateDirectory(BackupDirectory);
             }
 
             Config = ReadLocalVersion();

@@ -9,7 +9,6 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
-using Timer = System.Threading.Timer;
 
 namespace Update
 {
@@ -19,7 +18,7 @@ namespace Update
     public partial class MainWindow : Window
     {
         private List<string> _needUpdatePackages;
-        private string _updateingVersion = "";
+        private string _updatingVersion = "";
 
         private readonly List<string> _coveredFiles = new();
         public MainWindow()
@@ -57,7 +56,7 @@ namespace Update
             else
             {
                 this.Hide();
-                Dowlonader.FindPackagseAndDownload(version);
+                Downloader.FindPackagesAndDownload(version);
 
             }
         }
@@ -79,10 +78,10 @@ namespace Update
         {
             List<string> packages = new();
 
-            var files = Directory.GetFiles(Constant.DownloadDirect, "*.zip", SearchOption.TopDirectoryOnly);
+            var files = Directory.GetFiles(Constant.DownloadDirectory, "*.zip", SearchOption.TopDirectoryOnly);
             for (int i = 0; i < files.Length; i++)
             {
-                if (Convert.ToInt64(Constant.ToLongVersion(Path.GetFileNameWithoutExtension(files[i]))) > version)
+                if (Constant.ToLongVersion(Path.GetFileNameWithoutExtension(files[i])) > version)
                 {
                     packages.Add(files[i]);
                 }
@@ -100,25 +99,25 @@ namespace Update
             //解压
             await UnzipAllPackages();
             //运行前压缩检查
-            string[] updateFiles = Directory.GetFiles(Constant.UnzipDirect, "*", SearchOption.AllDirectories);
+            string[] updateFiles = Directory.GetFiles(Constant.UnzipDirectory, "*", SearchOption.AllDirectories);
 
             if (updateFiles.Length == 0)
             {
                 return;
             }
             //备份
-            if (Directory.Exists(Constant.BackupDirect))
+            if (Directory.Exists(Constant.BackupDirectory))
             {
-                Directory.Delete(Constant.BackupDirect, true);
+                Directory.Delete(Constant.BackupDirectory, true);
             }
-            Directory.CreateDirectory(Constant.BackupDirect);
+            Directory.CreateDirectory(Constant.BackupDirectory);
 
             var isBackupSuccess = await BackupFiles(updateFiles);
             if (!isBackupSuccess)
             {
-                if (Directory.Exists(Constant.BackupDirect))
+                if (Directory.Exists(Constant.BackupDirectory))
                 {
-                    Directory.Delete(Constant.BackupDirect, true);
+                    Directory.Delete(Constant.BackupDirectory, true);
                 }
                 return;
             }
@@ -132,7 +131,7 @@ namespace Update
             }
 
 
-            Constant.Config.Version = _updateingVersion;
+            Constant.Config.Version = _updatingVersion;
             File.WriteAllText("uppackage.json", JsonSerializer.Serialize(Constant.Config, new JsonSerializerOptions()
             {
                 Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
@@ -140,13 +139,13 @@ namespace Update
             await Task.Delay(200);
 
             //删除更新文件夹
-            if (Directory.Exists(Constant.DownloadDirect))
+            if (Directory.Exists(Constant.DownloadDirectory))
             {
-                Directory.Delete(Constant.DownloadDirect, true);
+                Directory.Delete(Constant.DownloadDirectory, true);
             }
-            if (Directory.Exists(Constant.BackupDirect))
+            if (Directory.Exists(Constant.BackupDirectory))
             {
-                Directory.Delete(Constant.BackupDirect, true);
+                Directory.Delete(Constant.BackupDirectory, true);
             }
         }
 
@@ -162,19 +161,19 @@ namespace Update
                 progUpdate.Value = i;
                 await Task.Delay(30);
 
-                if (i == 0 && Directory.Exists(Constant.UnzipDirect))
+                if (i == 0 && Directory.Exists(Constant.UnzipDirectory))
                 {
-                    Directory.Delete(Constant.UnzipDirect, true);
+                    Directory.Delete(Constant.UnzipDirectory, true);
                 }
-                ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirect, Encoding.GetEncoding("GB2312"), true);
+                ZipFile.ExtractToDirectory(_needUpdatePackages[i], Constant.UnzipDirectory, Encoding.GetEncoding("GB2312"), true);
             }
             progUpdate.Value = _needUpdatePackages.Count;
 
             //修改本地版本标记
-            var NAME = Path.GetFileNameWithoutExtension(_needUpdatePackages.Last());
-            if (!string.IsNullOrWhiteSpace(NAME))
+            var updateVersion = Path.GetFileNameWithoutExtension(_needUpdatePackages.Last());
+            if (!string.IsNullOrWhiteSpace(updateVersion))
             {
-                _updateingVersion = NAME;
+                _updatingVersion = updateVersion;
             }
             else
             {
@@ -194,23 +193,23 @@ namespace Update
                 txbUpdate.Text = $"正在备份旧文件，第{i + 1}个，共{files.Length}个";
 
                 progUpdate.Value = i;
-                var subPath = files[i].Substring(Constant.UnzipDirect.Length);
+                var subPath = files[i].Substring(Constant.UnzipDirectory.Length);
                 if (subPath[0] == '\\')
                 {
                     subPath = subPath.Substring(1);
                 }
-                var srceFile = Path.Combine(Environment.CurrentDirectory, subPath);
-                var dstFile = Path.Combine(Constant.BackupDirect, subPath);
+                var sourceFile = Path.Combine(Environment.CurrentDirectory, subPath);
+                var dstFile = Path.Combine(Constant.BackupDirectory, subPath);
                 var dstPath = Path.GetDirectoryName(dstFile);
                 if (!Directory.Exists(dstPath))
                 {
                     Directory.CreateDirectory(dstPath);
                 }
-                if (File.Exists(srceFile))
+                if (File.Exists(sourceFile))
                 {
                     try
                     {
-                        File.Copy(srceFile, dstFile, true);
+                        File.Copy(sourceFile, dstFile, true);
                     }
                     catch (Exception e)
                     {
@@ -234,7 +233,7 @@ namespace Update
                 progUpdate.Value = i;
                 if (!files[i].Contains("Update.exe"))
                 {
-                    var subPath = files[i].Substring(Constant.UnzipDirect.Length);
+                    var subPath = files[i].Substring(Constant.UnzipDirectory.Length);
                     if (subPath[0] == '\\')
                     {
                         subPath = subPath.Substring(1);
@@ -279,10 +278,10 @@ namespace Update
                 {
                     subPath = subPath.Substring(1);
                 }
-                var srceFile = Path.Combine(Constant.BackupDirect, subPath);
+                var sourceFile = Path.Combine(Constant.BackupDirectory, subPath);
                 try
                 {
-                    File.Copy(srceFile, _coveredFiles[i], true);
+                    File.Copy(sourceFile, _coveredFiles[i], true);
                 }
                 catch (Exception e)
                 {

@@ -6,13 +6,13 @@ using System.Threading.Tasks;
 
 namespace Update
 {
-    public static class Dowlonader
+    public static class Downloader
     {
-        public static async void FindPackagseAndDownload(long version)
+        public static async void FindPackagesAndDownload(long version)
         {
             try
             {
-                var newPackage = await GetNewPackages(version);
+                var newPackage = await GetNewPackage(version);
 
                 if (Constant.ToLongVersion(newPackage.Version) > version)
                 {
@@ -28,7 +28,7 @@ namespace Update
             Environment.Exit(0);
         }
         private static HttpClient _client;
-        static Dowlonader()
+        static Downloader()
         {
             _client = new HttpClient();
         }
@@ -49,7 +49,7 @@ namespace Update
             return packages;
         }
 
-        private static async Task<PackageModel> GetNewPackages(long version)
+        private static async Task<PackageModel> GetNewPackage(long version)
         {
             var url = Constant.Host + "release/package.json";
             var response = await _client.GetAsync(url);
@@ -58,18 +58,18 @@ namespace Update
                 throw new HttpRequestException("查找更新失败", null);
             }
             var content = await response.Content.ReadAsStringAsync();
-            var packages = Newtonsoft.Json.JsonConvert.DeserializeObject<PackageModel>(content);
-            if (packages == null)
+            var package = Newtonsoft.Json.JsonConvert.DeserializeObject<PackageModel>(content);
+            if (package == null)
             {
                 throw new Exception("更新包信息获取失败");
             }
-            return packages;
+            return package;
         }
 
-        private static async Task DownloadPackage(PackageModel packages)
+        private static async Task DownloadPackage(PackageModel package)
         {
-            var packageName = Path.Combine(Constant.DownloadDirect, packages.Version + ".zip");
-            var response = await _client.GetAsync(packages.Url);
+            var packageName = Path.Combine(Constant.DownloadDirectory, package.Version + ".zip");
+            var response = await _client.GetAsync(package.Url);
             if (!response.IsSuccessStatusCode)
             {
                 throw new HttpRequestException("下载更新失败", null);
