@@ -127,10 +127,10 @@ namespace LocalService
             _logger.Log(LogLevel.Info, "启动应用1");
             // Current is usable inside the constructor because Application.Current is set when the
             // App base constructor runs, and ServiceProvider was assigned just above.
-            MQTT mqtt = Current.ServiceProvider.GetService(typeof(MQTT)) as MQTT;
+            MQTT mqtt = Current.ServiceProvider.GetService<MQTT>();
             // StartSubMessage removes the handler before attaching it again, so each message is
             // dispatched once.
-            mqtt.Subscribe += ShowMyInformation;//绑定订阅MQTT
+            mqtt.Subscribe += ReceiveMqttMessage;//绑定订阅MQTT
             mqtt.ClientStart(Config.MqttUser, Config.MqttPassword, TenantId);
             //启用本地任务
             StartSchedulerTask();
@@ -142,17 +142,11 @@ namespace LocalService
         private void StartSchedulerTask()
         {
 
-            IJobDetail job;
-            ITrigger trigger;
-            job = OrderSyncJobBuilder(out trigger);
+            IJobDetail job = OrderSyncJobBuilder(out ITrigger trigger);
 
-            IJobDetail diningTableStatusSyncJob;
-            ITrigger diningTableStatusSyncTrigger;
-            diningTableStatusSyncJob = DiningTableStatusSyncJobBuilder(out diningTableStatusSyncTrigger);
+            IJobDetail diningTableStatusSyncJob = DiningTableStatusSyncJobBuilder(out ITrigger diningTableStatusSyncTrigger);
 
-            IJobDetail workingRecordSyncJob;
-            ITrigger workingRecordSyncTrigger;
-            workingRecordSyncJob = WorkingRecordSyncJobBuilder(out workingRecordSyncTrigger);
+            IJobDetail workingRecordSyncJob = WorkingRecordSyncJobBuilder(out ITrigger workingRecordSyncTrigger);
 
             // One scheduler instance runs all three jobs; it is started before jobs are added, so
             // each job fires as soon as it is scheduled.
@@ -215,21 +209,12 @@ namespace LocalService
         /// </summary>
         private void StartSubMessage(object sender, EventArgs e)
         {
-            try
-            {
-                MQTT mqtt = Current.ServiceProvider.GetService(typeof(MQTT)) as MQTT;
-                mqtt.Subscribe -= ShowMyInformation;
-                mqtt.Subscribe += ShowMyInformation;//绑定订阅MQTT
-                // The topic is built from the session tenant, not the TenantId field read from the
-                // auth file.
-                mqtt.ClientSubscribeTopic($"lsp{YtSession<System.Guid>.TenantId}");
-            }
-            catch (Exception)
-            {
-
-                throw;
-            }
-          
+            MQTT mqtt = Current.ServiceProvider.GetService<MQTT>();
+            mqtt.Subscribe -= ReceiveMqttMessage;
+            mqtt.Subscribe += ReceiveMqttMessage;//绑定订阅MQTT
+            // The topic is built from the session tenant, not the TenantId field read from the
+            // auth file.
+            mqtt.ClientSubscribeTopic($"lsp{YtSession<System.Guid>.TenantId}");
         }
 
         /// <summary>
@@ -237,10 +222,8 @@ namespace LocalService
         /// </summary>
         /// <param name="sender">发送者</param>
         /// <param name="e">数据</param>
-        public static async void ShowMyInformation(object sender, TestEventArgs e)
+        public static async void ReceiveMqttMessage(object sender, TestEventArgs e)
         {
-            string name = e.Name;
-
             // The numeric message type is cast directly to an event definition; an unmapped value
             // still produces an enum value without error.
             await ProxyLazy.Value.SetEvent<string>((EventBus.EventsDefinition)e.Type, e.Message);
@@ -283,7 +266,7 @@ namespace LocalService
         {
             MapperUtil.MappingConfiguration = new MapperConfiguration(cfg =>
             {
-                cfg.AddProfile<MapPrifile>();
+                cfg.AddProfile<MapProfile>();
             });
         }
 
@@ -297,7 +280,7 @@ namespace LocalService
         {
             // Only types in the exact "Entitys" namespace become tables; subnamespaces are
             // excluded.
-            var Types = Assembly.LoadFrom("Entitys.dll").GetTypes().Where(c => c.Namespace == "Entitys");
+            var types = Assembly.LoadFrom("Entitys.dll").GetTypes().Where(c => c.Namespace == "Entitys");
 
             // With this false, existing tables are updated in place without a backup copy.
             bool enableInitDb = false;
@@ -322,12 +305,12 @@ namespace LocalService
                 if (enableInitDb)
                 {
 
-                    db.CodeFirst.BackupTable().InitTables(Types.ToArray());//第一次运行表结构生成
+                    db.CodeFirst.BackupTable().InitTables(types.ToArray());//第一次运行表结构生成
 
                 }
                 else
                 {
-                    db.CodeFirst.InitTables(Types.ToArray());
+                    db.CodeFirst.InitTables(types.ToArray());
                 }
             }
 

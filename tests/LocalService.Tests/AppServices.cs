@@ -105,7 +105,7 @@ namespace LocalService.Tests
 
             MapperUtil.MappingConfiguration = new MapperConfiguration(cfg =>
             {
-                cfg.AddProfile<MapPrifile>();
+                cfg.AddProfile<MapProfile>();
             });
             return provider;
         }

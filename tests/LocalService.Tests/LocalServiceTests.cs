@@ -90,10 +90,10 @@ namespace LocalService.Tests
             StandIns.EnsureStarted();
             var provider = AppServices.Build();
             App.Current.ServiceProvider = provider;
-            // As App starts MQTT and hands each message to the event bus (App.ShowMyInformation).
+            // As App starts MQTT and hands each message to the event bus (App.ReceiveMqttMessage).
             var mqtt = new MQTT();
-            EventHandler<TestEventArgs> showMyInformation = async (sender, e) => await ProxyLazy.Value.SetEvent<string>((EventsDefinition)e.Type, e.Message);
-            mqtt.Subscribe += showMyInformation;
+            EventHandler<TestEventArgs> receiveMqttMessage = async (sender, e) => await ProxyLazy.Value.SetEvent<string>((EventsDefinition)e.Type, e.Message);
+            mqtt.Subscribe += receiveMqttMessage;
             // No auth file, so no tenant at start: App subscribes only after the sign-in (StartSubMessage).
             await mqtt.ClientStart(Config.MqttUser, Config.MqttPassword, null);
 
@@ -108,7 +108,7 @@ namespace LocalService.Tests
             Assert.Equal(4, (await dishes.GetListAsync()).Count);
             Assert.Equal(4, (await provider.GetService<DiningTableRepository>().GetListAsync()).Count);
             Assert.Equal(3, (await provider.GetService<DishesClassifyRepository>().GetListAsync()).Count);
-            mqtt.Subscribe -= showMyInformation;
+            mqtt.Subscribe -= receiveMqttMessage;
         }
 
         [Fact]

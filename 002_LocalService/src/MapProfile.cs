@@ -12,14 +12,14 @@ using System.Linq;
 
 namespace LocalService
 {
-    class MapPrifile : Profile
+    class MapProfile : Profile
     {
         #region 自动办映射转载配置
         /// <summary>
         /// Registers every record and DTO mapping. Maps listed one way only cannot be used in
         /// reverse.
         /// </summary>
-        public MapPrifile()
+        public MapProfile()
         {
             //自动映射
             CreateMap<DiningTable, DiningTableDto>()
