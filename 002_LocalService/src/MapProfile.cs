@@ -103,8 +103,8 @@ namespace LocalService
             CreateMap<OrderStash, Services.Dto.OrderStash.OrderStashDto>()
                 .ForMember(x => x.Time, opt => opt.MapFrom(c => c.CreationTime.ToString("HH:mm:ss")));
             CreateMap<OrderDishesDto, CartDishesDto>()
-                .ForMember(x => x.DishesPractices, opt => opt.MapFrom(c => new List<Dishespractice> {
-                    new Dishespractice() {
+                .ForMember(x => x.DishesPractices, opt => opt.MapFrom(c => new List<DishesPractice> {
+                    new DishesPractice() {
                         Name=c.DishesPracticeName,
                         VariationPrice=c.DishesPracticesPrice
                     }

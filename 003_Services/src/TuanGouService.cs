@@ -29,10 +29,10 @@ namespace Services
         /// 团购列表
         /// </summary>
         /// <returns></returns>
-        public async Task<List<TuanGouFormPlatDto>> ListAsync()
+        public async Task<List<TuanGouPlatformDto>> ListAsync()
         {
             var request = new TuanGouPrepareRequestDto();
-            return await _tuanGouServiceApi.GetAsync<List<TuanGouFormPlatDto>,object>("List",request);
+            return await _tuanGouServiceApi.GetAsync<List<TuanGouPlatformDto>,object>("List",request);
         }
 
         /// <summary>
@@ -131,9 +131,9 @@ namespace Services
             var result=await _tuanGouServiceApi.SendAsync<bool,TuanGouCancelVerifyRequestDto>("BatchCancel", dto);
             if (result)
             {
-                var vList = await _orderGroupCouponRepository.GetListAsync(x => x.OrderNo == dto.OrderNo);
+                var coupons = await _orderGroupCouponRepository.GetListAsync(x => x.OrderNo == dto.OrderNo);
                 await _orderGroupCouponRepository.DeleteAsync(x => x.OrderNo == dto.OrderNo);
-                foreach (var item in vList)
+                foreach (var item in coupons)
                 {
                     await _orderService.CancelOrderDishesGroupCoupons(item.VerifyId);
                 }

@@ -9,7 +9,7 @@ namespace Services.Interfaces
     /// </summary>
     public interface ITuanGouService
     {
-        Task<List<TuanGouFormPlatDto>> ListAsync();
+        Task<List<TuanGouPlatformDto>> ListAsync();
 
         /// <summary>
         /// Checks a coupon code against an order before it is verified.

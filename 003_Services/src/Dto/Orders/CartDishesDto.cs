@@ -26,7 +26,7 @@ namespace Services.Dto.Orders
         /// <summary>
         /// 菜品做法选择列表
         /// </summary>
-        public Dishespractice[] DishesPractices { get; set; }
+        public DishesPractice[] DishesPractices { get; set; }
 
         /// <summary>
         /// 菜品加工选择列表
@@ -162,7 +162,7 @@ namespace Services.Dto.Orders
     /// Cooking style chosen in the cart. Id is a string here. isSelete defaults to true, so a
     /// practice that arrives without the flag counts as selected.
     /// </summary>
-    public class Dishespractice
+    public class DishesPractice
     {
         /// <summary>
         /// 做法Id

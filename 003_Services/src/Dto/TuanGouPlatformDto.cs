@@ -1,6 +1,6 @@
 namespace Services.Dto;
 
-public  class TuanGouFormPlatDto
+public  class TuanGouPlatformDto
 {
    
     public string Name { get; set; }
