@@ -52,9 +52,9 @@ namespace Services
         /// </summary>
         public async Task<bool> SendAsync<T>(CustomPrintSendDto dto, List<T> list)
         {
-            // If list is not a List<DepositDishes>, orderDishes ends up null and the loop over it
+            // If list is not a List<DepositDishes>, depositDishes ends up null and the loop over it
             // later throws.
-            var orderDishes = list as List<DepositDishes>;
+            var depositDishes = list as List<DepositDishes>;
             // Rules are matched by ticket type alone, because no table id is passed.
             var purposeList = await GetUsablePurposeTacticsListAsync(dto.TicketType);
 
@@ -65,7 +65,7 @@ namespace Services
                 // failure stops the rules that come after it.
                 item.SetCopiesNumber(dto.TicketType);
                 if (item.CopiesNumber == -1) continue;
-                await SendForegroundPrintTaskAsync(orderDishes, dto, item);
+                await SendForegroundPrintTaskAsync(depositDishes, dto, item);
             }
             return true;
         }
@@ -84,7 +84,7 @@ namespace Services
             }
 
             // The deposit is loaded once for each rule, and dto.Id.Value throws if the id is null.
-            var desposit = await _depositRepository.GetInfoById(dto.Id.Value);
+            var deposit = await _depositRepository.GetInfoById(dto.Id.Value);
 
             var printDishes = new List<DepositDishesDto>();
 
@@ -100,7 +100,7 @@ namespace Services
 
             // The fetched template object is filled in place, and its attributes are overwritten
             // with this deposit's values.
-            var printParams = await MapCustomPrintTemplate(dto, printTemplate, desposit, printDishes);
+            var printParams = await MapCustomPrintTemplate(dto, printTemplate, deposit, printDishes);
 
             // This is the V1 send, so each queued job is also written as a print task record.
             await SendPrintQueueTaskV1Async(purpose, printParams);
@@ -110,26 +110,25 @@ namespace Services
         /// <summary>
         /// 获取当前设备的打印策略列表，并且过滤策略合计策略启用时间
         /// </summary>
-        private async Task<List<PrintDevicePurposeTacticsDto>> GetUsablePurposeTacticsListAsync(TicketType ticketType, Guid? dingingTableId = null)
+        private async Task<List<PrintDevicePurposeTacticsDto>> GetUsablePurposeTacticsListAsync(TicketType ticketType, Guid? diningTableId = null)
         {
             //获取策略
             var model = new PrintDevicePurposeTacticsMatchingDto
             {
                 TicketType = ticketType,
-                TableId = dingingTableId,
+                TableId = diningTableId,
             };
-            var purpose = await _printDevicePurposeTacticsService.GetUsablePurposeTacticsListV1Async(model);
-            return purpose;
+            return await _printDevicePurposeTacticsService.GetUsablePurposeTacticsListV1Async(model);
         }
 
         /// <summary>
         /// 构造模板数据
         /// </summary>
-        private async Task<CustomPrintTemplateDto> MapCustomPrintTemplate(CustomPrintSendDto dto, CustomPrintTemplateDto templateDto, Deposit orderInfo, List<DepositDishesDto> depositDishes)
+        private async Task<CustomPrintTemplateDto> MapCustomPrintTemplate(CustomPrintSendDto dto, CustomPrintTemplateDto templateDto, Deposit deposit, List<DepositDishesDto> depositDishes)
         {
             foreach (var item in templateDto.Attributes)
             {
-                await GetAttributeValue(dto, item, orderInfo);
+                await SetAttributeValue(dto, item, deposit);
             }
 
             templateDto.Dishes = MapDishesAttributeValue(depositDishes);
@@ -139,7 +138,7 @@ namespace Services
         /// <summary>
         /// 填充其他打印所需属性
         /// </summary>
-        private async Task GetAttributeValue(CustomPrintSendDto dto, CustomPrintTemplateAttribute item, Deposit orderInfo)
+        private async Task SetAttributeValue(CustomPrintSendDto dto, CustomPrintTemplateAttribute item, Deposit deposit)
         {
             // Attribute names act as keys agreed with the template. Any name not listed keeps the
             // value it already has in the template.
@@ -150,23 +149,23 @@ namespace Services
                 case "ddh":
                     // The deposit number fills "ddh", which is the attribute read back as OrderNo
                     // when the task is recorded.
-                    item.value = orderInfo.DepositNo; break;
+                    item.value = deposit.DepositNo; break;
                 case "dysj":
                     item.value = DateTime.Now.ToString("yyyy-MM-dd HH:mm"); break;
                 case "jcrxm":
-                    item.value = orderInfo.Name; break;
+                    item.value = deposit.Name; break;
                 case "jcrsjh":
-                    item.value = orderInfo.Phone; break;
+                    item.value = deposit.Phone; break;
                 case "jcsj":
-                    item.value = orderInfo.StartDate.ToString("yyyy-MM-dd"); break;
+                    item.value = deposit.StartDate.ToString("yyyy-MM-dd"); break;
                 case "jcdqsj":
-                    item.value = orderInfo.EndDate.ToString("yyyy-MM-dd"); break;
+                    item.value = deposit.EndDate.ToString("yyyy-MM-dd"); break;
                 case "jcbz":
-                    item.value = orderInfo.Remark; break;
+                    item.value = deposit.Remark; break;
                 case "fwy":
                     // Uses the employee on the deposit's first item. It gives null when the
                     // deposit has no items loaded.
-                    item.value = orderInfo.Dishes?.FirstOrDefault()?.EmployeeName; break;
+                    item.value = deposit.Dishes?.FirstOrDefault()?.EmployeeName; break;
                 case "qcsj":
                     item.value = DateTime.Now.ToString("yyyy-MM-dd HH:mm"); break;
             }
@@ -175,11 +174,11 @@ namespace Services
         /// <summary>
         /// 菜品行控制
         /// </summary>
-        private List<CustomPrintDishesItemDto> MapDishesAttributeValue(List<DepositDishesDto> orderDishes)
+        private List<CustomPrintDishesItemDto> MapDishesAttributeValue(List<DepositDishesDto> depositDishes)
         {
             // Only the name and quantity of each item are carried over to the slip.
             var result = new List<CustomPrintDishesItemDto>();
-            foreach (var item in orderDishes)
+            foreach (var item in depositDishes)
             {
                 result.Add(new CustomPrintDishesItemDto
                 {

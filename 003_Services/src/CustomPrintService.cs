@@ -62,8 +62,8 @@ namespace Services
             //当前业务场景用作餐桌状态判断
             Guid? diningTableId = dto.Id != null && dto.Id == Common.YtSession<Guid>.TenantId ? default : dto.Id;
             //获取匹配打印机
-            var list1 = await GetUsablePurposeTacticsListAsync(dto.TicketType, diningTableId);
-            foreach (var item in list1)
+            var purposeList = await GetUsablePurposeTacticsListAsync(dto.TicketType, diningTableId);
+            foreach (var item in purposeList)
             {
                 item.SetCopiesNumber(dto.TicketType);
                 // A copies number of -1 means this rule prints nothing for this ticket type, so no
@@ -137,8 +137,8 @@ namespace Services
                             purpose.IsSplit = false;
                             // Every row of the same dish goes on one ticket, so merging can total
                             // their count.
-                            var dishes2 = modelData.Where(x => x.DishesId == dishes.DishesId).ToList();
-                            await SendBackPrintTaskAsync(dishes2, dto, purpose);
+                            var sameDishRows = modelData.Where(x => x.DishesId == dishes.DishesId).ToList();
+                            await SendBackPrintTaskAsync(sameDishRows, dto, purpose);
                         }
                     }
                 }
@@ -167,24 +167,24 @@ namespace Services
             //订单菜品集合-用于模板打印集合
             List<OrderDishesDto> printTotalOrder = new List<OrderDishesDto>();
             List<OrderDishesDto> dishesList = new List<OrderDishesDto>();
-            var noReturn = orderDishes;
+            var printDishes = orderDishes;
             //筛选打印设备里的菜品
             if (!string.IsNullOrWhiteSpace(purpose.Dishes))
             {
                 // A plain substring test on the rule's dish list: a dish prints only if its id
                 // text appears somewhere in that string.
-                noReturn = noReturn.Where(x => purpose.Dishes.Contains(x.DishesId.ToString())).ToList();
+                printDishes = printDishes.Where(x => purpose.Dishes.Contains(x.DishesId.ToString())).ToList();
             }
             //菜品合计
             if (purpose.IsMerge)
             {
                 // Rows that share an OrderDishesGroup become one line whose Count is the row
                 // count. For example, three rows in one group print as one line with Count 3.
-                foreach (var item in noReturn.GroupBy(g => g.OrderDishesGroup).ToDictionary(group => group.Key, group => group.Count()))
+                foreach (var item in printDishes.GroupBy(g => g.OrderDishesGroup).ToDictionary(group => group.Key, group => group.Count()))
                 {
                     // The first row of the group supplies the name, price and options for the
                     // merged line.
-                    var dish = noReturn.FirstOrDefault(x => x.OrderDishesGroup == item.Key);
+                    var dish = printDishes.FirstOrDefault(x => x.OrderDishesGroup == item.Key);
                     var model = MapperUtil.GetMapper().Map<OrderDishes, OrderDishesDto>(dish);
                     model.Count = item.Value;
                     // A merged line stands for several order rows, so it is tied to no single row
@@ -196,7 +196,7 @@ namespace Services
             else
             {
                 // Without merging, each order row prints as its own line with Count 1.
-                dishesList = MapperUtil.GetMapper().Map<List<OrderDishes>, List<OrderDishesDto>>(noReturn.ToList());
+                dishesList = MapperUtil.GetMapper().Map<List<OrderDishes>, List<OrderDishesDto>>(printDishes.ToList());
                 foreach (var item in dishesList)
                 {
                     item.Count = 1;
@@ -298,16 +298,16 @@ namespace Services
             //订单菜品集合-用于模板打印集合
             List<OrderDishesDto> printTotalOrder = new List<OrderDishesDto>();
             List<OrderDishesDto> dishesLists = new List<OrderDishesDto>();
-            var noReturn = orderDishes;
+            var printDishes = orderDishes;
             //筛选打印设备里的菜品
             if (!string.IsNullOrWhiteSpace(purpose.Dishes))
             {
-                noReturn = noReturn.Where(x => purpose.Dishes.Contains(x.DishesId.ToString())).ToList();
+                printDishes = printDishes.Where(x => purpose.Dishes.Contains(x.DishesId.ToString())).ToList();
             }
             //菜品合计
-            foreach (var item in noReturn.GroupBy(g => g.OrderDishesGroup).ToDictionary(group => group.Key, group => group.Count()))
+            foreach (var item in printDishes.GroupBy(g => g.OrderDishesGroup).ToDictionary(group => group.Key, group => group.Count()))
             {
-                var dish = noReturn.FirstOrDefault(x => x.OrderDishesGroup == item.Key);
+                var dish = printDishes.FirstOrDefault(x => x.OrderDishesGroup == item.Key);
                 var model = MapperUtil.GetMapper().Map<OrderDishes, OrderDishesDto>(dish);
                 model.Count = item.Value;
                 model.OrderDishesId = null;
@@ -323,14 +323,14 @@ namespace Services
         /// 获取可用打印策略集合
         /// </summary>
         /// <param name="ticketType"></param>
-        /// <param name="dingingTableId"></param>
+        /// <param name="diningTableId"></param>
         /// <returns></returns>
-        private async Task<List<PrintDevicePurposeTacticsDto>> GetUsablePurposeTacticsListAsync(TicketType ticketType, Guid? dingingTableId)
+        private async Task<List<PrintDevicePurposeTacticsDto>> GetUsablePurposeTacticsListAsync(TicketType ticketType, Guid? diningTableId)
         {
             return await _printDevicePurposeTacticsService.GetUsablePurposeTacticsListV1Async(new PrintDevicePurposeTacticsMatchingDto
             {
                 TicketType = ticketType,
-                TableId = dingingTableId
+                TableId = diningTableId
             });
         }
         /// <summary>
@@ -347,7 +347,7 @@ namespace Services
             {
                 // Values are written into the template's own attribute objects, so each call
                 // overwrites the values from the previous ticket.
-                await GetAttributeValue(dto, item, orderInfo, orderDishes);
+                await SetAttributeValue(dto, item, orderInfo, orderDishes);
             }
             // Attributes are sorted only after their values are filled; the printed layout follows
             // this sort order.
@@ -364,7 +364,7 @@ namespace Services
         /// <param name="orderInfo"></param>
         /// <param name="orderDishes"></param>
         /// <returns></returns>
-        private async Task GetAttributeValue(CustomPrintSendDto dto, CustomPrintTemplateAttribute item, OrderInfo orderInfo, List<OrderDishesDto> orderDishes)
+        private async Task SetAttributeValue(CustomPrintSendDto dto, CustomPrintTemplateAttribute item, OrderInfo orderInfo, List<OrderDishesDto> orderDishes)
         {
             // Attribute names not listed here keep whatever value they already had.
             switch (item.name)
@@ -423,15 +423,15 @@ namespace Services
                 case "sfje"://实付金额
                     // PayMethod 1, 2 and 3 choose the matching paid-amount field; any other value
                     // falls back to the custom paid amount.
-                    if (orderInfo.PayMethod == 1)
+                    if (orderInfo.PayMethod == (int)PayMethodType.Polymerization)
                     {
                         item.value = orderInfo.JuhePaidAmount.ToString();
                     }
-                    else if (orderInfo.PayMethod == 2)
+                    else if (orderInfo.PayMethod == (int)PayMethodType.Cash)
                     {
                         item.value = orderInfo.CashPaidAmount.ToString();
                     }
-                    else if (orderInfo.PayMethod == 3)
+                    else if (orderInfo.PayMethod == (int)PayMethodType.Member)
                     {
                         item.value = orderInfo.MemberPaidAmount.ToString();
                     }
@@ -442,15 +442,15 @@ namespace Services
                     break;
                 case "zfhj"://支付合计
                     // The payment total uses the same PayMethod mapping as the paid amount above.
-                    if (orderInfo.PayMethod == 1)
+                    if (orderInfo.PayMethod == (int)PayMethodType.Polymerization)
                     {
                         item.value = orderInfo.JuhePaidAmount.ToString();
                     }
-                    else if (orderInfo.PayMethod == 2)
+                    else if (orderInfo.PayMethod == (int)PayMethodType.Cash)
                     {
                         item.value = orderInfo.CashPaidAmount.ToString();
                     }
-                    else if (orderInfo.PayMethod == 3)
+                    else if (orderInfo.PayMethod == (int)PayMethodType.Member)
                     {
                         item.value = orderInfo.MemberPaidAmount.ToString();
                     }
@@ -460,9 +460,9 @@ namespace Services
                     }
                     break;
                 case "zffs"://支付方式
-                    var select = await _paymentMethodService.GetListAsync(false);
+                    var paymentMethods = await _paymentMethodService.GetListAsync(false);
                     // If no payment method has this type, the value is null.
-                    item.value = select.FirstOrDefault(x => x.Type == orderInfo.PayMethod)?.Name;
+                    item.value = paymentMethods.FirstOrDefault(x => x.Type == orderInfo.PayMethod)?.Name;
                     break;
                 case "xdsj"://下单时间
                     item.value = orderInfo.CreationTime.ToString("yyyy-MM-dd HH:mm");
@@ -474,14 +474,14 @@ namespace Services
                     if (orderInfo.OrderType == OrderType.CustomPlaceAnOrder) { item.value = ""; break; }
                     // The original table number reads dto.OldId, which must be set for non-quick
                     // orders.
-                    var diningTable2 = await _diningTableRepository.GetInfoAsync(dto.OldId.Value);
-                    item.value = diningTable2.Name;
+                    var oldDiningTable = await _diningTableRepository.GetInfoAsync(dto.OldId.Value);
+                    item.value = oldDiningTable.Name;
                     break;
                 case "dyhx":
-                    var select2 = await _orderGroupCouponRepository.GetListAsync(x => x.OrderNo == orderInfo.OrderNo);
+                    var groupCoupons = await _orderGroupCouponRepository.GetListAsync(x => x.OrderNo == orderInfo.OrderNo);
                     // Sums DishesPrice over every group coupon record with this order number; no
                     // records gives 0.
-                    item.value = select2.Sum(x => x.DishesPrice).ToString();
+                    item.value = groupCoupons.Sum(x => x.DishesPrice).ToString();
                     break;
             }
         }
@@ -510,7 +510,7 @@ namespace Services
                 {
                     cpm = dishes.DishesName,
                     dj = dishes.DishesPrice,
-                    sl = (decimal)(!dishes.IsWeigh ? dishes.Count : (dishes.Weight ?? 1)),
+                    sl = !dishes.IsWeigh ? dishes.Count : (dishes.Weight ?? 1),
                     xj = dishes.IsReturn ? 0 : dishes.Count * dishes.CalculatePrice(),
                     gg = dishes.DishesSpecificationName,
                     zf = dishes.DishesPracticeName,
@@ -535,19 +535,19 @@ namespace Services
             // Split tickets change only templates that have a "pjmc" attribute. Without it, the
             // category name is left untouched as well.
             if (!templateDto.Attributes.Any(x => x.name == "pjmc")) return;
-            var mealsTypeInfo = templateDto.Attributes.FirstOrDefault(x => x.name == "dyflmc");
-            var mealsTypeName = templateDto.Attributes.FirstOrDefault(x => x.name == "pjmc");
-            mealsTypeName.value = "厨打分单";
+            var classifyNameAttribute = templateDto.Attributes.FirstOrDefault(x => x.name == "dyflmc");
+            var ticketNameAttribute = templateDto.Attributes.FirstOrDefault(x => x.name == "pjmc");
+            ticketNameAttribute.value = "厨打分单";
             // An empty category name leaves "dyflmc" as it was, which may be the value from an
             // earlier ticket.
-            if (mealsTypeInfo != null && !string.IsNullOrWhiteSpace(dishesClassifyName))
+            if (classifyNameAttribute != null && !string.IsNullOrWhiteSpace(dishesClassifyName))
             {
                 var dishesClassifyNameValue = "";
                 if (!string.IsNullOrWhiteSpace(dishesClassifyName))
                 {
                     dishesClassifyNameValue = dishesClassifyName ?? "";
                 }
-                mealsTypeInfo.value = dishesClassifyNameValue;
+                classifyNameAttribute.value = dishesClassifyNameValue;
             }
         }
         /// <summary>

@@ -64,9 +64,7 @@ namespace Services
         private async Task<List<PrintDevicePurposeTacticsDto>> GetUsablePurposeTacticsListAsync(Guid deviceId)
         {
             //获取策略
-            var purpose = await _printDevicePurposeTacticsService.GetAllPurposeTacticsListAsync(deviceId);
-
-            return purpose;
+            return await _printDevicePurposeTacticsService.GetAllPurposeTacticsListAsync(deviceId);
         }
 
         /// <summary>

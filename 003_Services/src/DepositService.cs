@@ -70,10 +70,10 @@ namespace Services
             if (result != null)
             {
                 //批量插入寄存详情
-                var employeeDepositDishes = dto.Dishes?.FirstOrDefault();
+                var firstDish = dto.Dishes?.FirstOrDefault();
                 // Only the first dish's employee is looked up, and that account's name is stamped
                 // on every dish row of this deposit.
-                var account = await _accountRepository.GetByIdAsync(employeeDepositDishes?.EmployeeId);
+                var account = await _accountRepository.GetByIdAsync(firstDish?.EmployeeId);
                 var depositDishes = MapperUtil.GetMapper().Map<List<DepositDishesDto>, List<DepositDishes>>(dto.Dishes);
                 foreach (var depositDish in depositDishes)
                 {
@@ -118,7 +118,7 @@ namespace Services
 
             //输出寄存记录
             var list = MapperUtil.GetMapper().Map<List<DepositDishesTakeOutInfoDto>, List<DepositDishes>>(dto.Dishes);
-            var oldDeposit = await _depositDishesRepository.GetListAsync(x => x.DepositId == depositId);
+            var storedDishes = await _depositDishesRepository.GetListAsync(x => x.DepositId == depositId);
             var group = Guid.NewGuid();
             foreach (var item in list)
             {
@@ -138,7 +138,7 @@ namespace Services
 
             // The subtraction only changes the loaded copies used for the remaining-count check;
             // they are not saved back.
-            foreach (var item in oldDeposit)
+            foreach (var item in storedDishes)
             {
                 // A take-out line matches a stored row only when both the dish and the group
                 // agree.
@@ -148,8 +148,8 @@ namespace Services
             }
 
             // 寄存物品换成零了
-            if (oldDeposit.Where(x => x.OperationType == DepositOperationType.InProgress).Sum(x => x.Count) -
-                oldDeposit.Where(x => x.OperationType == DepositOperationType.Complete).Sum(x => x.Count) <=
+            if (storedDishes.Where(x => x.OperationType == DepositOperationType.InProgress).Sum(x => x.Count) -
+                storedDishes.Where(x => x.OperationType == DepositOperationType.Complete).Sum(x => x.Count) <=
                 0)
             {
                 deposit.Status = DepositStatus.Take;
@@ -278,9 +278,9 @@ namespace Services
                 .WhereIF(request.DateType == DepositDateType.DepositDate && request.StartDate.HasValue && request.EndDate.HasValue, x => x.Deposit.StartDate > request.StartDate && x.Deposit.StartDate <= request.EndDate)
                 .WhereIF(request.DateType == DepositDateType.TakeOutDate && request.StartDate.HasValue && request.EndDate.HasValue, x => x.Deposit.EndDate > request.StartDate && x.Deposit.EndDate <= request.EndDate)
                 .WhereIF(!string.IsNullOrWhiteSpace(request.Keyword), x => x.Deposit.Name.Contains(request.Keyword) || x.Deposit.Phone.Contains(request.Keyword))
-                .WhereIF(request.Status == DepositStatus.Take, x => (int)x.OperationType == 2)
-                .WhereIF(request.Status == DepositStatus.InProgress, x => (int)x.OperationType == 1)
-                .WhereIF(request.Status == DepositStatus.Overdue, x => (int)x.Deposit.Status == 3)
+                .WhereIF(request.Status == DepositStatus.Take, x => (int)x.OperationType == (int)DepositOperationType.Complete)
+                .WhereIF(request.Status == DepositStatus.InProgress, x => (int)x.OperationType == (int)DepositOperationType.InProgress)
+                .WhereIF(request.Status == DepositStatus.Overdue, x => (int)x.Deposit.Status == (int)DepositStatus.Overdue)
                 .OrderByDescending(x => x.CreationTime)
                 .ToPageListAsync(request.PageIndex, request.PageSize);
             var dtos = MapperUtil.GetMapper().Map<List<DepositDishes>, List<DepositDishesLogDetailDto>>(result);

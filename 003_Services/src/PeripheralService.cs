@@ -28,8 +28,7 @@ namespace Services
             // type filter is dropped and every peripheral of the tenant is listed.
             List<Peripheral> entity = await _repository.AsQueryable().Where(x =>  x.TenantId == YtSession<Guid>.TenantId)
                 .WhereIF(type != null && type != PeripheralType.Empty, x => x.PeripheralType == type).ToListAsync();
-            var dto = MapperUtil.GetMapper().Map<List<Peripheral>, List<PeripheralDto>>(entity);
-            return dto;
+            return MapperUtil.GetMapper().Map<List<Peripheral>, List<PeripheralDto>>(entity);
         }
 
         /// <summary>

@@ -48,8 +48,8 @@ namespace Services
 
         public async Task<PrintDevicePurposeTacticsDto> GetAsync(Guid deviceId, PrintDevicePurposeType purposeType)
         {
-            var data1 = await _repository.GetSingleAsync(x => x.DeviceId == deviceId && x.PurposeType == purposeType);
-            return MapperUtil.GetMapper().Map<PrintDevicePurposeTactics,PrintDevicePurposeTacticsDto>(data1); 
+            var tactics = await _repository.GetSingleAsync(x => x.DeviceId == deviceId && x.PurposeType == purposeType);
+            return MapperUtil.GetMapper().Map<PrintDevicePurposeTactics,PrintDevicePurposeTacticsDto>(tactics); 
         }
 
         public async Task<bool> SetStatusAsync(PrintDevicePurposeStatusSettingDto input)
@@ -78,7 +78,7 @@ namespace Services
             var result = MapperUtil.GetMapper().Map<List<PrintDevicePurposeTactics>, List<PrintDevicePurposeTacticsDto>>(data);
             foreach (var item in result)
             {
-                if (item.DeviceType == 1)
+                if (item.DeviceType == (int)PrintDeviceType.Receipt)
                 {
                     item.Width = (int.Parse(item.Width) - 18).ToString();
                 }

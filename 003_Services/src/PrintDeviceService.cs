@@ -32,8 +32,7 @@ namespace Services {
             // PurposeTactics are loaded with each device so the mapped DTOs carry their routing
             // rules.
             var entity = await _repository.AsQueryable().Includes(x => x.PurposeTactics).Where(x => x.TenantId == YtSession<Guid>.TenantId).ToListAsync();
-            var dto = MapperUtil.GetMapper().Map<List<PrintDevice>, List<PrintDeviceDto>>(entity);
-            return dto;
+            return MapperUtil.GetMapper().Map<List<PrintDevice>, List<PrintDeviceDto>>(entity);
         }
 
         public async Task<List<PrintDeviceDto>> GetEnableListAsync() {
@@ -42,8 +41,7 @@ namespace Services {
             var entity = await _repository.AsQueryable().Includes(x => x.PurposeTactics).Where(x => x.TenantId == YtSession<Guid>.TenantId)
                 .Where(x=>x.Status==PrintDeviceStatus.Enable)
                 .Where(x=>x.PurposeTactics.Any(p=>p.Status==true&&p.PurposeType==PrintDevicePurposeType.Kitchen)).ToListAsync();
-            var dto = MapperUtil.GetMapper().Map<List<PrintDevice>, List<PrintDeviceDto>>(entity);
-            return dto;
+            return MapperUtil.GetMapper().Map<List<PrintDevice>, List<PrintDeviceDto>>(entity);
         }
 
         public async Task<bool> AddAsync(PrintDeviceDto input) {
@@ -73,7 +71,7 @@ namespace Services {
             };
 
             // The kitchen rule merges tickets by default.
-            var entity2 = new PrintDevicePurposeTactics()
+            var kitchenTactics = new PrintDevicePurposeTactics()
             {
                 DeviceId = insertEntity.Id,
                 PurposeType = PrintDevicePurposeType.Kitchen,
@@ -86,13 +84,13 @@ namespace Services {
             // routes tickets 3 and 9.
             if (input.DeviceType == PrintDeviceType.LabelPrinting)
             {
-                entity2.IsClassSplit = false;
-                entity2.IsSplit = true;
+                kitchenTactics.IsClassSplit = false;
+                kitchenTactics.IsSplit = true;
                 // TicketConfig follows the replaced Tickets.
-                entity2.Tickets = "3,9";
-                entity2.TicketConfig = MapTicketConfigListString(entity2.Tickets);
+                kitchenTactics.Tickets = "3,9";
+                kitchenTactics.TicketConfig = MapTicketConfigListString(kitchenTactics.Tickets);
             }
-            purposeTacticsList.Add(entity2);
+            purposeTacticsList.Add(kitchenTactics);
 
 
 

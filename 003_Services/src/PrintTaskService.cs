@@ -76,10 +76,10 @@ namespace Services
         entity.IsReSend = true;
         // The stored content is the client print payload; its id must match the new row so that
         // status reports from the client update the copy, not the original.
-        var temp = JsonConvert.DeserializeObject<ClientPrintModel<CustomPrintTemplateDto>>(entity.Content);
+        var printModel = JsonConvert.DeserializeObject<ClientPrintModel<CustomPrintTemplateDto>>(entity.Content);
 
-        temp.id = entity.Id;
-        var content=JsonConvert.SerializeObject(temp);
+        printModel.id = entity.Id;
+        var content=JsonConvert.SerializeObject(printModel);
         // The new row is inserted before the job is written to the print channel, so a status
         // report for it finds the row.
         entity.Content = content;
