@@ -40,11 +40,11 @@ namespace Services
                 timeoutTime = int.Parse(timeoutTimeSetting.Value);
             }
             
-            //已经结账的的堂食订单
+            //已经结账的快餐订单
             var list = await _repository.AsQueryable()
                 .Includes(x => x.DiningTable)
                 .Where(x => x.TenantId == YtSession.TenantId)
-                .Where(x => (int)x.OrderType == 2)
+                .Where(x => (int)x.OrderType == (int)OrderType.CustomPlaceAnOrder)
                 .Where(x => (int)x.Status == (int)OrderStatus.Paid)
                 .Where(x => x.CallStatus == status)
                 .Where(x => !string.IsNullOrWhiteSpace(x.SerialNumber))
@@ -115,21 +115,21 @@ namespace Services
             
             //搜索
             keyword = keyword.PadLeft(4,'0');
-            var info = await _repository.AsQueryable()
+            var order = await _repository.AsQueryable()
                 .Includes(x => x.DiningTable)
                 .Where(x => x.TenantId == YtSession.TenantId)
-                .Where(x => (int)x.OrderType == 2)
+                .Where(x => (int)x.OrderType == (int)OrderType.CustomPlaceAnOrder)
                 .Where(x => (int)x.Status == (int)OrderStatus.Paid)
                 .Where(x=>x.CallStatus==0)
                 .Where(x => !string.IsNullOrWhiteSpace(x.SerialNumber))
                 .Where(x => x.SerialNumber==keyword)
                 .Where(x => x.PaidDate.Value.AddMinutes(timeoutTime)>DateTime.Now)
                 .FirstAsync(x=>x.SerialNumber==keyword);
-            if (info == null)
+            if (order == null)
             {
                 throw new CustomException("没有找到对应的流水号",-1);
             }
-            return await SetStatusAsync(info.OrderNo, 1);
+            return await SetStatusAsync(order.OrderNo, 1);
         }
     }
 }

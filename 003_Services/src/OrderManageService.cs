@@ -26,7 +26,7 @@ namespace Services
         private readonly OrderInfoRepository _repository;
         private readonly DiningTableRepository _diningTableRepository;
         private readonly OrderOperationRepository _orderOperationRepository;
-        private readonly OrderDishesRepository _orderDishesRepositoryRepository;
+        private readonly OrderDishesRepository _orderDishesRepository;
         private readonly OrderGroupCouponRepository _orderGroupCouponRepository;
         private readonly IOrderService _orderService;
         private readonly PaymentApi _paymentApi;
@@ -36,7 +36,7 @@ namespace Services
         private readonly ITuanGouService _tuangouService;
         public OrderManageService(OrderInfoRepository repository, OrderOperationRepository orderOperationRepository, IOrderService orderService, DiningTableRepository diningTableRepository,
             OrderGroupCouponRepository orderGroupCouponRepository, PaymentApi paymentApi, IMemberBillService memberBillService, IWorkingRecordService workingRecordService,
-            IDiningTableService diningTableService, OrderDishesRepository orderDishesRepositoryRepository, ITuanGouService tuangouService)
+            IDiningTableService diningTableService, OrderDishesRepository orderDishesRepository, ITuanGouService tuangouService)
         {
             this._repository = repository;
             this._orderOperationRepository = orderOperationRepository;
@@ -46,7 +46,7 @@ namespace Services
             this._memberBillService = memberBillService;
             this._workingRecordService = workingRecordService;
             this._diningTableService = diningTableService;
-            this._orderDishesRepositoryRepository = orderDishesRepositoryRepository;
+            this._orderDishesRepository = orderDishesRepository;
             this._orderGroupCouponRepository = orderGroupCouponRepository;
             this._tuangouService = tuangouService;
         }
@@ -79,7 +79,7 @@ namespace Services
                 // Dishes for the whole page are fetched in one query and attached per order.
                 // Orders with no dishes are then dropped, so a page can hold fewer than PageSize
                 // rows.
-                var info = await _orderDishesRepositoryRepository.GetListAsync(x => result.Select(r => r.Id).Contains(x.OrderId));
+                var info = await _orderDishesRepository.GetListAsync(x => result.Select(r => r.Id).Contains(x.OrderId));
                 foreach (var item in result)
                 {
                     item.Dishes = info.Where(x => x.OrderId == item.Id).ToList();
@@ -108,8 +108,6 @@ namespace Services
                     // 补充订单明细菜品信息
                     item.Dishes = await _orderService.GetOrderDishesGroupAsync(item.OrderNo);
                     item.DiningTableName = diningTable.FirstOrDefault(x => x.Id == item.DiningTableId)?.Name;
-                    item.EmployeeName = item.EmployeeName;
-                    item.CreateBy = item.CreateBy;
                     // The paid amount shown includes the member balance part.
                     item.PaidAmount = item.PaidAmount + item.MemberPaidAmount;
                     item.GroupCouponsAmount = groupCoupon.Where(x => x.OrderNo == item.OrderNo).Sum(x => x.DishesPrice);
@@ -166,7 +164,7 @@ namespace Services
                 .WhereIF(dto.UserId != null, x => x.CreatorId == dto.UserId || x.CashierEmployeeId == dto.UserId)
                 .ToListAsync();
 
-            var info = await _orderDishesRepositoryRepository.GetListAsync(x => result.Select(r => r.Id).Contains(x.OrderId));
+            var info = await _orderDishesRepository.GetListAsync(x => result.Select(r => r.Id).Contains(x.OrderId));
             foreach (var item in result)
             {
                 item.Dishes = info.Where(x => x.OrderId == item.Id).ToList();
@@ -267,12 +265,12 @@ namespace Services
             // Coupons were cancelled just above, and RefundOrderAsync runs the same coupon check
             // again. It is called with isResettle true, so it writes Ordering with the paid
             // amounts cleared and the refund recorded; the order is read again after it.
-            var isCancel = await RefundOrderAsync(new RefundOrderDto() { OrderNo = dto.OrderNo, RefundReason = "操作反结账" }, true);
-            if (isCancel)
+            var isRefunded = await RefundOrderAsync(new RefundOrderDto() { OrderNo = dto.OrderNo, RefundReason = "操作反结账" }, true);
+            if (isRefunded)
             {
                 order = await _repository.GetInfoById(dto.OrderNo);
                 // Refund has already succeeded at this point, so the order is moved back to
-                // Pending and marked as re-settled. This lets it be paid again.
+                // Ordering and marked as re-settled. This lets it be paid again.
                 order.Status = Common.Enums.OrderStatus.Ordering;
                 order.IsResettle = true;
                 await _repository.UpdateAsync(order);

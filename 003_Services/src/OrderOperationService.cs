@@ -64,8 +64,7 @@ namespace Services
             // Entries come with their Order loaded, one page at a time, without an explicit sort
             // order.
             List<OrderOperation> entity = await _repository.AsQueryable().Includes(x=>x.Order).Where(x => x.TenantId == YtSession<Guid>.TenantId).ToPageListAsync(request.PageIndex,request.PageSize);
-            var dto=MapperUtil.GetMapper().Map<List<OrderOperation>,List<OrderOperationDto>>(entity);
-            return dto;
+            return MapperUtil.GetMapper().Map<List<OrderOperation>,List<OrderOperationDto>>(entity);
         }
 
 

@@ -237,10 +237,10 @@ namespace Services
                 all.Add(dto);
             }
 
-            var footerLs = all.Where(x => x.PackageId == null).OrderByDescending(x => x.Count).ToList();
+            var dishesLs = all.Where(x => x.PackageId == null).OrderByDescending(x => x.Count).ToList();
             var packageLs = all.Where(x => x.PackageId != null).OrderByDescending(x => x.JoinDate).ToList();
 
-            return footerLs.Concat(packageLs).ToList();
+            return dishesLs.Concat(packageLs).ToList();
         }
 
         /// <summary>
@@ -685,7 +685,7 @@ namespace Services
                 }, order.Dishes);
             }
             //本地客户端需要返回已支付金额
-            await Common.PaymentReportChannelHelper.WriteAsync($"{-1},{dto.PaidAmount+dto.MemberPaidAmount}");
+            await Common.PaymentReportChannelHelper.WriteAsync($"-1,{dto.PaidAmount+dto.MemberPaidAmount}");
             if (YtSession<int>.DeviceType == DeviceType.Client)
             {
                 await ClientNotifyHelper.SendOrderNotifyAsync(order.OrderNo);
@@ -775,14 +775,14 @@ namespace Services
                 order.MemberId = dto.MemberId;
                 order.MemberPaidAmount = dto.MemberPaidAmount;
                 //转账到商家账户
-                var bl = await _memberServiceApi.SendAsync<bool, MemberTransactionDto>("Transaction", new MemberTransactionDto()
+                var transferred = await _memberServiceApi.SendAsync<bool, MemberTransactionDto>("Transaction", new MemberTransactionDto()
                 {
                     MemberId = dto.MemberId.Value,
                     Amount = dto.MemberPaidAmount,
                     Password = "快餐点餐",
                     Remark = $"订单结算:{order.OrderNo}"
                 });
-                if (!bl) return bl;
+                if (!transferred) return transferred;
             }
             return true;
         }
@@ -797,10 +797,10 @@ namespace Services
             }
             switch (dto.PayMethod)
             {
-                case 1:
+                case (int)PayMethodType.Polymerization:
                     order.JuhePaidAmount = dto.PaidAmount;
                     break;
-                case 2:
+                case (int)PayMethodType.Cash:
                     order.CashPaidAmount = dto.PaidAmount;
                     break;
             }
@@ -964,8 +964,8 @@ namespace Services
         /// </summary>
         private async Task<List<OrderGroupCouponDto>> GetOrderGroupCouponList(string orderNo)
         {
-            var group = await _orderGroupCouponRepository.GetListAsync(x => x.OrderNo == orderNo);
-            return MapperUtil.GetMapper().Map<List<OrderGroupCoupon>, List<OrderGroupCouponDto>>(group);
+            var coupons = await _orderGroupCouponRepository.GetListAsync(x => x.OrderNo == orderNo);
+            return MapperUtil.GetMapper().Map<List<OrderGroupCoupon>, List<OrderGroupCouponDto>>(coupons);
         }
 
         public async Task<bool> ClearDishesAsync(string orderNo)
@@ -1086,7 +1086,7 @@ namespace Services
             var diningTable = await _diningTableService.GetInfoAsync(order.DiningTableId.Value);
             var allDishes = await _dishesService.GetAllAsync();
             var dishesInfoList = allDishes.Where(x => modelData.Select(d => d.DishesId).Contains(x.Id));
-            var purpose = await _printDevicePurposeTacticsService.GetUsablePurposeTacticsListAsync(new PrintDevicePurposeTacticsMatchingDto()
+            var purposeTacticsList = await _printDevicePurposeTacticsService.GetUsablePurposeTacticsListAsync(new PrintDevicePurposeTacticsMatchingDto()
             {
                 TicketType = ticketType,
                 TableId = diningTable.Id
@@ -1096,7 +1096,7 @@ namespace Services
             {
                 if (dishes.PrintDeviceId.HasValue)
                 {
-                    var purposeTacticsDto = purpose.FirstOrDefault(x => x.DeviceId == dishes.PrintDeviceId);
+                    var purposeTacticsDto = purposeTacticsList.FirstOrDefault(x => x.DeviceId == dishes.PrintDeviceId);
                     if(purposeTacticsDto != null)
                     {
                         purposeTacticsDto.IsMerge = true;
@@ -1159,7 +1159,7 @@ namespace Services
                 Remark = order.Remark,
                 Width = item.Width,//打印纸宽度
                 addPrice = order.PaidAmount,
-                PayMethod = order.PayMethod == 1 ? "聚合支付" : order.PayMethod == 2 ? "现金" : "会员支付",
+                PayMethod = order.PayMethod == (int)PayMethodType.Polymerization ? "聚合支付" : order.PayMethod == (int)PayMethodType.Cash ? "现金" : "会员支付",
                 CreationTime = order.CreationTime.ToString("yyyy-MM-dd HH:mm:ss"),
                 printTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                 cartList = new List<CartDishesDto>()
@@ -1175,11 +1175,11 @@ namespace Services
             var groupedData = dishesList.GroupBy(g => g.OrderDishesGroup)
             .ToDictionary(group => group.Key, group => group.Count());
 
-            foreach (var orItem in groupedData)
+            foreach (var groupItem in groupedData)
             {
-                var entity = dishesList.FirstOrDefault(x => x.OrderDishesGroup == orItem.Key);
+                var entity = dishesList.FirstOrDefault(x => x.OrderDishesGroup == groupItem.Key);
                 var dto = MapperUtil.GetMapper().Map<OrderDishes, OrderDishesDto>(entity);
-                dto.Count = orItem.Value;
+                dto.Count = groupItem.Value;
                 dto.OrderDishesId = null;
                 allOrderDto.Add(dto);
             }
@@ -1217,11 +1217,11 @@ namespace Services
                 var groupedData = newDishes.GroupBy(g => g.OrderDishesGroup)
                 .ToDictionary(group => group.Key, group => group.Count());
 
-                foreach (var orItem in groupedData)
+                foreach (var groupItem in groupedData)
                 {
-                    var entity = newDishes.FirstOrDefault(x => x.OrderDishesGroup == orItem.Key);
+                    var entity = newDishes.FirstOrDefault(x => x.OrderDishesGroup == groupItem.Key);
                     var dto = MapperUtil.GetMapper().Map<OrderDishes, OrderDishesDto>(entity);
-                    dto.Count = orItem.Value;
+                    dto.Count = groupItem.Value;
                     dto.OrderDishesId = null;
                     dishesList.Add(dto);
                 }
@@ -1236,9 +1236,9 @@ namespace Services
                 if (item.IsClassSplit)
                 {
                     var dict = dishesInfoList.GroupBy(x => x.DishesClassifyId).ToDictionary(g => g.Key, g => g.ToList());
-                    foreach (var id in dict)
+                    foreach (var classifyGroup in dict)
                     {
-                        var list = dishesList.Where(od => id.Value.Select(x => x.Id).Contains(od.DishesId));
+                        var list = dishesList.Where(od => classifyGroup.Value.Select(x => x.Id).Contains(od.DishesId));
                         printTotalOrder.cartList.Clear();
                         printTotalOrder.cartList.AddRange(MapperUtil.GetMapper().Map<List<OrderDishesDto>, List<CartDishesDto>>(list.ToList()));
                         await SendTotalPrintAsync(item.DeviceName, printTotalOrder);

@@ -28,7 +28,7 @@ namespace Services
         /// <returns></returns>
         public async Task<bool> SaveAsync(OrderStashDto dto)
         {
-            var entity = MapperUtil.GetMapper().Map<OrderStashDto, OrderStash>(dto); ;
+            var entity = MapperUtil.GetMapper().Map<OrderStashDto, OrderStash>(dto);
             entity.CreationTime = DateTime.Now;
             return await _repository.InsertAsync(entity);
         }
