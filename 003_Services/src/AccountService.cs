@@ -102,7 +102,7 @@ namespace Services
             YtSession<Guid>.Id = dto.Id;
             YtSession<bool>.WorkingStatus = dto.IsWorking;
             YtSession<string>.TenantName = tenantName;
-            await PullSyncDateAsync(cloudLogin);
+            await PullSyncDataAsync(cloudLogin);
             entity.LastModificationTime = DateTime.Now;
             if (password != null && entity.Password != Utils.Get_MD5(password))
             {
@@ -138,7 +138,7 @@ namespace Services
         /// 拉取同步数据
         /// </summary>
         /// <returns></returns>
-        private static async Task PullSyncDateAsync(Func<CloudApiBase, Task> cloudLogin)
+        private static async Task PullSyncDataAsync(Func<CloudApiBase, Task> cloudLogin)
         {
             var syncService = new SyncServiceApi();
             await cloudLogin(syncService);

@@ -52,18 +52,18 @@ namespace Services
             #endregion
 
             // 计算一下当前订单 时间 提供计时器使用
-            var orderIds = new List<OrderDto>();
+            var orders = new List<OrderDto>();
             foreach (var dto in dtos)
             {
-                orderIds.AddRange(dto.Orders);
+                orders.AddRange(dto.Orders);
             }
 
             // All tables' dishes are loaded in one query by the ids of every order. Each table
             // then filters this list in memory, which avoids one query per table.
-            var orderDishesList = await _orderDishesRepository.GetListAsync(x => orderIds.Select(c => c.Id).Contains(x.OrderId));
+            var orderDishesList = await _orderDishesRepository.GetListAsync(x => orders.Select(c => c.Id).Contains(x.OrderId));
 
             var date = DateTime.Now;
-            var systemSetting = (await _systemSettingRepository.GetListAsync()).FirstOrDefault(x => x.Key == "TableTimePresentationRules"); ;
+            var systemSetting = (await _systemSettingRepository.GetListAsync()).FirstOrDefault(x => x.Key == "TableTimePresentationRules");
             foreach (var item in dtos)
             {
                 if (item.Orders.Any())
@@ -72,7 +72,7 @@ namespace Services
                     // before the sort below keeps only the latest one. Minutes are truncated, so
                     // an order opened at 12:00 and viewed at 13:35 shows "95分".
                     var time = (int)(date - item.Orders?.FirstOrDefault()?.CreationTime)?.TotalMinutes;
-                    item.OpenDate = string.Format("{0}分", ((int)time));
+                    item.OpenDate = string.Format("{0}分", time);
                     // When the TableTimePresentationRules setting is "1", the open time replaces
                     // the minute count, for example "12:00". If the setting is missing or has any
                     // other value, minutes are shown.
@@ -150,7 +150,7 @@ namespace Services
                 if (item.Orders.Any())
                 {
                     var time = (int)(date - item.Orders?.FirstOrDefault()?.CreationTime)?.TotalMinutes;
-                    item.OpenDate = string.Format("{0}分", ((int)time));
+                    item.OpenDate = string.Format("{0}分", time);
                     // 处理会员为空值的问题
                     foreach (var orderDto in item.Orders)
                     {
@@ -196,8 +196,7 @@ namespace Services
             // Clearing IsSync marks the table as changed locally, so a later sync picks up the new
             // status.
             diningTable.IsSync = false;
-            var data = await _repository.UpdateAsync(diningTable);
-            return data;
+            return await _repository.UpdateAsync(diningTable);
         }
 
         /// <summary>

@@ -64,8 +64,7 @@ namespace Services
             // Resetting the date restarts the window, so orders placed before this call no longer
             // reduce the new limit.
             entity.SaleQuantityControlSettingDate = DateTime.Now;
-            var res = await _repository.UpdateAsync(entity);
-            return res;
+            return await _repository.UpdateAsync(entity);
         }
 
         public async Task<bool> CancelInventorySettingAsync(Guid dishesId)
@@ -77,8 +76,7 @@ namespace Services
             // The date is cleared together with the flag, so the dish no longer falls inside any
             // counting window.
             entity.SaleQuantityControlSettingDate = null;
-            var res = await _repository.UpdateAsync(entity);
-            return res;
+            return await _repository.UpdateAsync(entity);
         }
 
         public async Task<bool> CancelAllSettingAsync()

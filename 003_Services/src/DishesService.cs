@@ -52,16 +52,15 @@ namespace Services
             var classifyList = await _dishesClassifyRepository.GetListAsync();
 
             var list = await _repository.GetListAsync(keyword, classifyId);
-            var res = list;
-            var mapList = MapperUtil.GetMapper().Map<List<Dishes>, List<DishesDto>>(res);
+            var mapList = MapperUtil.GetMapper().Map<List<Dishes>, List<DishesDto>>(list);
 
             // This loads today's non-returned order rows, once, for only the dishes in this
             // result. It compares against the server's local date, so the window resets at local
             // midnight.
-            var orderDd = await _orderDishesRepository.AsQueryable()
+            var todayOrderDishes = await _orderDishesRepository.AsQueryable()
                     .Where(x => x.CreationTime.Date == DateTime.Now.Date)
                     .Where(x => !x.IsReturn)
-                    .Where(x => res.Select(r => r.Id).Contains(x.DishesId))
+                    .Where(x => list.Select(r => r.Id).Contains(x.DishesId))
                     .ToListAsync()
                 ;
 
@@ -78,7 +77,7 @@ namespace Services
                 if (item.IsSaleQuantityControl)
                 {
                     // 沽清时间之后的订单 数量相减
-                    var decrNum = orderDd
+                    var decrNum = todayOrderDishes
                         .Where(x => x.CreationTime >= item.SaleQuantityControlSettingDate)
                         .Count(x => x.DishesId == item.Id);
                     // The remaining stock is the configured count minus one for each non-returned

@@ -156,18 +156,18 @@ namespace Services
         {
             var result = new Dictionary<Guid, decimal>();
             //获取所有会员流水
-            var bill = await _memberBillRepository.GetListAsync(x => memberIds.Contains(x.MemberId));
+            var bills = await _memberBillRepository.GetListAsync(x => memberIds.Contains(x.MemberId));
 
-            if (!bill.Any())
+            if (!bills.Any())
                 return result;
 
             foreach (var item in memberIds)
             {
-                var rechargeInAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.RechargeIn).Where(x => x.MemberId == item).Sum(x => x.Amount);
-                var rechargeOutAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountGift).Where(x => x.MemberId == item).Sum(x => x.Amount);
-                var amountSpreadAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountSpread).Where(x => x.MemberId == item).Sum(x => x.Amount);
-                var agentAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AgentAmount).Where(x => x.MemberId == item).Sum(x => x.Amount);
-                result[item] = rechargeInAmount + rechargeOutAmount - amountSpreadAmount - agentAmount;
+                var rechargeAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.RechargeIn).Where(x => x.MemberId == item).Sum(x => x.Amount);
+                var transferInAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountGift).Where(x => x.MemberId == item).Sum(x => x.Amount);
+                var consumerAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountSpread).Where(x => x.MemberId == item).Sum(x => x.Amount);
+                var transferOutAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AgentAmount).Where(x => x.MemberId == item).Sum(x => x.Amount);
+                result[item] = rechargeAmount + transferInAmount - consumerAmount - transferOutAmount;
             }
 
             return result;
@@ -181,18 +181,18 @@ namespace Services
         public async Task<decimal> GetMemberBalanceAsync(Guid memberId)
         {
             //获取所有会员流水
-            var bill = await _memberBillRepository.GetListAsync(x => x.MemberId == memberId);
+            var bills = await _memberBillRepository.GetListAsync(x => x.MemberId == memberId);
 
             //余额+充值赠送-开桌（结账）-退款
-            var rechargeInAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.RechargeIn).Sum(x => x.Amount);
+            var rechargeAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.RechargeIn).Sum(x => x.Amount);
 
-            var rechargeOutAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountGift).Sum(x => x.Amount);
+            var transferInAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountGift).Sum(x => x.Amount);
 
-            var amountSpreadAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountSpread).Sum(x => x.Amount);
+            var consumerAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountSpread).Sum(x => x.Amount);
 
-            var agentAmount = bill.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AgentAmount).Sum(x => x.Amount);
+            var transferOutAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AgentAmount).Sum(x => x.Amount);
 
-            return rechargeInAmount + rechargeOutAmount - amountSpreadAmount - agentAmount;
+            return rechargeAmount + transferInAmount - consumerAmount - transferOutAmount;
         }
     }
 }

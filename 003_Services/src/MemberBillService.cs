@@ -67,7 +67,7 @@ namespace Services
         public async Task<decimal> RechargeAsync(MemberRechargeDto rechargeDto)
         {
             var dto = MapperUtil.GetMapper().Map<CreateMemberBillDto>(rechargeDto);
-            dto.MemberBillType = 2;
+            dto.MemberBillType = (int)MemberBillTypeEnum.RechargeIn;
             await CreateAsync(dto);
             return await GetMemberBalanceAsync(rechargeDto.MemberId);
         }
@@ -95,7 +95,7 @@ namespace Services
             var entity = await _memberBillRepository.GetFirstAsync(x => x.BillNo == dto.BillNo);
             entity.PayMethod = dto.PayMethod;
             entity.PaidAmount = dto.PaidAmount;
-            entity.MemberBillType = 2;
+            entity.MemberBillType = (int)MemberBillTypeEnum.RechargeIn;
             entity.PaidDate = DateTime.Now;
             return await _memberBillRepository.UpdateAsync(entity);
         }
@@ -108,7 +108,7 @@ namespace Services
         public async Task<bool> TransactionAsync(MemberTransactionDto transactionDto)
         {
             var dto = MapperUtil.GetMapper().Map<CreateMemberBillDto>(transactionDto);
-            dto.MemberBillType = 1;
+            dto.MemberBillType = (int)MemberBillTypeEnum.AmountSpread;
             var entity = await CreateAsync(dto);
             return entity != null;
         }
@@ -159,14 +159,14 @@ namespace Services
                     Amount = balance,
                     CreationTime = DateTime.Now,
                     MemberId = member.Id,
-                    MemberBillType = 3
+                    MemberBillType = (int)MemberBillTypeEnum.AgentAmount
                 },
                 new MemberBill() {
                     BillNo = Utils.GetRandomOrderNoString(8, ""),
                     Amount = balance,
                     CreationTime = DateTime.Now,
                     MemberId = dto.ToMemberId,
-                    MemberBillType = 4
+                    MemberBillType = (int)MemberBillTypeEnum.AmountGift
                 },
             };
             return await _memberBillRepository.InsertRangeAsync(list);
@@ -217,7 +217,7 @@ namespace Services
         /// </summary>
         public async Task<bool> OrderRefundAsync(MemberOrderRefundDto dto)
         {
-            return await CreateAsync(new CreateMemberBillDto { MemberId = dto.MemberId, MemberBillType = 1, Amount = -dto.Amount, Remark = dto.OrderNo }) != null;
+            return await CreateAsync(new CreateMemberBillDto { MemberId = dto.MemberId, MemberBillType = (int)MemberBillTypeEnum.AmountSpread, Amount = -dto.Amount, Remark = dto.OrderNo }) != null;
         }
 
         /// <summary>
@@ -226,7 +226,7 @@ namespace Services
         public async Task<bool> OrderRevocationAsync(MemberRevocationRechargeDto dto)
         {
             var bill = await _memberBillRepository.GetFirstAsync(x => x.BillNo == dto.BillNo);
-            if (bill?.MemberBillType != 2) throw new Exception("充值账单不存在");
+            if (bill?.MemberBillType != (int)MemberBillTypeEnum.RechargeIn) throw new Exception("充值账单不存在");
             return await RevocationAsync(bill.Id);
         }
         /// <summary>
@@ -245,10 +245,10 @@ namespace Services
 
             foreach (var item in memberIds)
             {
-                var rechargeAmount = bills.Where(x => x.MemberBillType == 2).Where(x => x.MemberId == item).Sum(x => x.Amount);//充值
-                var consumerAmount = bills.Where(x => x.MemberBillType == 1).Where(x =>x.MemberId==item).Sum(x => x.Amount); //消费
-                var transferInAmount = bills.Where(x => x.MemberBillType == 4).Where(x => x.MemberId == item).Sum(x => x.Amount);//转入金额
-                var transferOutAmount = bills.Where(x => x.MemberBillType == 3).Where(x => x.MemberId == item).Sum(x => x.Amount);//转出金额
+                var rechargeAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.RechargeIn).Where(x => x.MemberId == item).Sum(x => x.Amount);//充值
+                var consumerAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountSpread).Where(x =>x.MemberId==item).Sum(x => x.Amount); //消费
+                var transferInAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountGift).Where(x => x.MemberId == item).Sum(x => x.Amount);//转入金额
+                var transferOutAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AgentAmount).Where(x => x.MemberId == item).Sum(x => x.Amount);//转出金额
                 var refundAmount = bills.Where(x => x.MemberBillType == 6).Where(x => x.MemberId == item).Sum(x => x.Amount);//退款金额
                 resDic[item] = (rechargeAmount + transferInAmount) - (consumerAmount + transferOutAmount + refundAmount);
             }
@@ -264,10 +264,10 @@ namespace Services
         public async Task<decimal> GetMemberBalanceAsync(Guid memberId)
         {
             var bills = await _memberBillRepository.GetListAsync(x => x.MemberId == memberId);
-            var rechargeAmount = bills.Where(x => x.MemberBillType == 2).Sum(x => x.Amount);
-            var consumerAmount = bills.Where(x => x.MemberBillType == 1).Sum(x => x.Amount); //消费
-            var transferInAmount = bills.Where(x => x.MemberBillType == 4).Sum(x => x.Amount);//转入金额
-            var transferOutAmount = bills.Where(x => x.MemberBillType == 3).Sum(x => x.Amount);//转出金额
+            var rechargeAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.RechargeIn).Sum(x => x.Amount);
+            var consumerAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountSpread).Sum(x => x.Amount); //消费
+            var transferInAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AmountGift).Sum(x => x.Amount);//转入金额
+            var transferOutAmount = bills.Where(x => x.MemberBillType == (int)MemberBillTypeEnum.AgentAmount).Sum(x => x.Amount);//转出金额
             var refundAmount = bills.Where(x => x.MemberBillType == 6).Sum(x => x.Amount);//退款金额
             return (rechargeAmount + transferInAmount) - (consumerAmount + transferOutAmount + refundAmount);
         }

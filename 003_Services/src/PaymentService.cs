@@ -31,8 +31,8 @@ namespace Services
         public async Task<UnifiedOrderResultDto> UnifiedOrderAsync(UnifiedOrderDto dto)
         {
             //设置付款方式
-            SetPayment(dto);
-            var unifiedorderRes = await _paymentApi.UnifiedOrderAsync(new UnifiedOrderRequestModel()
+            SetPayMethod(dto);
+            var unifiedOrderRes = await _paymentApi.UnifiedOrderAsync(new UnifiedOrderRequestModel()
             {
                 OrderNo = dto.OrderNo,
                 AuthCode = dto.AuthCode,
@@ -41,17 +41,17 @@ namespace Services
                 OtherContent=Convert.ToString(YtSession<Guid>.TenantId)
             });
            
-            UnifiedOrderResultDto Result = new UnifiedOrderResultDto();
+            UnifiedOrderResultDto result = new UnifiedOrderResultDto();
             // The code checks the response code before reading data, so a failed call never
             // dereferences data. On success, data and its nested response are assumed to be
             // non-null.
-            if (unifiedorderRes.code != 200)
+            if (unifiedOrderRes.code != 200)
             {
-                throw new Common.CustomException($"{unifiedorderRes.message ?? "操作错误,请刷新二维码重试!"}");
+                throw new Common.CustomException(unifiedOrderRes.message ?? "操作错误,请刷新二维码重试!");
             }
             // Any status other than TRADE_PROCESS or TRADE_SUCCESS throws with the gateway's
             // sub_msg.
-            if (unifiedorderRes.data.rsy_online_barcodepay_response.trade_status == "TRADE_PROCESS")
+            if (unifiedOrderRes.data.rsy_online_barcodepay_response.trade_status == "TRADE_PROCESS")
             {
                 // Polls 40 times with a 500 ms delay each, about 20 seconds plus the time each
                 // detail call takes. Pay state 2 fails the payment at once, pay state 1 succeeds,
@@ -60,7 +60,7 @@ namespace Services
                 {
                     await Task.Delay(500);
                     var onlineOrderResponse =
-                        await GetPaymentDetailAsync(unifiedorderRes.data.rsy_online_barcodepay_response.order_code, unifiedorderRes.data.rsy_online_barcodepay_response.out_trade_no);
+                        await GetPaymentDetailAsync(unifiedOrderRes.data.rsy_online_barcodepay_response.order_code, unifiedOrderRes.data.rsy_online_barcodepay_response.out_trade_no);
                     if (onlineOrderResponse.code == 200 && onlineOrderResponse.data.rsy_online_order_detail_response.pay_state == 2)
                     {
                         throw new Common.CustomException("支付失败或用户取消，请重新扫码!");
@@ -70,18 +70,18 @@ namespace Services
                         // The amount comes from the first pay response's total_amount, not from
                         // the detail poll. decimal.Parse uses the current culture, so a value such
                         // as "12.50" depends on the decimal separator in use.
-                        Result.TransactionNo = unifiedorderRes.data.rsy_online_barcodepay_response.order_code;
-                        Result.Amount = decimal.Parse(unifiedorderRes.data.rsy_online_barcodepay_response.total_amount);
-                        await PaymentReportChannelHelper.WriteAsync($"{dto.PayMethod},{Result.Amount}");
-                        return Result;
+                        result.TransactionNo = unifiedOrderRes.data.rsy_online_barcodepay_response.order_code;
+                        result.Amount = decimal.Parse(unifiedOrderRes.data.rsy_online_barcodepay_response.total_amount);
+                        await PaymentReportChannelHelper.WriteAsync($"{dto.PayMethod},{result.Amount}");
+                        return result;
                     }
                 }
                 // Reached only after all 40 polls saw neither pay state 1 nor 2. A non-200 poll
                 // response just counts as another wait. The cancel outcome decides which of two
                 // errors is thrown, so this path never returns a result.
-                var cancelRequest = await CancelOrderAsync(unifiedorderRes.data.rsy_online_barcodepay_response.order_code, unifiedorderRes.data.rsy_online_barcodepay_response.out_trade_no);
-                if (cancelRequest.code == 200 &&
-                    cancelRequest.data.rsy_online_trade_close_response.status == "success")
+                var cancelResponse = await CancelOrderAsync(unifiedOrderRes.data.rsy_online_barcodepay_response.order_code, unifiedOrderRes.data.rsy_online_barcodepay_response.out_trade_no);
+                if (cancelResponse.code == 200 &&
+                    cancelResponse.data.rsy_online_trade_close_response.status == "success")
                 {
                     throw new Common.CustomException("支付已取消，请重新扫码!");
                 }
@@ -90,19 +90,19 @@ namespace Services
                     throw new Common.CustomException("支付遇到问题，请重试!");
                 }
             }
-            else if (unifiedorderRes.data.rsy_online_barcodepay_response.trade_status != "TRADE_SUCCESS")
+            else if (unifiedOrderRes.data.rsy_online_barcodepay_response.trade_status != "TRADE_SUCCESS")
             {
-                throw new Common.CustomException(unifiedorderRes.data.rsy_online_barcodepay_response.sub_msg);
+                throw new Common.CustomException(unifiedOrderRes.data.rsy_online_barcodepay_response.sub_msg);
             }
-            else if (unifiedorderRes.data.rsy_online_barcodepay_response.trade_status == "TRADE_SUCCESS")
+            else if (unifiedOrderRes.data.rsy_online_barcodepay_response.trade_status == "TRADE_SUCCESS")
             {
-                Result.TransactionNo = unifiedorderRes.data.rsy_online_barcodepay_response.order_code;
-                Result.Amount = decimal.Parse(unifiedorderRes.data.rsy_online_barcodepay_response.total_amount);
+                result.TransactionNo = unifiedOrderRes.data.rsy_online_barcodepay_response.order_code;
+                result.Amount = decimal.Parse(unifiedOrderRes.data.rsy_online_barcodepay_response.total_amount);
                 // A payment that succeeds at once, or during polling above, is written to the
                 // payment report channel.
-                string text =$"{dto.PayMethod},{Result.Amount}";
+                string text =$"{dto.PayMethod},{result.Amount}";
                 await PaymentReportChannelHelper.WriteAsync(text);
-                return Result;
+                return result;
             }
 
             // This line cannot be reached, because the three branches above cover every
@@ -137,15 +137,13 @@ namespace Services
         /// <returns></returns>
         public async Task<ServiceApiResponseModel<OnlineOrderDetailResponseModel>> GetPaymentDetailAsync(string order_code, string out_trade_no)
         {
-            var accountSession = YtSession<AccountSession>.CurrentUser;
-            var res= await _paymentApi.GetOrderDetailAsync(new PaymentOrderDetailModel()
+            return await _paymentApi.GetOrderDetailAsync(new PaymentOrderDetailModel()
             {
                 order_code = order_code,
                 out_trade_no = out_trade_no,
                 shopdate = DateTime.Now.ToString("yyyyMMdd"),
                 tenantId = YtSession<Guid>.TenantId
             });
-            return res;
         }
 
         /// <summary>
@@ -156,18 +154,16 @@ namespace Services
         /// <returns></returns>
         public async Task<ServiceApiResponseModel<CancelOrderResponseModel>> CancelOrderAsync(string order_code, string out_trade_no)
         {
-            var accountSession = YtSession<AccountSession>.CurrentUser;
-            var res = await _paymentApi.CancelAsync(new CancelOrderModel()
+            return await _paymentApi.CancelAsync(new CancelOrderModel()
             {
                 order_code = order_code,
                 out_trade_no = out_trade_no,
                 shopdate = DateTime.Now.ToString("yyyyMMdd"),
                 tenantId = YtSession<Guid>.TenantId
             });
-            return res;
         }
 
-        private void SetPayment(UnifiedOrderDto dto)
+        private void SetPayMethod(UnifiedOrderDto dto)
         {
             // The wallet type is taken from the first two digits of the auth code. 25–30 maps to
             // "2", 10–19 maps to "1", and 62 maps to "3". For example, "134…" gives "1". Any other

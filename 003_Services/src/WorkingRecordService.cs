@@ -77,13 +77,12 @@ namespace Services
                 throw new CustomException("工作情况异常!");
             }
 
-            var model = new WorkingSituationDto
+            return new WorkingSituationDto
             {
                 StartTime = working.StartDate,
                 TotalNotTransferCount = await GetNotTransferRecordCount(),
                 TotalSettlementOrderCount = await GetTotalSettlementOrderCount(working.StartDate)
             };
-            return model;
         }
 
         /// <summary>
@@ -185,7 +184,7 @@ namespace Services
                 .Where(x => x.CreatorId == YtSession<AccountSession>.CurrentUser.Id || x.CashierEmployeeId == YtSession<AccountSession>.CurrentUser.Id)
                 .ToListAsync();
 
-            var dailyList = await BuilderDailyList(orderList, shiftOrderList);
+            var dailyList = await BuildDailyList(orderList, shiftOrderList);
             //查询会员订单期间统计数据
             var getDataParams = new
             {
@@ -340,7 +339,7 @@ namespace Services
         /// 构建每日报表
         /// </summary>
         /// <returns></returns>
-        private async Task<List<WorkingDailyStatementDto>> BuilderDailyList(List<OrderInfo> orderList, List<OrderInfo> shiftOrderList)
+        private async Task<List<WorkingDailyStatementDto>> BuildDailyList(List<OrderInfo> orderList, List<OrderInfo> shiftOrderList)
         {
             var dailyList = new List<WorkingDailyStatementDto>();
             var model = new WorkingDailyStatementDto();
@@ -365,7 +364,7 @@ namespace Services
             //收入统计
             model.IncomeStatement = BuildIncomeStatementList(orderList, paymentList, groupCoupon);
             //结算单量统计
-            model.SettlementOrder = BuildStatementModel(orderList);
+            model.SettlementOrder = BuildSettlementOrder(orderList);
             //未结算订单统计
             model.NotSettlementOrder = BuildNotSettlementOrder(shiftOrderList);
             //敏感操作统计
@@ -402,7 +401,7 @@ namespace Services
         /// <returns></returns>
         private MemberStatementDto BuildMemberStatement(DateTime startDate, DateTime? endDate)
         {
-            var model = new MemberStatementDto
+            return new MemberStatementDto
             {
                 OpenCardCount = 0,
                 OpenCardAmount = 0,
@@ -411,10 +410,8 @@ namespace Services
                 DepositCount = 0,
                 DepositAmount = 0,
                 ChangeCardCount = 0,
-                ChangeCardAmount = 00,
+                ChangeCardAmount = 0,
             };
-
-            return model;
         }
 
         /// <summary>
@@ -445,14 +442,12 @@ namespace Services
         /// 结算单量
         /// </summary>
         /// <returns></returns>
-        private SettlementOrderDto BuildStatementModel(IEnumerable<OrderInfo> todayOrderList)
+        private SettlementOrderDto BuildSettlementOrder(IEnumerable<OrderInfo> todayOrderList)
         {
-            var model = new SettlementOrderDto()
+            return new SettlementOrderDto()
             {
-                OrderCount = todayOrderList.Count<OrderInfo>(x => x.Status == OrderStatus.Paid),
+                OrderCount = todayOrderList.Count(x => x.Status == OrderStatus.Paid),
             };
-
-            return model;
         }
         /// <summary>
         /// 构建未结算订单
@@ -509,19 +504,18 @@ namespace Services
             {
                 // An order whose PayMethod matches no listed type shows up in no row here, even
                 // though it is still counted in Income.
-                var list1 = todayOrderList.Where(x => x.PayMethod == item.Type);
-                var memberPaidAmount = list1?.Sum(x => x.MemberPaidAmount) ?? 0;
-                var paymethod = new IncomeStatementDto
+                var payMethodOrders = todayOrderList.Where(x => x.PayMethod == item.Type);
+                var memberPaidAmount = payMethodOrders?.Sum(x => x.MemberPaidAmount) ?? 0;
+                var payModel = new IncomeStatementDto
                 {
                     PayMethod = item.Type == (int)PayMethodType.Polymerization ? "聚合支付" : item.Type == (int)PayMethodType.Member ? "会员支付" : item.Type == (int)PayMethodType.Cash ? "现金支付" : item.Name,
-                    OrderCount = list1.Count(),
-                    BusinessIncomeCount = list1.Count(),
-                    TotalIncome = list1?.Sum(x => x.PaidAmount) ?? 0,
-                    BusinessIncome = list1?.Sum(x => x.PaidAmount) ?? 0,
+                    OrderCount = payMethodOrders.Count(),
+                    BusinessIncomeCount = payMethodOrders.Count(),
+                    TotalIncome = payMethodOrders?.Sum(x => x.PaidAmount) ?? 0,
+                    BusinessIncome = payMethodOrders?.Sum(x => x.PaidAmount) ?? 0,
                     MemberRecharge = 0,//会员充值
                     DebtAmount = 0,//欠款收回
                 };
-                var payModel = paymethod;
 
                 //如果是会员支付，把积分累加到营业收入上
                 if (item.Type == (int)PayMethodType.Member)
@@ -625,7 +619,7 @@ namespace Services
                         Data = data
                     };
 
-                    var flag = await Task.FromResult(AliAmqpHelper.Publish(syncModel, routingKey: "msg.workingRecordData.prod"));
+                    var flag = AliAmqpHelper.Publish(syncModel, routingKey: "msg.workingRecordData.prod");
 
                     // Records are marked sent only when Publish reports success; on failure they
                     // stay unsent and are sent again with the next batch.
@@ -641,7 +635,7 @@ namespace Services
             }
             catch (Exception ex)
             {
-                _logger.Error($"WorkingRecordServiceSync error");
+                _logger.Error("WorkingRecordServiceSync error");
                 _logger.Error(ex.Message);
             }
         }
