@@ -23,7 +23,7 @@ namespace Services.Dto
         public string CreateBy { get; set; }
 
         /// <summary>
-        /// 营业崎
+        /// 营业日期
         /// </summary>
         public string BusinessDate { get; set; }
 
@@ -45,7 +45,7 @@ namespace Services.Dto
 
 
     /// <summary>
-    /// 当前营业统计
+    /// 每日营业统计
     /// </summary>
     public class WorkingDailyStatementDto
     {

@@ -22,6 +22,6 @@ namespace Services.Dto
 
         public decimal Income { get; set; }
 
-        public string? WorkingShiftNo { get; set; }
+        public string WorkingShiftNo { get; set; }
     }
 }

@@ -7,19 +7,19 @@ using Services.Dto.Deposit;
 namespace Services.Interfaces
 {
     /// <summary>
-    /// 会员储值服务
+    /// 菜品寄存服务
     /// </summary>
     public interface IDepositService
     {
         /// <summary>
-        /// 提交充值
+        /// 提交寄存
         /// </summary>
-        /// <param name="dto">在线充值订单</param>
-        /// <returns>是否支付</returns>
+        /// <param name="dto">寄存信息</param>
+        /// <returns>是否成功</returns>
         Task<bool> SubmitAsync(DepositSubmitDto dto);
 
         /// <summary>
-        /// 储值退菜
+        /// 寄存取出
         /// </summary>
         /// <param name="dto"></param>
         /// <returns></returns>

@@ -18,7 +18,7 @@ namespace Services.Interfaces
         List<DishesSaleQuantityDto> GetList();
 
         /// <summary>
-        /// 设置活取消库存
+        /// 设置或取消库存
         /// </summary>
         /// <param name="dto"></param>
         /// <returns></returns>

@@ -31,7 +31,7 @@ namespace Services.Interfaces
         Task<bool> ResetPasswordAsync(MemberResetPasswordDto dto);
 
         /// <summary>
-        /// 或许充值规则列表
+        /// 获取充值规则列表
         /// </summary>
         /// <returns></returns>
         Task<List<MemberRechargeRuleDto>> RechargeRuleAsync();

@@ -77,7 +77,7 @@ namespace Services.Interfaces
         /// <returns></returns>
         Task<bool> UrgeAsync(OrderBaseDto dto);
         /// <summary>
-        /// 退单
+        /// 取消打包
         /// </summary>
         /// <param name="dto"></param>
         /// <returns></returns>

@@ -138,17 +138,17 @@ namespace Services.Dto.Orders
         /// <summary>
         /// 订单菜品组
         /// </summary>
-        public System.String OrderDishesGroup { get; set; }
+        public string OrderDishesGroup { get; set; }
 
         /// <summary>
         /// 备注
         /// </summary>
-        public System.String Remark { get; set; }
+        public string Remark { get; set; }
 
         /// <summary>
         /// 是否赠送(默认为false)
         /// </summary>
-        public System.Boolean IsGive { get; set; }
+        public bool IsGive { get; set; }
 
         /// <summary>
         /// 是否串菜

@@ -25,6 +25,6 @@ namespace Services.Dto.Orders
         /// <summary>
         /// 订单菜品组（如果有套餐）
         /// </summary>
-        public System.String OrderDishesGroup { get; set; }
+        public string OrderDishesGroup { get; set; }
     }
 }
